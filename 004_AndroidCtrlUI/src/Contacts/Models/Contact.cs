@@ -1,0 +1,130 @@
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Windows.Media.Imaging;
+using AndroidCtrl.ADB.Device.Provider;
+using SharedUI.Base;
+using SharedUI.Tools;
+
+namespace AndroidCtrlUI.Contacts.Models;
+
+/// <summary>
+/// View model for one contact; every detail is read from the device provider once, in the
+/// constructor, and is not refreshed afterwards.
+/// </summary>
+public sealed class Contact : INotify
+{
+    private bool _isSelected;
+    private readonly ContactsModel _rootModel;
+
+    public ObservableCollection<ContactsEmail> Emails { get; private set; } = new();
+    public ObservableCollection<ContactsEvent> Events { get; private set; } = new();
+    public long ID { get; } = -1;
+    public ObservableCollection<ContactsIM> IMs { get; private set; } = new();
+    public ObservableCollection<ContactsPhone> PhoneNumbers { get; private set; } = new();
+    public ObservableCollection<ContactsPostalAddress> PostalAddresses { get; private set; } = new();
+    public ObservableCollection<ContactsRelation> Relations { get; private set; } = new();
+    public ObservableCollection<ContactsSipAddress> SipAddresses { get; private set; } = new();
+    public ObservableCollection<ContactsWebsite> Websites { get; private set; } = new();
+
+    public Contact(long id, ContactsModel rootModel)
+    {
+        // A null root model throws before any provider call is made.
+        _rootModel = rootModel ?? throw ExFactory.ArgumentNull(nameof(rootModel), typeof(ContactsModel));
+
+        ID = id;
+        Name = rootModel.Cache.Device.Provider.Contacts.GetName(id);
+        Nickname = rootModel.Cache.Device.Provider.Contacts.GetNickname(id);
+        Organization = rootModel.Cache.Device.Provider.Contacts.GetOrganization(id);
+
+        // Image stays null when the contact has no photo; otherwise the raw photo bytes go through
+        // the hex converter into a bitmap.
+        if (rootModel.Cache.Device.Provider.Contacts.GetPhoto(id) is { } photo)
+        {
+            Image = ImgConverter.HexToImage(photo.RawPhoto.ToArray());
+        }
+
+        Note = rootModel.Cache.Device.Provider.Contacts.GetNote(id);
+
+        // contact data
+        var pN = rootModel.Cache.Device.Provider.Contacts.GetPhoneNumbers(id);
+        // A null list from the provider keeps the empty collection from the initializer, so
+        // bindings never see null; the same rule holds for every list below.
+        if (pN != null)
+        {
+            PhoneNumbers = new(pN);
+        }
+
+        var sipA = rootModel.Cache.Device.Provider.Contacts.GetSipAddresses(id);
+        if (sipA != null)
+        {
+            SipAddresses = new(sipA);
+        }
+
+        var emails = rootModel.Cache.Device.Provider.Contacts.GetEmails(id);
+        if (emails != null)
+        {
+            Emails = new(emails);
+        }
+
+        var iMs = rootModel.Cache.Device.Provider.Contacts.GetIMs(id);
+        if (iMs != null)
+        {
+            IMs = new(iMs);
+        }
+
+        var websites = rootModel.Cache.Device.Provider.Contacts.GetWebsites(id);
+        if (websites != null)
+        {
+            Websites = new(websites);
+        }
+
+        var pAs = rootModel.Cache.Device.Provider.Contacts.GetAddresses(id);
+        if (pAs != null)
+        {
+            PostalAddresses = new(pAs);
+        }
+
+        var events = rootModel.Cache.Device.Provider.Contacts.GetEvents(id);
+        if (events != null)
+        {
+            Events = new(events);
+        }
+
+        var rels = rootModel.Cache.Device.Provider.Contacts.GetRelations(id);
+        if (rels != null)
+        {
+            Relations = new(rels);
+        }
+    }
+
+    #region Properties
+
+    public BitmapSource? Image { get; private set; }
+
+    public bool IsSelected
+    {
+        get => _isSelected;
+        set
+        {
+            if (_isSelected != value)
+            {
+                _isSelected = value;
+                // Only selecting pushes this contact to the root model; clearing the flag leaves
+                // the root model's SelectedItem as it is.
+                if (_isSelected)
+                {
+                    _rootModel.SelectedItem = this;
+                }
+
+                OnPropertyChanged();
+            }
+        }
+    }
+
+    public ContactsName? Name { get; private set; }
+    public ContactsNickname? Nickname { get; private set; }
+    public ContactsNote? Note { get; private set; }
+    public ContactsOrganization? Organization { get; private set; }
+
+    #endregion
+}
