@@ -228,7 +228,7 @@ public sealed class FtpClient : IFtpClient, IDisposable
                 {
                     // A SocketException is reported through the Log event instead of being thrown;
                     // other exception types still propagate.
-                    Socket.RaiseLogHandler(ex.Message, LogType.ERROR);
+                    Socket.RaiseLogHandler(ex.Message, Sockets.LogType.ERROR);
                 }
             }
         }

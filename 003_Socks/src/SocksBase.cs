@@ -316,16 +316,16 @@ public abstract class SocksBase : ISocks
     /// <summary>
     /// Raises a Log using a <see cref="Exception"/>.
     /// </summary>
-    /// <param name="ex"><see cref="Exception"/> of the Log.</param>
-    protected void RaiseLog(Exception? ex)
+    /// <param name="exception"><see cref="Exception"/> of the Log.</param>
+    protected void RaiseLog(Exception? exception)
     {
-        if (ex is null)
+        if (exception is null)
         {
             return;
         }
 
         // Exceptions are logged against the proxy address, IP and port, not the destination.
-        RaiseLog(Address, IP, Port, ex.Message, LogType.ERROR);
+        RaiseLog(Address, IP, Port, exception.Message, LogType.ERROR);
     }
 
     /// <summary>

@@ -263,9 +263,9 @@ namespace FtpCtrl.IO
                                 if (!String.IsNullOrEmpty(g["SYMLINK"].Value)) {
                                     // we are dealing with a symlinked file
                                     var r = TryParseLine(line);
-                                    // A link is taken as a file when the parse gives no type
-                                    // (None) or a file link.
-                                    if (r.Item1 && (r.Item2.ID == FileType.None || r.Item2.ID == FileType.SymlinkFile)) {
+                                    // A link is taken as a file when the parse gives a file or a
+                                    // file link.
+                                    if (r.Item1 && (r.Item2.ID == FileType.File || r.Item2.ID == FileType.SymlinkFile)) {
                                         yield return new FFileInfo(Client, r.Item2);
                                     }
                                 }
@@ -285,7 +285,7 @@ namespace FtpCtrl.IO
                         if (!String.IsNullOrEmpty(m["SYMLINK"].Value)) {
                             // we are dealing with a symlinked file
                             var r = TryParseLine(line);
-                            if (r.Item1 && (r.Item2.ID == FileType.None || r.Item2.ID == FileType.SymlinkFile)) {
+                            if (r.Item1 && (r.Item2.ID == FileType.File || r.Item2.ID == FileType.SymlinkFile)) {
                                 yield return new FFileInfo(Client, r.Item2);
                             }
                         } else {
@@ -307,11 +307,11 @@ namespace FtpCtrl.IO
                 if (cancellationToken.IsCancellationRequested) break;
                 var r = TryParseLine(line);
                 if (r.Item1) {
-                    // Entries whose parsed type is neither a folder kind nor None or SymlinkFile
+                    // Entries whose parsed type is neither a folder kind nor File or SymlinkFile
                     // are dropped.
                     if (r.Item2.ID == FileType.Directory || r.Item2.ID == FileType.SymlinkDirectory) {
                         yield return new FDirectoryInfo(Client, r.Item2);
-                    } else if (r.Item2.ID == FileType.None || r.Item2.ID == FileType.SymlinkFile) {
+                    } else if (r.Item2.ID == FileType.File || r.Item2.ID == FileType.SymlinkFile) {
                         yield return new FFileInfo(Client, r.Item2);
                     }
                 }
@@ -411,14 +411,14 @@ namespace FtpCtrl.IO
                         if (!di.PullTo(new DirectoryInfo(dirPath), transferEventHandler, cancellationToken)) {
                             // Cancelled and Error are told apart only by the token, since a child
                             // returns false in both cases.
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                             return false;
                         }
                     } else if (item is FFileInfo fi) {
                         if (GetLocalPath(destination, fi.Name) is not { } filePath) { continue; }
                         if (!fi.PullTo(new FileInfo(filePath), transferEventHandler, cancellationToken)) {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                             return false;
                         }
@@ -432,7 +432,7 @@ namespace FtpCtrl.IO
                 }
             }
 
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
             return false;
         }
@@ -456,14 +456,14 @@ namespace FtpCtrl.IO
                         if (item is FDirectoryInfo di) {
                             if (GetLocalPath(destination, di.Name) is not { } dirPath) { continue; }
                             if (!await di.PullToAsync(new DirectoryInfo(dirPath), transferEventHandler, cancellationToken).ConfigureAwait(false)) {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                                 return false;
                             }
                         } else if (item is FFileInfo fi) {
                             if (GetLocalPath(destination, fi.Name) is not { } filePath) { continue; }
                             if (!await fi.PullToAsync(new FileInfo(filePath), transferEventHandler, cancellationToken).ConfigureAwait(false)) {
-                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+                                msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                                 transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                                 return false;
                             }
@@ -478,7 +478,7 @@ namespace FtpCtrl.IO
                 }
             }
 
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
             return false;
         }
@@ -501,13 +501,13 @@ namespace FtpCtrl.IO
                     if (cancellationToken.IsCancellationRequested) break;
                     if (item is DirectoryInfo di) {
                         if (!new FDirectoryInfo(Client, UPath.Combine(FullName, di.Name)).PushFrom(di, transferEventHandler, cancellationToken)) {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                             return false;
                         }
                     } else if (item is FileInfo fi) {
                         if (!new FFileInfo(Client, UPath.Combine(FullName, fi.Name)).PushFrom(fi, transferEventHandler, cancellationToken)) {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                             return false;
                         }
@@ -521,7 +521,7 @@ namespace FtpCtrl.IO
                 }
             }
 
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
             return false;
         }
@@ -541,13 +541,13 @@ namespace FtpCtrl.IO
                     if (cancellationToken.IsCancellationRequested) break;
                     if (item is DirectoryInfo di) {
                         if (!await new FDirectoryInfo(Client, UPath.Combine(FullName, di.Name)).PushFromAsync(di, transferEventHandler, cancellationToken).ConfigureAwait(false)) {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                             return false;
                         }
                     } else if (item is FileInfo fi) {
                         if (!await new FFileInfo(Client, UPath.Combine(FullName, fi.Name)).PushFromAsync(fi, transferEventHandler, cancellationToken).ConfigureAwait(false)) {
-                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+                            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                             return false;
                         }
@@ -561,7 +561,7 @@ namespace FtpCtrl.IO
                 }
             }
 
-            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Error);
+            msg.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
             return false;
         }

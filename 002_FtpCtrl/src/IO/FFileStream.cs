@@ -298,7 +298,7 @@ namespace FtpCtrl.IO
 
             // The state is reported before the exception, so a listener sees Cancelled even though
             // the call then throws.
-            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Completed);
+            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
 
             cancellationToken.ThrowIfCancellationRequested();
         }
@@ -388,7 +388,7 @@ namespace FtpCtrl.IO
 
             // The state is reported only when the loop ends without an exception. If ReadAsync or
             // WriteAsync throws on cancellation, no state is reported.
-            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Completed);
+            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
         }
 
         /// <inheritdoc />
@@ -473,7 +473,7 @@ namespace FtpCtrl.IO
 
             // Cancelled is reported before ThrowIfCancellationRequested, so the listener is told
             // before the exception.
-            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Completed);
+            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
 
             cancellationToken.ThrowIfCancellationRequested();
         }
@@ -526,7 +526,7 @@ namespace FtpCtrl.IO
 
             // Cancelled is reported here only if the token was signalled after the last read
             // returned 0 without throwing.
-            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Cancelled : TransferState.Completed);
+            transferMessage.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Done);
         }
 
         /// <inheritdoc />

@@ -289,7 +289,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                 // end.
                 if (resp.Equals(ReplyID.R125, ReplyID.R150))
                 {
-                    Client.Block();
+                    Client.Block(true);
                     int n;
                     Span<byte> buffer = new byte[4096];
                     using MemoryStream ms = new();
@@ -347,7 +347,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                 using Stream stream = Client.OpenDataStream(() => Client.Send(FtpCmd.MLSD), out Reply resp);
                 if (resp.Equals(ReplyID.R125, ReplyID.R150))
                 {
-                    Client.Block();
+                    Client.Block(true);
                     int n;
                     Span<byte> buffer = new byte[4096];
                     using MemoryStream ms = new();

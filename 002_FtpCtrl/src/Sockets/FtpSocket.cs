@@ -33,7 +33,7 @@ namespace FtpCtrl.Sockets
         /// <summary>
         /// Contains an empty reply.
         /// </summary>
-        private static readonly Reply NO_RPL;
+        private static readonly Reply NO_RPL = new(0, String.Empty);
 
         /// <summary>
         /// Contains the separators of the feature parameters.
@@ -1869,7 +1869,7 @@ namespace FtpCtrl.Sockets
         private bool ValidateReply(Reply reply)
         {
             // ---
-            if (reply == NO_RPL || reply.ID == ReplyID.R000)
+            if (reply == NO_RPL || reply.ID == ReplyID.None)
             {
                 return false;
             }
@@ -2550,7 +2550,7 @@ namespace FtpCtrl.Sockets
         {
             // ---
             RaiseLogHandler(sender, new LogEventArgs(e.Host, e.IP, e.Port, e.Message,
-                e.Type == Socks.LogType.DEBUG ? LogType.CLIENT : LogType.ERROR));
+                e.Type == Socks.LogType.SYSTEM ? LogType.SYSTEM : LogType.ERROR));
         }
 
         /// <summary>

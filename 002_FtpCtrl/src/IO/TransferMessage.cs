@@ -1,0 +1,93 @@
+using FtpCtrl.Internal;
+using System;
+using System.Runtime.Serialization;
+
+namespace FtpCtrl.IO
+{
+    /// <summary>
+    /// Describes one transfer operation; State and Progress are announced through PropertyChanged.
+    /// </summary>
+    [Serializable]
+    public sealed class TransferMessage : INotify, ITransferMessage
+    {
+        public TransferMessage(TransferMode mode, string id, string pathFrom, string pathTo, TransferState state, long size, double progress)
+        {
+            Mode = mode;
+            ID = id;
+            PathFrom = pathFrom;
+            PathTo = pathTo;
+            State = state;
+            Size = size;
+            Progress = progress;
+            StartTime = DateTime.Now;
+        }
+
+        private TransferMessage(SerializationInfo info, StreamingContext context)
+        {
+            EndTime = (DateTime?)info.GetValue(nameof(EndTime), typeof(DateTime?));
+            ID = info.GetString(nameof(ID));
+            Mode = (TransferMode)info.GetInt32(nameof(Mode));
+            PathFrom = info.GetString(nameof(PathFrom));
+            PathTo = info.GetString(nameof(PathTo));
+            Progress = info.GetDouble(nameof(Progress));
+            Size = info.GetInt64(nameof(Size));
+            StartTime = info.GetDateTime(nameof(StartTime));
+            State = (TransferState)info.GetInt32(nameof(State));
+        }
+
+        public DateTime? EndTime { get; private set; }
+
+        public string ID { get; }
+
+        public TransferMode Mode { get; }
+
+        public string PathFrom { get; }
+
+        public string PathTo { get; }
+
+        public double Progress { get; private set; }
+
+        public long Size { get; }
+
+        public DateTime StartTime { get; }
+
+        public TransferState State { get; private set; }
+
+        public void GetObjectData(SerializationInfo info, StreamingContext context)
+        {
+            info.AddValue(nameof(EndTime), EndTime, typeof(DateTime?));
+            info.AddValue(nameof(ID), ID);
+            info.AddValue(nameof(Mode), (int)Mode);
+            info.AddValue(nameof(PathFrom), PathFrom);
+            info.AddValue(nameof(PathTo), PathTo);
+            info.AddValue(nameof(Progress), Progress);
+            info.AddValue(nameof(Size), Size);
+            info.AddValue(nameof(StartTime), StartTime);
+            info.AddValue(nameof(State), (int)State);
+        }
+
+        /// <summary>
+        /// Sets the reached byte offset; Progress is the percentage of Size when Size is known.
+        /// </summary>
+        public void UpdateProgress(long position)
+        {
+            if (Size > 0) {
+                Progress = Math.Min(100d, position * 100d / Size);
+                OnPropertyChanged(nameof(Progress));
+            }
+        }
+
+        /// <summary>
+        /// Sets the state; every state but Pending is final and sets EndTime.
+        /// </summary>
+        public void UpdateState(TransferState state)
+        {
+            State = state;
+            if (state != TransferState.Pending) {
+                EndTime = DateTime.Now;
+                OnPropertyChanged(nameof(EndTime));
+            }
+            OnPropertyChanged(nameof(State));
+        }
+    }
+}
