@@ -131,7 +131,7 @@ public sealed class Socks5 : SocksBase
 
                 // A null socket counts as zero bytes received, so the length check below fails and
                 // the method falls through to dispose and return null.
-                var received = _socks?.Receive(response) ?? 0;
+                var received = _socks is null ? 0 : ReceiveReply(_socks, response);
 
                 // Ten bytes is the smallest reply: version, status, reserved, address type, four
                 // IPv4 bytes and a two-byte port.
@@ -160,8 +160,8 @@ public sealed class Socks5 : SocksBase
                             host = Encoding.ASCII.GetString(response[5..(5 + response[4])]);
 
                             // The port follows the name directly; with a 9-byte name, it is read
-                            // from offsets 15 and 16 (6 + 9 = 15).
-                            port = SpanExtensions.GetUInt16BE(response, 6 + response[4]);
+                            // from offsets 14 and 15 (5 + 9 = 14).
+                            port = SpanExtensions.GetUInt16BE(response, 5 + response[4]);
 
                             break;
 
@@ -209,7 +209,7 @@ public sealed class Socks5 : SocksBase
                         {
                             // The second reply arrives only once a peer has connected to the bound
                             // port; this receive blocks until then or until ReadTimeout ends it.
-                            received = _socks!.Receive(response);
+                            received = ReceiveReply(_socks!, response);
 
                             if (received >= 10 && Verify(response, destAddress, destPort))
                             {
@@ -259,7 +259,7 @@ public sealed class Socks5 : SocksBase
             // success.
             _socks = Connect(destAddress, destPort, 0x01);
 
-            var received = _socks?.Receive(response) ?? 0;
+            var received = _socks is null ? 0 : ReceiveReply(_socks, response);
 
             // The reply is not parsed beyond the status byte; the bound address in it is ignored.
             if (received >= 10 && Verify(response, destAddress, destPort))
@@ -427,14 +427,14 @@ public sealed class Socks5 : SocksBase
                                 break;
 
                             case 0x02:
-                                Span<byte> username = Encoding.UTF8.GetBytes(Username!),
-                                     password = Encoding.UTF8.GetBytes(Password);
+                                Span<byte> username = Encoding.UTF8.GetBytes(Username ?? string.Empty),
+                                     password = Encoding.UTF8.GetBytes(Password ?? string.Empty);
 
                                 // Credential request: one version byte, a length byte and the
                                 // username, then a length byte and the password.
                                 request = new byte[3 + username.Length + password.Length];
 
-                                request[0] = 0x05; // Version
+                                request[0] = 0x01; // Version (RFC 1929 subnegotiation)
 
                                 request[1] = (byte)username.Length; // Username-Length
 
@@ -446,9 +446,9 @@ public sealed class Socks5 : SocksBase
 
                                 try
                                 {
-                                    // The status byte at index 1 is checked through Verify, but
-                                    // the 5-byte buffer is shorter than Verify's 8-byte minimum.
-                                    if (_socks.Send(request) == request.Length && _socks.Receive(response) >= 2 && Verify(response, Address, Port))
+                                    // The reply is a version and a status byte; status 0x00
+                                    // means the credentials were accepted.
+                                    if (_socks.Send(request) == request.Length && _socks.Receive(response) >= 2 && response[1] == 0x00)
                                     {
                                         RaiseLog("Socks5-Connection to {host} established!", LogType.SYSTEM);
 
@@ -480,6 +480,35 @@ public sealed class Socks5 : SocksBase
         }
 
         return null;
+    }
+
+    /// <summary>
+    /// Reads exactly one reply: version, status, reserved, address type, the address and the port,
+    /// so data that follows the reply stays in the socket.
+    /// </summary>
+    private static int ReceiveReply(Socket socks, Span<byte> response)
+    {
+        int count = 0, length = 5;
+
+        while (count < length)
+        {
+            var received = socks.Receive(response[count..length]);
+
+            if (received <= 0)
+            {
+                break;
+            }
+
+            count += received;
+
+            // The first five bytes end with the address type's first byte, the length for a domain.
+            if (count == 5)
+            {
+                length += response[3] switch { 0x01 => 5, 0x03 => response[4] + 2, 0x04 => 17, _ => 0 };
+            }
+        }
+
+        return count;
     }
 
     /// <summary>

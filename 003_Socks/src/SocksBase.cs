@@ -22,7 +22,7 @@ public abstract class SocksBase : ISocks
         set
         {
             // Without an endpoint the new port is dropped, and Address's setter then rebuilds the
-            // endpoint with port -1.
+            // endpoint with port 0.
             if (IPEndPoint is not null)
             {
                 IPEndPoint.Port = value;
@@ -55,7 +55,7 @@ public abstract class SocksBase : ISocks
             // do not resolve.
             _address = Regex.Replace(value, """^((http|ftp)(s)?\:\/\/|\\\\)?(?<HOST>(([0-9]{1,3}\.){3}[0-9]{1,3}|([a-f0-9]{0,4}\:){4,7}[a-f0-9]{0,4}|(www([0-9]{1,})?\.)?[\w_-]{1,255}(\.[\w_-]{1,255}){1,}))(\/.*?)?$""", """${HOST}""", RegexOptions.IgnoreCase);
 
-            IPEndPoint = TryGetIPEndPoint(_address, Port);
+            IPEndPoint = TryGetIPEndPoint(_address, Math.Max(Port, 0));
         }
     }
 
@@ -245,11 +245,9 @@ public abstract class SocksBase : ISocks
     /// <exception cref="ArgumentNullException"><paramref name="address"/> is null.</exception>
     protected SocksBase(string address, int port)
     {
-        // The host is parsed from the stripped address, but the endpoint is resolved from the raw
-        // address passed in.
         _address = Regex.Replace(address, """^((http|ftp)(s)?\:\/\/|\\\\)?(?<HOST>(([0-9]{1,3}\.){3}[0-9]{1,3}|([a-f0-9]{0,4}\:){4,7}[a-f0-9]{0,4}|(www([0-9]{1,})?\.)?[\w_-]{1,255}(\.[\w_-]{1,255}){1,}))(\/.*?)?$""", """${HOST}""", RegexOptions.IgnoreCase);
 
-        IPEndPoint = TryGetIPEndPoint(address, port);
+        IPEndPoint = TryGetIPEndPoint(_address, port);
     }
 
     private bool _disposed = false; // To detect redundant Dispose calls.

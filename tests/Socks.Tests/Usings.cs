@@ -1,0 +1,4 @@
+global using System.Net;
+global using System.Net.Sockets;
+global using System.Text;
+global using Xunit;
