@@ -8,6 +8,12 @@ namespace FtpCtrl.Config
   /// </summary>
   public sealed class ServerConfig : ConfigItem
   {
+    /// <summary>
+    /// First and last port of the default inclusive range that active mode listens on.
+    /// </summary>
+    public const int DefaultPortRangeStart = 1050;
+    public const int DefaultPortRangeEnd = 6550;
+
     public ServerConfig(long id, long group, string name)
       : base(CfgType.Server, id, group, name)
     {
@@ -28,8 +34,8 @@ namespace FtpCtrl.Config
 
       ActiveIP = "0.0.0.0";
       // Active mode listens on a port chosen from this inclusive range, 1050 to 6550 by default.
-      ActivePortStart = 1050;
-      ActivePortEnd = 6550;
+      ActivePortStart = DefaultPortRangeStart;
+      ActivePortEnd = DefaultPortRangeEnd;
 
       KeepAlive = false;
 

@@ -1,7 +1,8 @@
 namespace FtpCtrl.IO
 {
   /// <summary>
-  /// Pending is the only state before a transfer starts; the others are final.
+  /// Pending is reported before an item's work starts and Transfer when it starts; the others are
+  /// final. New states go last, so stored numbers keep their meaning.
   /// </summary>
   public enum TransferState
   {
@@ -14,6 +15,11 @@ namespace FtpCtrl.IO
     /// <summary>
     /// Waiting to be started
     /// </summary>
-    Pending
+    Pending,
+
+    /// <summary>
+    /// The item's transfer has started
+    /// </summary>
+    Transfer
   }
 }

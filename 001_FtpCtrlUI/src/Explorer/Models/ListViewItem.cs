@@ -28,13 +28,13 @@ namespace FtpCtrlUI.Explorer.Models
             // A row wraps either a directory or a file, never both. Each constructor sets exactly
             // one of them, so the property getters below choose by whichever is non-null.
             _di = directoryInfo ?? throw FtpCtrl.Internal.ExFactory.ArgumentNull(nameof(directoryInfo), typeof(FDirectoryInfo));
-            ID = _di.GetCache().ID;
+            ID = (ElementType)_di.GetCache().ID;
         }
 
         public ListViewItem(FFileInfo fileInfo, ListView rootmodel) : base(rootmodel)
         {
             _fi = fileInfo ?? throw FtpCtrl.Internal.ExFactory.ArgumentNull(nameof(fileInfo), typeof(FFileInfo));
-            ID = _fi.GetCache().ID;
+            ID = (ElementType)_fi.GetCache().ID;
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ using FtpCtrlUI.Internal;
 using SharedUI.Internal;
 using SharedUI.XTools;
 
-namespace FtpCtrlUI.Explorer.Models
+namespace FtpCtrlUI.Explorer.Log
 {
   /// <summary>
   /// Includes the log view items and functionality.

@@ -267,7 +267,7 @@ namespace FtpCtrlUI.Explorer.Models
         throw ExFactory.ArgumentNullOrEmpty(nameof(path), typeof(string));
       }
       // While the explorer itself is busy, refresh requests are ignored rather than queued.
-      if (BaseModel.IsBusy)
+      if (BaseModel.IsBusy != ListingMode.None)
       {
         return;
       }

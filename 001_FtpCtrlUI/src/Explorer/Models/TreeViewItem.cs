@@ -41,7 +41,7 @@ namespace FtpCtrlUI.Explorer.Models
 			Parent = parent;
 			_di = directoryInfo ?? throw FtpCtrl.Internal.ExFactory.ArgumentNull(nameof(directoryInfo), typeof(FtpCtrl.IO.FDirectoryInfo));
 			var cachetype = _di.GetCache()?.ID;
-			ID = (SharedUI.Explorer.ElementType)(cachetype ?? FtpCtrl.IO.FileSystemType.Local);
+			ID = cachetype is null ? SharedUI.Explorer.ElementType.Local : SharedUI.Explorer.ElementType.Remote;
 		}
 
 		/// <summary>

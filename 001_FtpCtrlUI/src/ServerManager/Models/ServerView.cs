@@ -153,7 +153,7 @@ namespace FtpCtrlUI.ServerManager.Models
         {
             get
             {
-                return this._cache?.Ssl ?? SslMode.Auto;
+                return this._cache?.Ssl ?? SslMode.None;
             }
 
             set
@@ -336,7 +336,7 @@ namespace FtpCtrlUI.ServerManager.Models
         {
             get
             {
-                return this._cache?.ProxyMode ?? ProxyType.NONE;
+                return this._cache?.ProxyMode ?? ProxyType.None;
             }
 
             set
@@ -392,6 +392,30 @@ namespace FtpCtrlUI.ServerManager.Models
             this.OnPropertyChanged("ProxyPort");
             this.OnPropertyChanged("ProxyMode");
             this.OnPropertyChanged("ProxyUsername");
+        }
+
+        /// <summary>
+        /// Loads the selected tree item into the editor; a group, or null, leaves nothing to edit.
+        /// Both password boxes get the DPW placeholder, so the stored passwords stay unless the
+        /// user types new ones.
+        /// </summary>
+        public void Edit(TreeViewItem item)
+        {
+            this._tCache = item;
+            this._cache = item?.CacheObject as ServerConfig;
+            this.CanEdit = this._cache != null;
+
+            if (this._pBox != null)
+            {
+                this._pBox.Password = DPW;
+            }
+
+            if (this._pPBox != null)
+            {
+                this._pPBox.Password = DPW;
+            }
+
+            this.Refresh();
         }
 
         public void Save()

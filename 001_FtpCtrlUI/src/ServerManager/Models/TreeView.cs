@@ -13,6 +13,7 @@ using FtpCtrlUI.Internal;
 using SharedUI.Explorer;
 using SharedUI.Tools;
 using SharedUI.XTools;
+using ExFactory = FtpCtrl.Internal.ExFactory;
 
 namespace FtpCtrlUI.ServerManager.Models;
 
@@ -85,18 +86,18 @@ public sealed class TreeView : INotify, IDisposable
     {
         if (SelectedItem == null)
         {
-            if (p == CfgType.GROUP)
+            if (p == CfgType.Group)
                 _lastID = ConfigManager.Instance.CreateGroup(0, Helper.GetString("servermanager_pre_def_new_group"))?.ID ?? 0;
-            else if (p == CfgType.SERVER)
+            else if (p == CfgType.Server)
                 _lastID = ConfigManager.Instance.CreateServer(0, Helper.GetString("servermanager_pre_def_new_server"))?.ID ?? 0;
         }
         else
         {
             // A server cannot hold children, so its own group becomes the parent.
-            var parent = SelectedItem.Type == CfgType.GROUP ? SelectedItem.ID : SelectedItem.Group;
+            var parent = SelectedItem.Type == CfgType.Group ? SelectedItem.ID : SelectedItem.Group;
 
-            if (p == CfgType.GROUP) _lastID = ConfigManager.Instance.CreateGroup(parent, Helper.GetString("servermanager_pre_def_new_group"))?.ID ?? 0;
-            else if (p == CfgType.SERVER) _lastID = ConfigManager.Instance.CreateServer(parent, Helper.GetString("servermanager_pre_def_new_server"))?.ID ?? 0;
+            if (p == CfgType.Group) _lastID = ConfigManager.Instance.CreateGroup(parent, Helper.GetString("servermanager_pre_def_new_group"))?.ID ?? 0;
+            else if (p == CfgType.Server) _lastID = ConfigManager.Instance.CreateServer(parent, Helper.GetString("servermanager_pre_def_new_server"))?.ID ?? 0;
         }
 
         Load();
@@ -161,7 +162,7 @@ public sealed class TreeView : INotify, IDisposable
                     Elements.Add(item);
                     ConfigManager.Instance.Update(item.CacheObject);
                 }
-                else if (SelectedItem.Type == CfgType.GROUP)
+                else if (SelectedItem.Type == CfgType.Group)
                 {
                     item.Parent = SelectedItem;
                     item.CacheObject.Group = SelectedItem.ID;
@@ -169,7 +170,7 @@ public sealed class TreeView : INotify, IDisposable
                     item.Parent.Children.Add(item);
                     ConfigManager.Instance.Update(item.CacheObject);
                 }
-                else if (SelectedItem.Type == CfgType.SERVER)
+                else if (SelectedItem.Type == CfgType.Server)
                 {
                     item.Parent = SelectedItem.Parent;
                     item.CacheObject.Group = SelectedItem.Group;
@@ -234,7 +235,7 @@ public sealed class TreeView : INotify, IDisposable
                     Icon = new Image { Height = h, Width = w, Source = Helper.GetImage("SharedUI", "ui/rename.ico") }
                 };
 
-                if (SelectedItem.Type == CfgType.GROUP)
+                if (SelectedItem.Type == CfgType.Group)
                 {
                     yield return new Separator();
                     yield return new MenuItem
@@ -244,13 +245,13 @@ public sealed class TreeView : INotify, IDisposable
                         {
                             new MenuItem
                             {
-                                Command = ICreate, CommandParameter = CfgType.GROUP,
+                                Command = ICreate, CommandParameter = CfgType.Group,
                                 Header = Helper.GetString("servermanager_context_newgroup"),
                                 Icon = new Image { Height = h, Width = w, Source = Helper.GetImage("SharedUI", "ui/folderup.ico") }
                             },
                             new MenuItem
                             {
-                                Command = ICreate, CommandParameter = CfgType.SERVER,
+                                Command = ICreate, CommandParameter = CfgType.Server,
                                 Header = Helper.GetString("servermanager_context_newserver"),
                                 Icon = new Image { Height = h, Width = w, Source = Helper.GetImage("fs/root_ftp.ico") }
                             }
@@ -325,9 +326,9 @@ public sealed class TreeViewItem : INotify, IEquatable<TreeViewItem>, IDisposabl
     public void Dispose()
     {
         // Removing the config from the base lists keeps a later Load from rebuilding this item.
-        if (_cache.Type == CfgType.GROUP)
+        if (_cache.Type == CfgType.Group)
             _rootModel._baseModel.Groups.Remove((GroupConfig)_cache);
-        else if (_cache.Type == CfgType.SERVER)
+        else if (_cache.Type == CfgType.Server)
             _rootModel._baseModel.Server.Remove((ServerConfig)_cache);
 
         _cache?.Dispose();
@@ -351,22 +352,22 @@ public sealed class TreeViewItem : INotify, IEquatable<TreeViewItem>, IDisposabl
 
     public long Group => _cache.Group;
 
-    public System.Windows.Media.Imaging.BitmapSource Icon => _cache.Type == CfgType.GROUP ? Helper.GetIcon(ElementType.Folder, null, true) : Helper.GetIcon(ElementType.JOOMLA, "Joomla", true);
+    public System.Windows.Media.Imaging.BitmapSource Icon => _cache.Type == CfgType.Group ? Helper.GetIcon(ElementType.Folder, null, true) : Helper.GetIcon(ElementType.JOOMLA, "Joomla", true);
 
     public long ID => _cache.ID;
 
     public bool IsExpanded
     {
-        get => _cache.Type == CfgType.GROUP && ((GroupConfig)_cache).Expanded;
+        get => _cache.Type == CfgType.Group && ((GroupConfig)_cache).Expanded;
         set
         {
-            if (_cache.Type == CfgType.GROUP && ((GroupConfig)_cache).Expanded != value)
+            if (_cache.Type == CfgType.Group && ((GroupConfig)_cache).Expanded != value)
             {
                 // Expanding a child also expands its parent chain so the item stays visible;
                 // collapsing leaves parents alone.
                 if ((((GroupConfig)_cache).Expanded = value) && Parent != null) Parent.IsExpanded = true;
 
-                if (_cache.Type == CfgType.GROUP) ConfigManager.Instance.Update(_cache);
+                if (_cache.Type == CfgType.Group) ConfigManager.Instance.Update(_cache);
 
                 OnPropertyChanged(nameof(IsExpanded));
             }
@@ -454,7 +455,7 @@ public sealed class TreeViewItem : INotify, IEquatable<TreeViewItem>, IDisposabl
         IsSelected = true;
         if (p.Data.GetDataPresent(typeof(TreeViewItem)))
         {
-            if (_cache.Type == CfgType.GROUP)
+            if (_cache.Type == CfgType.Group)
                 p.Effects = DragDropEffects.Move;
             else
                 p.Effects = DragDropEffects.None;
@@ -532,7 +533,7 @@ public sealed class TreeViewItem : INotify, IEquatable<TreeViewItem>, IDisposabl
     /// </summary>
     private void LoadChildren()
     {
-        if (_cache.Type == CfgType.GROUP)
+        if (_cache.Type == CfgType.Group)
         {
             Children.Clear();
 
