@@ -332,7 +332,7 @@ public sealed class InstallerModel : INotify, IDisposable
         {
             // Picking a new file does not recompute the hash; MD5 changes only when this command
             // runs on an existing file.
-            MD5 = Hash.FromFile(SelectedPath, HashMode.Normal);
+            MD5 = Hash.FromFile(SelectedPath, HashMode.Md5);
         }
     });
 

@@ -81,11 +81,11 @@ namespace AndroidCtrlUI.Explorer
                                 {
                                     if (_selectedDevice.Device is not null)
                                     {
-                                        if (_selectedDevice.Device.Mode == DeviceMode.RECOVERY)
+                                        if (_selectedDevice.Device.Mode == DeviceMode.Recovery)
                                         {
                                             ADB.Select(_selectedDevice.Device);
                                         }
-                                        else if (_selectedDevice.Device.Mode == DeviceMode.DEVICE)
+                                        else if (_selectedDevice.Device.Mode == DeviceMode.ADB)
                                         {
                                             AndroidCtrl.ADB.Sockets.ADB.Select(_selectedDevice.Device);
                                         }

@@ -116,7 +116,7 @@ namespace AndroidCtrlUI.Internal
 		/// Icons are cached by BitmapStore. RootAndroid is always stored as large under the key
 		/// "Android", ignoring small; other fixed types ignore the path.
 		/// </summary>
-		public static BitmapSource GetIcon(ElementType id, string path, bool small = true)
+		public static BitmapSource GetIcon(ElementType id, string path = null, bool small = true)
 		{
 			BitmapSource bitmap = null;
 			if (id == ElementType.RootAndroid)

@@ -533,7 +533,7 @@ namespace AndroidCtrlUI.RemoteDesktop
         private void OnStarted(object sender, EventArgs e)
         {
             // -- Note: 7.0.3s version change (create shell (only in idle/free mode.))
-            if ((Cache?.LastState ?? DeviceState.Unknown) == DeviceState.Device)           // -- Note: 7.3.1q version change (just call when idle/free)!
+            if ((Cache?.LastState ?? DeviceState.Unknown) == DeviceState.Online)           // -- Note: 7.3.1q version change (just call when idle/free)!
             {
                 if (_sh == null)
                 {

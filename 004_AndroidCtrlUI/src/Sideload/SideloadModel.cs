@@ -101,12 +101,12 @@ namespace AndroidCtrlUI.Sideload
 		{
 			get
 			{
-				// Needs a chosen file, not busy, and a device in Device or Sideload state. A null
+				// Needs a chosen file, not busy, and a device in Online or Sideload state. A null
 				// device counts as Unknown.
 				if (!_canSideload || IsBusy)
 					return false;
 				var state = Device?.State ?? DeviceState.Unknown;
-				return (state == DeviceState.Device || state == DeviceState.Sideload);
+				return (state == DeviceState.Online || state == DeviceState.Sideload);
 			}
 			private set
 			{

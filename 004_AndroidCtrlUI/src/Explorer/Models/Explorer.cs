@@ -454,7 +454,7 @@ namespace AndroidCtrlUI.Explorer.Models
 			{
 				if (_editWindowHandler == null)
 				{
-					_editWindowHandler = (view, fileInfo, openAs) => { new Actions.Windows.Edit(fileInfo, openAs).Show(); };
+					_editWindowHandler = (view, fileInfo, openAs) => { new Actions.Windows.Edit(fileInfo, openAs, null).Show(); };
 				}
 				return _editWindowHandler;
 			}
@@ -504,7 +504,7 @@ namespace AndroidCtrlUI.Explorer.Models
 				{
 					_tarWindowHandler = (view, device, tarList, mode, scanMedia, refreshPath) =>
 					{
-						new Tar(device, tarList, mode, scanMedia, (s, e) =>
+						new Actions.Windows.Tar(device, tarList, mode, scanMedia, (s, e) =>
 						{
 							Explorer explorer = view as Explorer;
 							if ((explorer != null) && (explorer.CurrentPath == refreshPath))
@@ -587,7 +587,7 @@ namespace AndroidCtrlUI.Explorer.Models
 						// the copy within that device.
 						if ((device?.Serial != null) && (explorer.Device?.Serial != null) && (device.Serial != explorer.Device.Serial))
 						{
-							new Copy(device, sender, explorer.Device, receiver, dest, dropList, moveElements, explorer.UseMediaScanner, (s, e) =>
+							new Actions.Windows.Copy(device, sender, explorer.Device, receiver, dest, dropList, moveElements, explorer.UseMediaScanner, (s, e) =>
 							{
 								explorer.TreeView.Refresh(dest);
 								if (explorer.CurrentPath == oldLoc)
@@ -605,7 +605,7 @@ namespace AndroidCtrlUI.Explorer.Models
 						// dropping "/sdcard/a.txt" or "/sdcard/b/" into "/sdcard/".
 						if (!dropList.Any(x => !string.IsNullOrEmpty(x) && (x == dest + x.Split('/')[x.Split('/').Length - 1] || x == dest + x.Split('/')[x.Split('/').Length - 2] + '/')))
 						{
-							new Copy(device, sender, receiver, dest, dropList, moveElements, explorer.UseMediaScanner, (s, e) =>
+							new Actions.Windows.Copy(device, sender, receiver, dest, dropList, moveElements, explorer.UseMediaScanner, (s, e) =>
 							{
 								explorer.TreeView.Refresh(dest);
 								if (explorer.CurrentPath == oldLoc)
@@ -627,7 +627,7 @@ namespace AndroidCtrlUI.Explorer.Models
 			{
 				if (view is Explorer explorer)
 				{
-					new Copy(explorer.Device, sender, receiver, dest, dropList, moveElements, explorer.UseMediaScanner, (s, e) =>
+					new Actions.Windows.Copy(explorer.Device, sender, receiver, dest, dropList, moveElements, explorer.UseMediaScanner, (s, e) =>
 					{
 						explorer.TreeView.Refresh(dest);
 						if (explorer.CurrentPath == dest)

@@ -234,7 +234,7 @@ namespace AndroidCtrlUI.Explorer.Models
       // non-apk selection sets it. For an apk it is set when InstallAsync returns false.
       bool flag = this.SelectedItem != (ListViewItem) null;
       if (flag && !(flag = !this.SelectedItem.Name.EndsWith(".apk", StringComparison.OrdinalIgnoreCase)))
-        flag = !await this.BaseModel.Cache.Device.Manager.PackageManager.InstallAsync(this.SelectedItem.Path, PackageInstallArgs.R).ConfigureAwait(false);
+        flag = !await this.BaseModel.Cache.Device.Manager.PackageManager.InstallAsync(this.SelectedItem.Path, PackageInstallArgs.KeepData).ConfigureAwait(false);
       if (!flag)
         return;
       int num = (int) MessageBox.Show(Helper.GetString("error_apkinstaller_install"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Hand);

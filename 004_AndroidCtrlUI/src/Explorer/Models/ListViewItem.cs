@@ -2,7 +2,7 @@ using AndroidCtrl;
 using AndroidCtrl.ADB.Device.BusyBox;
 using AndroidCtrl.ADB.Device.IO;
 using AndroidCtrl.Internal;
-using AndroidCtrlUI.Explorer.ViewModels;
+using AndroidCtrlUI.Explorer.Models;
 using AndroidCtrlUI.Internal;
 using SharedUI.Explorer;
 using SharedUI.Explorer.Base;
@@ -14,9 +14,9 @@ using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using ListView = AndroidCtrlUI.Explorer.ViewModels.ListView;
+using ListView = AndroidCtrlUI.Explorer.Models.ListView;
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
-using XListViewItem = SharedUI.Explorer.Base.ListViewItemBase<AndroidCtrlUI.Explorer.Models.ListViewItem, AndroidCtrlUI.Explorer.ViewModels.ListView>;
+using XListViewItem = SharedUI.Explorer.Base.ListViewItemBase<AndroidCtrlUI.Explorer.Models.ListViewItem, AndroidCtrlUI.Explorer.Models.ListView>;
 
 namespace AndroidCtrlUI.Explorer.Models
 {
@@ -48,7 +48,7 @@ namespace AndroidCtrlUI.Explorer.Models
         public ListViewItem(ADirectoryInfo directoryInfo, ListView rootmodel) : base(rootmodel)
         {
             _di = directoryInfo ?? throw ExFactory.ArgumentNull(nameof(directoryInfo), typeof(ADirectoryInfo));
-            ID = _di.GetCache().ID;
+            ID = (ElementType)(int)_di.GetCache().ID;
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace AndroidCtrlUI.Explorer.Models
         public ListViewItem(AFileInfo fileInfo, ListView rootmodel) : base(rootmodel)
         {
             _fi = fileInfo ?? throw ExFactory.ArgumentNull(nameof(fileInfo), typeof(AFileInfo));
-            ID = _fi.GetCache().ID;
+            ID = (ElementType)(int)_fi.GetCache().ID;
         }
 
         /// <summary>

@@ -5,8 +5,6 @@ using AndroidCtrl.ADB.Device.IO;
 using AndroidCtrl.Decoder;
 using AndroidCtrl.Internal;
 using AndroidCtrlUI.Explorer.Actions.Models;
-using AndroidCtrlUI.Explorer.Base;
-using AndroidCtrlUI.Explorer.Properties.Models;
 using AndroidCtrlUI.Internal;
 using SharedUI.Explorer;
 using SharedUI.Explorer.Base;

@@ -1,5 +1,6 @@
 using System.Windows;
 using AndroidCtrl;
+using AndroidCtrl.Internal;
 using AndroidCtrlUI.Internal;
 
 namespace AndroidCtrlUI.RemoteDesktop.Windows

@@ -195,7 +195,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                             // copy the editor already has.
                             if (!_isOpen)
                             {
-                                _isOpen = Shell.Open(_lfi, _openAs);
+                                _isOpen = Internal.Shell.Open(_lfi, _openAs);
                             }
 
                             // Refreshes the cached FileInfo, which was read before the pull

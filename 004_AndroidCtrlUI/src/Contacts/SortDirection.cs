@@ -1,0 +1,11 @@
+namespace AndroidCtrlUI.Contacts
+{
+    /// <summary>
+    /// The direction the contacts are sorted in.
+    /// </summary>
+    public enum SortDirection
+    {
+        Ascending,
+        Descending
+    }
+}

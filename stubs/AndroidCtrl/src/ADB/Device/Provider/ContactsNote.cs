@@ -1,0 +1,10 @@
+// Stand-in for the Android device control library (AndroidCtrl): the note of a contact. Plain data;
+// no field of it is read from C#.
+namespace AndroidCtrl.ADB.Device.Provider;
+
+/// <summary>
+/// The note of a contact.
+/// </summary>
+public sealed class ContactsNote
+{
+}

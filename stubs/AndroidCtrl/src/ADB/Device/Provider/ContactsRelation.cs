@@ -1,0 +1,10 @@
+// Stand-in for the Android device control library (AndroidCtrl): a relation to another person of a contact. Plain data;
+// no field of it is read from C#.
+namespace AndroidCtrl.ADB.Device.Provider;
+
+/// <summary>
+/// A relation to another person of a contact.
+/// </summary>
+public sealed class ContactsRelation
+{
+}

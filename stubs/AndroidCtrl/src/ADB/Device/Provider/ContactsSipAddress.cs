@@ -1,0 +1,10 @@
+// Stand-in for the Android device control library (AndroidCtrl): a SIP address of a contact. Plain data;
+// no field of it is read from C#.
+namespace AndroidCtrl.ADB.Device.Provider;
+
+/// <summary>
+/// A SIP address of a contact.
+/// </summary>
+public sealed class ContactsSipAddress
+{
+}

@@ -1,0 +1,10 @@
+// Stand-in for the Android device control library (AndroidCtrl): a website of a contact. Plain data;
+// no field of it is read from C#.
+namespace AndroidCtrl.ADB.Device.Provider;
+
+/// <summary>
+/// A website of a contact.
+/// </summary>
+public sealed class ContactsWebsite
+{
+}

@@ -1,0 +1,23 @@
+// Stand-in for the Android device control library (AndroidCtrl): event data of a device monitor
+// that found devices removed. Plain data.
+namespace AndroidCtrl;
+
+/// <summary>
+/// Event data of a device monitor: the devices that were removed.
+/// </summary>
+public class MonitorRemovedEventArgs : EventArgs
+{
+    /// <summary>
+    /// Initializes a new instance of <see cref="MonitorRemovedEventArgs"/>.
+    /// </summary>
+    /// <param name="devices">The devices that were removed.</param>
+    public MonitorRemovedEventArgs(IEnumerable<IDeviceInfo> devices)
+    {
+        Devices = devices ?? Array.Empty<IDeviceInfo>();
+    }
+
+    /// <summary>
+    /// Gets the devices that were removed.
+    /// </summary>
+    public IEnumerable<IDeviceInfo> Devices { get; }
+}
