@@ -296,7 +296,7 @@ namespace FtpCtrlUI.Explorer
 						if (Clients[i].ID == clientID)
 						{
 							// The selected session is remembered before removal so the first
-							// remaining session can take its place.
+							// remaining session (or none, after the last) can take its place.
 							if (SelectedClient == Clients[i])
 							{
 								remove = Clients[i];
@@ -306,9 +306,9 @@ namespace FtpCtrlUI.Explorer
 							Clients.Remove(Clients[i]);
 							FtpManager.Remove(clientID);
 
-							if (remove != null && Clients.Count > 0)
+							if (remove != null)
 							{
-								SelectedClient = Clients[0];
+								SelectedClient = Clients.Count > 0 ? Clients[0] : null;
 							}
 							return true;
 						}

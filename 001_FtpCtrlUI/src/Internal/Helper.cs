@@ -128,13 +128,13 @@ namespace FtpCtrlUI.Internal
 			{
 				if ((img = Get(id, path, small)) == null)
 				{
-					img = IconToBitmapImage(OfExtension(path, true, small));
+					img = IconToBitmapImage(OfExtension(path, false, small));
 					Add(img, id, path, small);
 				}
 			}
 			else if ((img = Get(id, path, small)) == null)
 			{
-				img = IconToBitmapImage(OfExtension(path, false, small));
+				img = IconToBitmapImage(id == ElementType.FileLink ? OfExtension(path, true, small) : OfFolder(true, small));
 				Add(img, id, path, small);
 			}
 

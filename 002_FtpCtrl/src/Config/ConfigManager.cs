@@ -71,6 +71,7 @@ namespace FtpCtrl.Config
     /// <param name="key">The key for encryption.</param>
     /// <param name="iv">The initialization vector for encryption.</param>
     /// <exception cref="ArgumentNullException"><paramref name="key"/>-or-<paramref name="iv"/></exception>
+    /// <exception cref="InvalidOperationException">The instance exists already, or the config file can't be loaded with the key.</exception>
     public static void Create(SecureString key, SecureString iv)
     {
       if (Instance != null)
@@ -441,19 +442,19 @@ namespace FtpCtrl.Config
       if (cfg.Exists)
       {
         byte[] hash_stored = new byte[HLEN];
-        // The document is replaced before the integrity check, so a failed load leaves an empty
-        // document behind, not the previous one.
-        _xdoc = new XmlDocument() { XmlResolver = null };
         // Check Integrity + decryption
         using (var hash = new HMACSHA256(token))
         using (FileStream fs = cfg.Open(FileMode.Open, FileAccess.Read, FileShare.Read))
         {
           // The first 32 bytes of the file are the HMAC of everything after them; a short file or
           // a wrong token fails here and the method returns false without touching the loaded
-          // state except the fresh document.
+          // state.
           if (fs.Read(hash_stored, 0, HLEN) == HLEN &&
               hash.ComputeHash(fs).SequenceEqual(hash_stored))
           {
+            // The document is replaced only after the integrity check, so a failed load keeps the
+            // previous one.
+            _xdoc = new XmlDocument() { XmlResolver = null };
             // Set config path
             _cfg = cfg;
             // Set token
@@ -479,9 +480,12 @@ namespace FtpCtrl.Config
 
                   Version = Version.TryParse(_xdoc.SelectSingleNode("config/@version")?.InnerText, out Version tmp) ? tmp : new Version();
                 }
-                // Migrate, when required
+                // Migrate, when required; the file is closed first, as migrating saves over it
                 if (Version < MVER)
+                {
+                  fs.Dispose();
                   Migrate();
+                }
 
                 return true; // loaded
               }
@@ -868,8 +872,10 @@ namespace FtpCtrl.Config
       {
         if (_cfg.Exists)
         {
-          // Load config
-          Load(_tok, _cfg.FullName);
+          // Load config; a wrong key must not leave an empty document that a save would write
+          // over the file
+          if (!Load(_tok, _cfg.FullName))
+            throw ExFactory.InvalidOperation($"The {_cfg.FullName} can't be loaded with the provided key!");
         }
         else
         {

@@ -60,9 +60,9 @@ namespace FtpCtrl.IO
             get
             {
                 // The parent folder becomes the working directory so that AVBL can take the bare
-                // Name. The text after the 4-character reply code is read as a base-8 number, so
-                // "213 17" gives 15. Any failure gives -1.
-                return Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName)) && Client.Send(FtpCmd.AVBL, Name) is { } r && r.Equals(new[] { ReplyID.R213 }) ? Convert.ToInt64(r.Message[4..], 8) : -1L;
+                // Name. The text after the 4-character reply code is the decimal byte count, so
+                // "213 17" gives 17. Any failure gives -1.
+                return Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName)) && Client.Send(FtpCmd.AVBL, Name) is { } r && r.Equals(new[] { ReplyID.R213 }) ? Convert.ToInt64(r.Message[4..], 10) : -1L;
             }
         }
 
@@ -80,9 +80,9 @@ namespace FtpCtrl.IO
             get
             {
                 // The server is only asked with DSIZ when the cache holds no size, which is -1.
-                // The reply is read from offset 4 in base 8, the same way as FreeSpace.
+                // The reply is read from offset 4 as a decimal number, the same way as FreeSpace.
                 if (base.Size == -1L && Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName)) && Client.Send(FtpCmd.DSIZ, Name) is { } r && r.Equals(new[] { ReplyID.R213 })) {
-                    long size = Convert.ToInt64(r.Message[4..], 8);
+                    long size = Convert.ToInt64(r.Message[4..], 10);
                     // The value is only written back to the cache when the cached entry exists, so
                     // a later read can skip the round trip.
                     if (base.Exists) { ((FileSystemCache)CacheObj).Size = size; } // update cache
@@ -120,6 +120,8 @@ namespace FtpCtrl.IO
         public bool Delete(FileTransferEventHandler? transferEventHandler, CancellationToken cancellationToken)
         {
             var msg = new TransferMessage(TransferMode.Delete, Client.ID, FullName, null, TransferState.Pending, -1L, 0);
+            transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
+            msg.UpdateState(TransferState.Transfer);
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
 
             // recursive directory deletion support
@@ -352,7 +354,9 @@ namespace FtpCtrl.IO
                 }
                 // The final reply is always read, even after a cancel or a failed open, so the
                 // control channel stays in step with the server. The collected lines are only kept
-                // on a 226 or 250 reply with no cancel; otherwise the result is empty.
+                // on a 226 or 250 reply with no cancel; otherwise the result is empty. The data
+                // stream is closed first, as a server may send that reply only after it ends.
+                st?.Dispose();
                 if (!Client.GetResponse().Equals(new[] { ReplyID.R226, ReplyID.R250 }) || cancellationToken.IsCancellationRequested) { items.Clear(); }
                 Client.Block(false);
             }
@@ -367,6 +371,8 @@ namespace FtpCtrl.IO
             }
 
             var msg = new TransferMessage(TransferMode.Move, Client.ID, FullName, destination, TransferState.Pending, -1L, 0);
+            transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
+            msg.UpdateState(TransferState.Transfer);
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
 
             if (Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName))) {
@@ -402,7 +408,7 @@ namespace FtpCtrl.IO
             // The local destination is created when missing and then refreshed, because
             // DirectoryInfo.Exists keeps its first cached value.
             if (!destination.Exists) { destination.Create(); destination.Refresh(); }  // create destination directory
-            if (destination.Exists) {
+            if (destination.Exists && Exists) {
                 foreach (var item in GetFileSystemInfos(cancellationToken)) {
                     if (item is FDirectoryInfo di) {
                         // Children whose names would leave the destination folder are skipped

@@ -201,6 +201,9 @@ namespace FtpCtrl.IO
                 Size,
                 0);
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
+            // The operation starts right away; 001 lists an item when its Transfer state arrives.
+            transferInfo.UpdateState(TransferState.Transfer);
+            transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
             // DELE is sent with the bare name, so it needs the parent directory as the working
             // directory. A failed directory change falls through to the Error event.
             if (Client.ChangeWorkingDirectory(DirectoryName))
@@ -272,6 +275,9 @@ namespace FtpCtrl.IO
                 TransferState.Pending,
                 Size,
                 0);
+            transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
+            // The operation starts right away; 001 lists an item when its Transfer state arrives.
+            transferInfo.UpdateState(TransferState.Transfer);
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
             // RNFR is sent with the bare name, and RNTO with the destination exactly as given. A
             // relative destination is therefore resolved by the server against this file's
@@ -406,12 +412,14 @@ namespace FtpCtrl.IO
 
             try
             {
-                using (FileStream destinationStream = destination!.Open(FileMode.Create, System.IO.FileAccess.Write))
+                using (FileStream destinationStream = destination!.Open(resume ? FileMode.OpenOrCreate : FileMode.Create, System.IO.FileAccess.Write))
                 {
                     // An offset of -1 opens the remote stream without a resume offset. With
                     // resume, the current local length is passed as the offset.
                     using (FFileStream sourceStream = Open(FFileAccess.Read, resume ? destinationStream.Length : -1))
                     {
+                        transferInfo.UpdateState(TransferState.Transfer);
+                        transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
                         if (resume)
                         {
                             // The local write position follows the position the remote stream
@@ -435,7 +443,9 @@ namespace FtpCtrl.IO
             }
             catch (IOException)
             {
-                transferInfo.UpdateState(TransferState.Error);
+                // A transfer cut short by a cancel ends without 226, so closing its stream throws
+                // this in place of the cancel.
+                transferInfo.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             }
             catch (NotSupportedException)
             {
@@ -527,10 +537,12 @@ namespace FtpCtrl.IO
 
             try
             {
-                using (FileStream destinationStream = destination!.Open(FileMode.Create, System.IO.FileAccess.Write))
+                using (FileStream destinationStream = destination!.Open(resume ? FileMode.OpenOrCreate : FileMode.Create, System.IO.FileAccess.Write))
                 {
                     using (FFileStream sourceStream = Open(FFileAccess.Read, resume ? destinationStream.Length : -1))
                     {
+                        transferInfo.UpdateState(TransferState.Transfer);
+                        transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
                         if (resume)
                         {
                             destinationStream.Seek(sourceStream.Position, SeekOrigin.Begin);
@@ -552,7 +564,7 @@ namespace FtpCtrl.IO
             }
             catch (IOException)
             {
-                transferInfo.UpdateState(TransferState.Error);
+                transferInfo.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             }
             catch (NotSupportedException)
             {
@@ -603,7 +615,7 @@ namespace FtpCtrl.IO
         /// </param>
         /// <param name="resume">
         /// Resumes an in-progress upload of the remote file using the byte offset
-        /// from the size of the local file.
+        /// from the size of the remote file.
         /// </param>
         /// <param name="transferEventHandler">
         /// The method that will handle transfer events.
@@ -630,8 +642,8 @@ namespace FtpCtrl.IO
             TransferMessage transferInfo = new(
                 TransferMode.Push,
                 Client.ID,
-                FullName!,
                 source?.FullName,
+                FullName!,
                 TransferState.Pending,
                 source.Length,
                 0);
@@ -643,10 +655,12 @@ namespace FtpCtrl.IO
                 // the upload, but writers may not.
                 using (FileStream sourceStream = source.Open(FileMode.Open, System.IO.FileAccess.Read, FileShare.Read))
                 {
-                    // With resume, the local length is passed as the offset. Without resume, -1
+                    // With resume, the remote length is passed as the offset. Without resume, -1
                     // opens the remote stream without an offset.
-                    using (FFileStream destinationStream = Open(FFileAccess.Write, resume ? sourceStream.Length : -1))
+                    using (FFileStream destinationStream = Open(FFileAccess.Write, resume ? Size : -1))
                     {
+                        transferInfo.UpdateState(TransferState.Transfer);
+                        transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
                         if (resume)
                         {
                             // The local read position follows the position the remote stream
@@ -680,7 +694,7 @@ namespace FtpCtrl.IO
             }
             catch (IOException)
             {
-                transferInfo.UpdateState(TransferState.Error);
+                transferInfo.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             }
             catch (NotSupportedException)
             {
@@ -728,7 +742,7 @@ namespace FtpCtrl.IO
         /// </param>
         /// <param name="resume">
         /// Resumes an in-progress upload of the remote file using the byte offset
-        /// from the size of the local file.
+        /// from the size of the remote file.
         /// </param>
         /// <param name="transferEventHandler">
         /// The method that will handle transfer events.
@@ -755,8 +769,8 @@ namespace FtpCtrl.IO
             TransferMessage transferInfo = new(
                 TransferMode.Push,
                 Client.ID,
-                FullName!,
                 source?.FullName,
+                FullName!,
                 TransferState.Pending,
                 source.Length,
                 0);
@@ -766,8 +780,10 @@ namespace FtpCtrl.IO
             {
                 using (FileStream sourceStream = source.Open(FileMode.Open, System.IO.FileAccess.Read, FileShare.Read))
                 {
-                    using (FFileStream destinationStream = Open(FFileAccess.Write, resume ? sourceStream.Length : -1))
+                    using (FFileStream destinationStream = Open(FFileAccess.Write, resume ? Size : -1))
                     {
+                        transferInfo.UpdateState(TransferState.Transfer);
+                        transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
                         if (resume)
                         {
                             sourceStream.Seek(destinationStream.Position, SeekOrigin.Begin);
@@ -797,7 +813,7 @@ namespace FtpCtrl.IO
             }
             catch (IOException)
             {
-                transferInfo.UpdateState(TransferState.Error);
+                transferInfo.UpdateState(cancellationToken.IsCancellationRequested ? TransferState.Canceled : TransferState.Error);
             }
             catch (NotSupportedException)
             {

@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.IO;
+using System.Net.Security;
 using System.Threading;
 using System.Threading.Tasks;
 using FtpCtrl.Internal;
@@ -70,16 +71,8 @@ namespace FtpCtrl.IO
 
                 Length = size;
 
-                // The RETR send is passed to OpenDataStream as a delegate, and rep holds the reply
-                // that send produced. A null stream throws before any reply is checked.
-                if ((_stream = _soc.OpenDataStream(() => _soc.Send(FtpCmd.RETR, name), out var rep)) is null) throw ExFactory.IO($"The data stream on {_soc.ID} for {_path} couldn't be opened.");
-
-                // Both 125 and 150 are accepted as the start of the transfer; any other reply
-                // throws.
-                if (!rep.Equals(ReplyID.R125, ReplyID.R150)) throw ExFactory.IO($"Couldn't retrive {_path} on {_soc.ID}");
-
                 // REST is sent only for a positive offset, so zero or a negative value starts the
-                // position at 0.
+                // position at 0. It must precede RETR.
                 if (resumeOffset > 0)
                 {
                     if (!_soc.Send(FtpCmd.REST, resumeOffset.ToString(NumberFormatInfo.InvariantInfo)).Equals(ReplyID.R350))
@@ -90,6 +83,14 @@ namespace FtpCtrl.IO
                     // and reading 500 bytes gives a Position of 1500.
                     _pos = resumeOffset;
                 }
+
+                // The RETR send is passed to OpenDataStream as a delegate, and rep holds the reply
+                // that send produced. A null stream throws before any reply is checked.
+                if ((_stream = _soc.OpenDataStream(() => _soc.Send(FtpCmd.RETR, name), out var rep)) is null) throw ExFactory.IO($"The data stream on {_soc.ID} for {_path} couldn't be opened.");
+
+                // Both 125 and 150 are accepted as the start of the transfer; any other reply
+                // throws.
+                if (!rep.Equals(ReplyID.R125, ReplyID.R150)) throw ExFactory.IO($"Couldn't retrive {_path} on {_soc.ID}");
 
                 // The control socket stays blocked for the life of this stream; Close lifts it
                 // with Block(false) on both its success and failure paths, but only while the
@@ -103,12 +104,6 @@ namespace FtpCtrl.IO
 
                 if (!_soc.SetTransferType(TType.I)) throw ExFactory.IO($"The transfer type on {_soc.ID} for {_path} couldn't be switched to binary mode.");
 
-                // The STOR send is passed to OpenDataStream as a delegate, and rep holds its
-                // reply.
-                if ((_stream = _soc.OpenDataStream(() => _soc.Send(FtpCmd.STOR, name), out var rep)) is null) throw ExFactory.IO($"The data stream on {_soc.ID} for {_path} couldn't be opened.");
-
-                if (!rep.Equals(ReplyID.R125, ReplyID.R150)) throw ExFactory.IO($"Couldn't store {_path} on {_soc.ID}");
-
                 if (resumeOffset > 0)
                 {
                     if (!_soc.Send(FtpCmd.REST, resumeOffset.ToString(NumberFormatInfo.InvariantInfo)).Equals(ReplyID.R350))
@@ -116,6 +111,12 @@ namespace FtpCtrl.IO
 
                     _pos = resumeOffset;
                 }
+
+                // The STOR send is passed to OpenDataStream as a delegate, and rep holds its
+                // reply.
+                if ((_stream = _soc.OpenDataStream(() => _soc.Send(FtpCmd.STOR, name), out var rep)) is null) throw ExFactory.IO($"The data stream on {_soc.ID} for {_path} couldn't be opened.");
+
+                if (!rep.Equals(ReplyID.R125, ReplyID.R150)) throw ExFactory.IO($"Couldn't store {_path} on {_soc.ID}");
 
                 // This blocks the socket the same way as the read path, and Close releases it.
                 _soc.Block(true);
@@ -192,8 +193,12 @@ namespace FtpCtrl.IO
         public override void Close()
         {
             // The data channel is flushed and closed before the final reply is read, because the
-            // server sends its transfer-complete reply after the data connection ends.
+            // server sends its transfer-complete reply after the data connection ends. A closed
+            // data stream means this stream was closed before, and its reply is already read.
+            if (!_stream.CanRead && !_stream.CanWrite) return;
             _stream.Flush();
+            // An SSL/TLS data stream ends with a close_notify, or servers take an upload as cut.
+            (_stream as SslStream)?.ShutdownAsync().GetAwaiter().GetResult();
             _stream.Close();
 
             // With a disconnected or null socket no reply is read and Block(false) is not called.

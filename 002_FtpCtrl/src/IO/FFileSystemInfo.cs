@@ -302,8 +302,10 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                         list.AddRange(Client.OutputEncoding.GetString(ms.ToArray()).Split(Helper.SPLIT_CRLF, StringSplitOptions.RemoveEmptyEntries));
                     }
                 }
-                // The closing reply is read even when the transfer never started. Unless it is 226
-                // or 250, everything received is discarded, so a partial listing is never parsed.
+                // The closing reply is read even when the transfer never started, after the data
+                // stream is closed, as a server may send it only then. Unless it is 226 or 250,
+                // everything received is discarded, so a partial listing is never parsed.
+                stream?.Dispose();
                 if (!Client.GetResponse().Equals(ReplyID.R226, ReplyID.R250))
                 {
                     list.Clear();
@@ -333,7 +335,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
 
     /// <summary>
     /// Same flow as the LIST variant. Here a line qualifies when it ends with Name, and the first
-    /// one that parses wins.
+    /// one that parses to an entry named Name wins.
     /// </summary>
     protected IFileSystemCache? GetInfoMLSD()
     {
@@ -360,6 +362,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                         list.AddRange(Client.OutputEncoding.GetString(ms.ToArray()).Split(Helper.SPLIT_CRLF, StringSplitOptions.RemoveEmptyEntries));
                     }
                 }
+                stream?.Dispose();
                 if (!Client.GetResponse().Equals(ReplyID.R226, ReplyID.R250))
                 {
                     list.Clear();
@@ -368,11 +371,11 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                 for (int i = 0; i < list.Count; i++)
                 {
                     // MLSD lines end with the entry name after the facts, so a suffix test finds
-                    // the candidate line without a full parse.
+                    // the candidate line without a full parse; the parsed name must then match.
                     if (list[i].Trim().EndsWith(Name, StringComparison.Ordinal))
                     {
                         Tuple<bool, IFileSystemCache?> tuple;
-                        if ((tuple = TryParseLine(dirName, list[i], FtpCmd.MLSD)).Item1)
+                        if ((tuple = TryParseLine(dirName, list[i], FtpCmd.MLSD)).Item1 && tuple.Item2!.Name == Name)
                         {
                             return tuple.Item2;
                         }

@@ -78,12 +78,12 @@ namespace FtpCtrl.IO
         }
 
         /// <summary>
-        /// Sets the state; every state but Pending is final and sets EndTime.
+        /// Sets the state; every state but Pending and Transfer is final and sets EndTime.
         /// </summary>
         public void UpdateState(TransferState state)
         {
             State = state;
-            if (state != TransferState.Pending) {
+            if (state is not (TransferState.Pending or TransferState.Transfer)) {
                 EndTime = DateTime.Now;
                 OnPropertyChanged(nameof(EndTime));
             }

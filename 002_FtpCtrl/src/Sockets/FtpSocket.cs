@@ -1259,6 +1259,7 @@ namespace FtpCtrl.Sockets
                     ActiveClientIP = ActiveClientIP,
                     ActiveClientPortStart = ActiveClientPortStart,
                     ActiveClientPortEnd = ActiveClientPortEnd,
+                    CertificateValidationCallback = CertificateValidationCallback,
                     ClientName = ClientName,
                     ClientVersion = ClientVersion,
                     KeepAlive = KeepAlive
@@ -1842,14 +1843,16 @@ namespace FtpCtrl.Sockets
         /// </summary>
         private void StartReader()
         {
-            // ---
+            // Each reader serves the stream it was started on, so the reader of a closed session
+            // ends even when a new session starts before it sees _exit.
+            var ctrl = _ctrl;
             _reader = Task.Factory.StartNew(() =>
             {
                 // ---
-                while (!_exit)
+                while (!_exit && ctrl == _ctrl)
                 {
                     // ---
-                    var rpl = ReadReply(_ctrl);
+                    var rpl = ReadReply(ctrl);
                     // Only replies that ValidateReply has queued wake a waiting GetResponse; 421
                     // and 503 replies are handled there and never wake a waiter.
                     if (ValidateReply(rpl))
@@ -2088,7 +2091,7 @@ namespace FtpCtrl.Sockets
             {
                 // ---
                 var stm = SslMode == SslMode.Implicit
-                    ? CreateStream(null as string, Port)
+                    ? CreateStream(CreateSocket(null, Port))
                     : new NetworkStream(CreateSocket(null, Port), true);
                 if (stm is not null)
                 {
@@ -2225,12 +2228,12 @@ namespace FtpCtrl.Sockets
             return CreateSslStream(stream, Port, CertificateValidationCallback);
         }
         /// <summary>
-        /// Creates socket and stream objects.
+        /// Creates socket and plain stream objects; OpenPassiveStream adds SSL/TLS after the command.
         /// </summary>
         private Stream CreateStream(string hostAddress, int port)
         {
             // ---
-            return CreateStream(CreateSocket(hostAddress, port));
+            return CreateSocket(hostAddress, port) is { } soc ? new NetworkStream(soc, true) : null;
         }
         /// <summary>
         /// Creates an SLL-stream.
@@ -2467,9 +2470,13 @@ namespace FtpCtrl.Sockets
             if (stm is not null)
             {
                 // The command runs only after the data connection is open, so the server's reply
-                // describes a transfer on that channel.
+                // describes a transfer on that channel. SSL/TLS starts once the server has accepted
+                // the command, as servers begin it only then (SPSV has secured its stream itself).
                 cmdResult = cmdAction();
-                return stm;
+                if (stm is SslStream || cmdResult.C1 != 1 || (stm = CreateStream(stm)) is not null)
+                {
+                    return stm;
+                }
             }
 
             // ---
@@ -2521,7 +2528,7 @@ namespace FtpCtrl.Sockets
                     }
 
                     // ---
-                    _ = _nop.Wait(1000);
+                    Thread.Sleep(1000);
                 }
             }, CancellationToken.None, TaskCreationOptions.LongRunning | TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
         }

@@ -307,9 +307,10 @@ public sealed class InstallerModel : INotify, IDisposable
                 arguments |= PackageInstallArgs.TestOnly;
             }
 
-            if (!await Cache.InstallAsync(SelectedPath, arguments).ConfigureAwait(false))
+            if (!await (Cache?.InstallAsync(SelectedPath, arguments) ?? Task.FromResult(false)).ConfigureAwait(false))
             {
-                // On failure the selection and options are kept so the install can be retried.
+                // On failure, or without a device, the selection and options are kept so the
+                // install can be retried.
                 MessageBox.Show(Helper.GetString("error_apkinstaller_install"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
             }
             else

@@ -321,7 +321,7 @@ public sealed class MonitorModel : INotify, IDisposable
     {
         // No-op without a device, while the device is offline, or while a worker already exists,
         // so at most one poll loop runs.
-        if (Device == null || _worker is not null || Device.Mode == DeviceMode.Offline)
+        if (Device == null || _worker is not null || Device.State == DeviceState.Offline)
         {
             return;
         }

@@ -19,8 +19,8 @@ using SharedUI.XTools;
 namespace AndroidCtrlUI.SdkUpdate;
 
 /// <summary>
-/// Downloads the platform tools into Helper.BasePath, mirroring progress in the taskbar and
-/// supporting cancellation through _cts.
+/// Downloads the platform tools into the SDK directory it is given, mirroring progress in the
+/// taskbar and supporting cancellation through _cts.
 /// </summary>
 public sealed class SdkUpdaterModel : SdkPlatformTools, IDisposable
 {
@@ -74,7 +74,7 @@ public sealed class SdkUpdaterModel : SdkPlatformTools, IDisposable
         if (!IsDownloading)
         {
             Exception ex = null;
-            string f = Path.Combine(Helper.BasePath, Filename);
+            string f = Path.Combine(SdkDirectory, Filename);
 
             // An existing file is deleted first so the download starts clean; a failure to delete
             // is shown instead of downloading.
@@ -107,7 +107,7 @@ public sealed class SdkUpdaterModel : SdkPlatformTools, IDisposable
                 {
                     // ConfigureAwait(false) lets the remainder run off the UI thread, which is why
                     // taskbar updates go through the dispatcher.
-                    if (await DownloadAsync(Helper.BasePath, _cts.Token).ConfigureAwait(false))
+                    if (await DownloadAsync(SdkDirectory, _cts.Token).ConfigureAwait(false))
                     {
                         _ = MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("sdk_update_success"), Filename, f), Helper.GetString("sdk_update"), MessageBoxButton.OK, MessageBoxImage.Information);
 
@@ -115,7 +115,7 @@ public sealed class SdkUpdaterModel : SdkPlatformTools, IDisposable
                         {
                             // Opening the folder in Explorer is optional, so a missing path or
                             // shell failure is ignored.
-                            _ = Process.Start(new ProcessStartInfo(Helper.BasePath) { UseShellExecute = true });
+                            _ = Process.Start(new ProcessStartInfo(SdkDirectory) { UseShellExecute = true });
                         }
 
                         catch (FileNotFoundException)

@@ -268,7 +268,7 @@ namespace AndroidCtrlUI.Sideload
 			{
 				// Only an entry with the tracked serial replaces the snapshot, and the cached
 				// client is kept.
-				if (device.Serial == _device.Serial)
+				if (device.Serial == _device?.Serial)
 				{
 					lock (syncDevice)
 						_device = device;
@@ -281,7 +281,7 @@ namespace AndroidCtrlUI.Sideload
 		{
 			foreach (var device in e.Devices)
 			{
-				if (device.Serial == _device.Serial)
+				if (device.Serial == _device?.Serial)
 				{
 					lock (syncDevice)
 						_device = device;
@@ -294,7 +294,7 @@ namespace AndroidCtrlUI.Sideload
 		{
 			foreach (var device in e.Devices)
 			{
-				if (device.Serial == _device.Serial)
+				if (device.Serial == _device?.Serial)
 				{
 					// The removed entry is stored, not cleared, so its state still reaches the UI.
 					lock (syncDevice)

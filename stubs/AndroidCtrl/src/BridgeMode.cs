@@ -34,11 +34,6 @@ public enum BridgeMode
     SOCKET,
 
     /// <summary>
-    /// A bridge set up with the default settings.
-    /// </summary>
-    InitWithDefault,
-
-    /// <summary>
     /// The adb program.
     /// </summary>
     ADB,
@@ -49,9 +44,14 @@ public enum BridgeMode
     ADBLib,
 
     /// <summary>
-    /// The default bridge.
+    /// The default bridge, set up with the default settings.
     /// </summary>
     Default,
+
+    /// <summary>
+    /// Other spelling of <see cref="Default"/>.
+    /// </summary>
+    InitWithDefault = Default,
 
     /// <summary>
     /// The adb program, called directly.

@@ -19,10 +19,5 @@ public enum DeviceMode
     /// <summary>
     /// Listed by fastboot (bootloader).
     /// </summary>
-    Fastboot,
-
-    /// <summary>
-    /// Listed, but not reachable.
-    /// </summary>
-    Offline
+    Fastboot
 }

@@ -35,5 +35,10 @@ public enum DeviceState
     /// <summary>
     /// Connected, but this computer is not authorized yet.
     /// </summary>
-    Unauthorized
+    Unauthorized,
+
+    /// <summary>
+    /// Listed, but not reachable ("offline" in the listing).
+    /// </summary>
+    Offline
 }

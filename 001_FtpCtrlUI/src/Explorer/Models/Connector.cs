@@ -203,6 +203,8 @@ namespace FtpCtrlUI.Explorer.Models
 								}
 								else if (p != null)
 								{
+									_viewModel.Cache.Host = Host;
+									_viewModel.Cache.Port = port;
 									_viewModel.Cache.SetCredentials(Username, p.SecurePassword.Copy());
 									_viewModel.Cache.Connect();
 								}
@@ -222,7 +224,7 @@ namespace FtpCtrlUI.Explorer.Models
 				{
 					if (_baseModel is null && _viewModel is not null)
 					{
-						FtpManager.Instance(_viewModel.ID)?.Disconnect();
+						_viewModel.Cache?.Disconnect();
 					}
 				}));
 			}

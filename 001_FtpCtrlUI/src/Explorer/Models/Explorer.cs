@@ -395,9 +395,9 @@ namespace FtpCtrlUI.Explorer.Models
                                     bool moveElements = false;
 
                                     if ((effects & DragDropEffects.Move) == DragDropEffects.Move)      
-                                        moveElements = false;
+                                        moveElements = true;
                                     else if ((effects & DragDropEffects.Copy) == DragDropEffects.Copy) 
-                                        moveElements = true;                                        
+                                        moveElements = false;                                        
     
                                     // This explorer is always the receiver, so the handler gets
                                     // "ftp" as the destination kind.
@@ -428,12 +428,12 @@ namespace FtpCtrlUI.Explorer.Models
             if (!String.IsNullOrEmpty(ID))
             {
                 // Starts at the server's working directory rather than the root.
-                CurrentPath = Cache!.WorkingDirectory;
+                CurrentPath = UPath.AdjustDirectory(Cache!.WorkingDirectory);
 
                 // With onlyTreeList set, the existing address bar and its history are kept.
                 if (!onlyTreeList)
                     AddressBar = new AddressBar(
-                        NavigateTo, NavigateToParent, UPath.DirectorySeparatorChar.ToString());
+                        NavigateTo, NavigateToParent, CurrentPath);
 
                 // Old views are disposed before being replaced. InfoBar is rebuilt afterwards
                 // because it is bound to the ListView instance passed to it.

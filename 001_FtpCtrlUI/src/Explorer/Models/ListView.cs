@@ -167,7 +167,7 @@ namespace FtpCtrlUI.Explorer.Models
                                         treeItem.Children.Clear();
                                     }, null);
                             }
-                            else if (BaseModel.TreeView.Elements[0].Children.Count == 1 && BaseModel.TreeView.Elements[0].Children[0] == null)
+                            else if (path == UPath.DirectorySeparator && BaseModel.TreeView.Elements[0].Children.Count == 1 && BaseModel.TreeView.Elements[0].Children[0] == null)
                             {
                                 treeItem = BaseModel.TreeView.Elements[0];
                                 SynchronizationContext.Send((x) =>

@@ -23,6 +23,7 @@ namespace FtpCtrlUI.Explorer.Log
     private bool _disposed;
 
     private readonly string _clientID;
+    private readonly IFtpClient _client;
     private ICommand _iClearLog;
     private ICommand _iExport;
 
@@ -34,11 +35,12 @@ namespace FtpCtrlUI.Explorer.Log
     /// </summary>
     public LogView(string clientID)
     {
-      // The id picks which manager instance to subscribe to; Dispose must use the same id to
-      // unsubscribe, so it is kept for the object's lifetime.
+      // The id picks which manager instance to subscribe to; the instance is kept, so Dispose
+      // unsubscribes from it even after the manager has removed the id.
       _clientID = clientID;
       // needed to register on client log events or user defined clients.
-      FtpManager.Instance(_clientID).Log += LogHandler;
+      _client = FtpManager.Instance(_clientID);
+      _client.Log += LogHandler;
     }
 
     #endregion Constructors
@@ -115,7 +117,7 @@ namespace FtpCtrlUI.Explorer.Log
       if (!_disposed)
       {
         Elements?.Clear();
-        FtpManager.Instance(_clientID).Log -= LogHandler;
+        _client.Log -= LogHandler;
         _disposed = true;
       }
       GC.SuppressFinalize(this);
@@ -142,7 +144,7 @@ namespace FtpCtrlUI.Explorer.Log
         // A null event still triggers trimming but adds nothing.
         if (e != null)
         {
-          Elements.Add(new LogViewItem(e.Host, e.Message, e.Type, e.Time));
+          Elements.Add(new LogViewItem(_clientID, e.Message, e.Type, e.Time));
         }
       }
       );

@@ -396,11 +396,13 @@ namespace FtpCtrlUI.ServerManager.Models
 
         /// <summary>
         /// Loads the selected tree item into the editor; a group, or null, leaves nothing to edit.
-        /// Both password boxes get the DPW placeholder, so the stored passwords stay unless the
-        /// user types new ones.
+        /// The edits of the server shown before go into ConfigManager first, so Save writes them
+        /// too. Both password boxes get the DPW placeholder, so the stored passwords stay unless
+        /// the user types new ones.
         /// </summary>
         public void Edit(TreeViewItem item)
         {
+            this.Save();
             this._tCache = item;
             this._cache = item?.CacheObject as ServerConfig;
             this.CanEdit = this._cache != null;

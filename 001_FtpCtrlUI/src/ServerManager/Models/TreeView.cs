@@ -143,6 +143,9 @@ public sealed class TreeView : INotify, IDisposable
         {
             var item = (TreeViewItem)p.Data.GetData(typeof(TreeViewItem));
 
+            // A group dropped onto itself or into its own subtree would become its own ancestor.
+            for (var t = SelectedItem; t != null; t = t.Parent) if (ReferenceEquals(t, item)) item = null;
+
             if (item != null)
             {
                 // The dragged item is detached first so it is never listed twice; if no target
@@ -175,7 +178,7 @@ public sealed class TreeView : INotify, IDisposable
                     item.Parent = SelectedItem.Parent;
                     item.CacheObject.Group = SelectedItem.Group;
 
-                    item.Parent?.Children.Add(item);
+                    (item.Parent?.Children ?? Elements).Add(item);
                     ConfigManager.Instance.Update(item.CacheObject);
                 }
             }
@@ -352,7 +355,7 @@ public sealed class TreeViewItem : INotify, IEquatable<TreeViewItem>, IDisposabl
 
     public long Group => _cache.Group;
 
-    public System.Windows.Media.Imaging.BitmapSource Icon => _cache.Type == CfgType.Group ? Helper.GetIcon(ElementType.Folder, null, true) : Helper.GetIcon(ElementType.JOOMLA, "Joomla", true);
+    public System.Windows.Media.Imaging.BitmapSource Icon => _cache.Type == CfgType.Group ? Helper.GetIcon(ElementType.Folder, null, true) : Helper.GetIcon(ElementType.Ftp, "Ftp", true);
 
     public long ID => _cache.ID;
 

@@ -289,7 +289,9 @@ namespace AndroidCtrlUI.Explorer.Models
         case ElementType.FolderLink:
         case ElementType.BrokenLink:
         case ElementType.Folder:
+        case ElementType.DirectoryNoAccess:
         case ElementType.MountPoint:
+        case ElementType.MountPointVirtual:
           this.BaseModel.NavigateTo(this.SelectedItem.Path);
           break;
       }

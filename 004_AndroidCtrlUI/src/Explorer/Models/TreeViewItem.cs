@@ -244,7 +244,7 @@ namespace AndroidCtrlUI.Explorer.Models
                     {
                         Header = Internal.Helper.GetString("explorer_contextitem_new_sub_folder"),
                         Command = RootModel.ICreate,
-                        CommandParameter = CreationMode.Directory,
+                        CommandParameter = CreationMode.Folder,
                         Icon = new System.Windows.Controls.Image
                         {
                             Height = height,

@@ -38,8 +38,9 @@ namespace AndroidCtrlUI.XTools.Converter
 		private static FSItemToBitmapSource _instance;
 		public static FSItemToBitmapSource Instance => _instance ?? (_instance = new FSItemToBitmapSource());
 		/// <summary>
-		/// Expects [ElementType, file type, optional link flag]. Returns null if there are fewer
-		/// than two values, the type is empty, or the first value is not an ElementType.
+		/// Expects [ElementType, file type, optional link flag]; a set link flag shows a file with
+		/// the link overlay. Returns null if there are fewer than two values, the type is empty, or
+		/// the first value is not an ElementType.
 		/// </summary>
 		public Object Convert(Object[] values, Type targetType, Object parameter, CultureInfo culture)
 		{
@@ -49,7 +50,7 @@ namespace AndroidCtrlUI.XTools.Converter
 				{
 					if (values[0] is SharedUI.Explorer.ElementType type)
 						return values.Length == 3 && Boolean.TryParse(values[2].ToString(), out Boolean link)
-							? Helper.GetIcon(type, ftype, link)
+							? Helper.GetIcon(link && type == SharedUI.Explorer.ElementType.File ? SharedUI.Explorer.ElementType.File_Link : type, ftype, true)
 							: Helper.GetIcon(type, ftype, true);
 				}
 			}

@@ -16,7 +16,8 @@ public sealed class ADBridge : IDisposable
     private ADBridge(BridgeMode mode)
     {
         BridgeMode = mode;
-        Monitor = new NoDeviceMonitor(MonitorMode.DevicesMonitor);
+        // A bridge watches the device list of the adb it reaches, so its monitor is that adb's.
+        Monitor = mode == BridgeMode.SOCKET ? Sockets.ADB.Monitor : Binary.ADB.Monitor;
     }
 
     /// <summary>
@@ -68,7 +69,9 @@ public sealed class ADBridge : IDisposable
     public bool IsStarted => false;
 
     /// <summary>
-    /// Gets the device monitor of this bridge, never null.
+    /// Gets the device monitor of the adb this bridge reaches (the static one of
+    /// <see cref="Binary.ADB"/> or, for <see cref="BridgeMode.SOCKET"/>, <see cref="Sockets.ADB"/>),
+    /// never null.
     /// </summary>
     public IMonitor Monitor { get; }
 

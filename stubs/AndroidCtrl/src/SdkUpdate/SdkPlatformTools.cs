@@ -91,10 +91,10 @@ public class SdkPlatformTools : INotify
     #region Methods
 
     /// <summary>
-    /// Downloads the archive as <see cref="Filename"/> into a directory. A failed or cancelled
-    /// download leaves no file behind.
+    /// Downloads the archive as <see cref="Filename"/> into a directory, which is created if
+    /// missing. A failed or cancelled download leaves no file behind.
     /// </summary>
-    /// <param name="targetDirectory">The directory on this computer.</param>
+    /// <param name="targetDirectory">The directory on this computer, e.g. <see cref="SdkDirectory"/>.</param>
     /// <param name="cancellationToken">Cancels the download.</param>
     /// <returns>True if the archive was written; false if the download failed or was cancelled.</returns>
     public async Task<bool> DownloadAsync(string targetDirectory, CancellationToken cancellationToken)
@@ -108,6 +108,7 @@ public class SdkPlatformTools : INotify
 
         try
         {
+            Directory.CreateDirectory(targetDirectory);
             using (HttpResponseMessage response = await Http.GetAsync(Repository + Filename, HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false))
             {
                 response.EnsureSuccessStatusCode();

@@ -62,8 +62,6 @@ namespace SharedUI.Explorer
         /// </summary>
         Credential,
 
-        JOOMLA,
-
         /// <summary>
         /// Root of a device's storage.
         /// </summary>
@@ -71,7 +69,6 @@ namespace SharedUI.Explorer
 
         SdCard,
         OtherDevice,
-        TreeViewFolder,
         TreeViewItem,
         SubTreeViewFolder,
         DEVICE,
@@ -87,6 +84,7 @@ namespace SharedUI.Explorer
         file = File,
         FOLDER = Folder,
         Directory = Folder,
+        TreeViewFolder = Folder,
         DIRECTORY = Folder,
         directory = Folder,
         SYMBOLIC_FILE = FileLink,

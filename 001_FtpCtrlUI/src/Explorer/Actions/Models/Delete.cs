@@ -126,6 +126,7 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 
 					// Pre-increment makes Element one-based: for three items it shows 1, 2, 3.
 					Element = ++member;
+					CurrentElement = item;
 
 					if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo dto && dto.Exists)
 					{

@@ -303,9 +303,8 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
               continue;
             }
 
-            // Element is zero-based here (first item reports 0), unlike Delete, which reports 1
-            // for the first item.
-            Element = i++;
+            // Element is one-based, as in Delete and Tar: the first item reports 1.
+            Element = ++i;
 
             ADirectoryInfo di = _sCache.Device.IO.DirectoryInfo(path);
             if (di.Exists)
@@ -383,7 +382,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
               continue;
             }
 
-            Element = i++;
+            Element = ++i;
 
             // Each local path is tried as a folder first and then as a file; a path that is
             // neither is skipped without a log entry.
@@ -432,7 +431,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
               continue;
             }
 
-            Element = i++;
+            Element = ++i;
 
             ADirectoryInfo di = _sCache.Device.IO.DirectoryInfo(path);
             if (di.Exists)

@@ -193,9 +193,9 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
           // enumerated for the scan.
           if (UseMediaScanner)
           {
-            // A folder whose cached type is not a media file is walked on a worker thread to
-            // collect the scan paths inside it.
-            if (di.GetCache().ID != FileType.MediaFile)
+            // A folder whose cached type is not a media file (or that has no cache entry) is walked
+            // on a worker thread to collect the scan paths inside it.
+            if (di.GetCache()?.ID != FileType.MediaFile)
             {
               CurrentElement = Helper.GetString("explorer_mediascanner_collect");
               await Task.Run(() => _cache.Device.IO.MediaScanner.CreateScanList(item, toScan, MediaScanMode.MediaStoreOnly, _cts.Token)).ConfigureAwait(false);

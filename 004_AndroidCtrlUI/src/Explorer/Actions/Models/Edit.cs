@@ -34,8 +34,8 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
         private readonly bool _openAs;
         private readonly FileInfo _lfi;
         /// <summary>
-        /// Signalled whenever no push is running. Dispose waits on it so an upload in progress can
-        /// finish before the token is cancelled.
+        /// Signalled whenever no push is running. Dispose waits on it, at most 2.5 seconds, so an
+        /// upload in progress can finish before the token is cancelled.
         /// </summary>
         private readonly ManualResetEvent _wPush = new(true);
         private readonly AFileInfo _rfi;
@@ -74,14 +74,17 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                 if (!(_cts?.IsCancellationRequested ?? true))
                 {
                     // Only a push resets this event. A running pull passes straight through and is
-                    // cancelled on the next line.
-                    _wPush.WaitOne();
+                    // cancelled on the next line. The wait is bounded: a push started from the UI
+                    // thread sets the event only once this thread is free again.
+                    _wPush.WaitOne(2500);
                     _cts?.Cancel();
                 }
 
+                // The event is not disposed: a push still running sets it when it ends. A transfer
+                // still running keeps the local copy open, so the copy stays in the temp folder.
                 _fsw?.Dispose();
-                _lfi?.Delete();
-                _wPush.Dispose();
+                if (!_isBusy)
+                    _lfi?.Delete();
 
                 _disposed = true;
             }

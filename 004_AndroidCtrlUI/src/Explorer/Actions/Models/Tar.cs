@@ -210,17 +210,17 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                         if (tarElement.Type == ElementType.file || tarElement.Type == ElementType.configFile || tarElement.Type == ElementType.pipe || tarElement.Type == ElementType.socket)
                         {
                             // It's only one file, not a dir
-                            result = _cache!.Device!.BusyBox!.Tar!.CreateFromDirectory(tarElement.Path, tarElement.Compression, _cts.Token);
+                            result = _cache!.Device!.BusyBox!.Tar!.CreateFromFile(tarElement.Path, tarElement.Compression, _cts.Token);
                         }
                         else if (tarElement.Type == ElementType.directory || tarElement.Type == ElementType.other)
                         {
                             // It's a folder (other could also be a folder but reporting wrong)
-                            result = _cache!.Device!.BusyBox!.Tar!.CreateFromFile(tarElement.Path, tarElement.Compression, _cts.Token);
+                            result = _cache!.Device!.BusyBox!.Tar!.CreateFromDirectory(tarElement.Path, tarElement.Compression, _cts.Token);
                         }
                     }
-                    else if (tarElement.Type == ElementType.file || tarElement.Type == ElementType.configFile || tarElement.Type == ElementType.pipe || tarElement.Type == ElementType.socket)
+                    else if (tarElement.Type == ElementType.directory)
                     {
-                        // One ore more files
+                        // One or more entries of the directory
                         result = _cache!.Device!.BusyBox!.Tar!.CreateFromDirectoryList(tarElement.Path, tarElement.Elements, tarElement.Compression, _cts.Token);
                     }
                     msg = new TransferMessage(TransferMode.tar, _cache!.ID!, tarElement.Path, null, result ? TransferState.Success : TransferState.Failure, -1, 0);

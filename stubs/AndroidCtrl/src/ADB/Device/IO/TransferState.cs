@@ -10,19 +10,19 @@ namespace AndroidCtrl.ADB.Device.IO;
 public enum TransferState
 {
     /// <summary>
-    /// An element of the operation started.
+    /// An element of the operation started; for a single transfer, the transfer started.
     /// </summary>
     OperationStart,
+
+    /// <summary>
+    /// Other spelling of <see cref="OperationStart"/>.
+    /// </summary>
+    Started = OperationStart,
 
     /// <summary>
     /// An element of the operation ended.
     /// </summary>
     OperationEnd,
-
-    /// <summary>
-    /// The transfer started.
-    /// </summary>
-    Started,
 
     /// <summary>
     /// The transfer stopped with an error.
