@@ -103,6 +103,7 @@ namespace FtpCtrlUI.ServerManager
                     // data.
                     if (p != null && p == "CONFIG")
                     {
+                        this.ServerView?.Edit(null);
                         ConfigManager.Instance.Refresh();
                     }
 
@@ -146,6 +147,13 @@ namespace FtpCtrlUI.ServerManager
                         {
                             this.Server.Move(i, l);
                         }
+                    }
+
+                    // A reload from the file also rebuilds the tree, whose items hold the old
+                    // config objects.
+                    if (p == "CONFIG")
+                    {
+                        this.TreeView?.Load();
                     }
                 }));
             }

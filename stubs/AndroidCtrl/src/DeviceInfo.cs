@@ -10,29 +10,6 @@ namespace AndroidCtrl;
 /// </summary>
 public sealed class DeviceInfo : IDeviceInfo
 {
-    /// <summary>
-    /// Initializes a new instance of <see cref="DeviceInfo"/>.
-    /// </summary>
-    /// <param name="serial">The serial number.</param>
-    /// <param name="state">The listed state.</param>
-    /// <param name="mode">The listed program mode.</param>
-    /// <param name="product">The product name, if reported.</param>
-    /// <param name="model">The model name, if reported.</param>
-    /// <param name="device">The device name, if reported.</param>
-    /// <param name="ip">The network address of a TCP/IP device, or null.</param>
-    /// <param name="port">The network port of a TCP/IP device, or -1.</param>
-    public DeviceInfo(string serial, DeviceState state, DeviceMode mode, string product = null, string model = null, string device = null, IPAddress? ip = null, int port = -1)
-    {
-        Serial = serial;
-        State = state;
-        Mode = mode;
-        Product = product;
-        Model = model;
-        Device = device;
-        IP = ip;
-        Port = port;
-    }
-
     /// <inheritdoc/>
     public string Device { get; }
 

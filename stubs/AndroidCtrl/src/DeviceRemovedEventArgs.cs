@@ -8,15 +8,6 @@ namespace AndroidCtrl;
 public class DeviceRemovedEventArgs : EventArgs
 {
     /// <summary>
-    /// Initializes a new instance of <see cref="DeviceRemovedEventArgs"/>.
-    /// </summary>
-    /// <param name="id">The device's serial number.</param>
-    public DeviceRemovedEventArgs(string id)
-    {
-        ID = id;
-    }
-
-    /// <summary>
     /// Gets the device's serial number.
     /// </summary>
     public string ID { get; }

@@ -8,15 +8,6 @@ namespace AndroidCtrl;
 public class DeviceSelectedEventArgs : EventArgs
 {
     /// <summary>
-    /// Initializes a new instance of <see cref="DeviceSelectedEventArgs"/>.
-    /// </summary>
-    /// <param name="id">The device's serial number.</param>
-    public DeviceSelectedEventArgs(string id)
-    {
-        ID = id;
-    }
-
-    /// <summary>
     /// Gets the device's serial number.
     /// </summary>
     public string ID { get; }

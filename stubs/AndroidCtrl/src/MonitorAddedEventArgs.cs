@@ -8,15 +8,6 @@ namespace AndroidCtrl;
 public class MonitorAddedEventArgs : EventArgs
 {
     /// <summary>
-    /// Initializes a new instance of <see cref="MonitorAddedEventArgs"/>.
-    /// </summary>
-    /// <param name="devices">The devices that were added.</param>
-    public MonitorAddedEventArgs(IEnumerable<IDeviceInfo> devices)
-    {
-        Devices = devices ?? Array.Empty<IDeviceInfo>();
-    }
-
-    /// <summary>
     /// Gets the devices that were added.
     /// </summary>
     public IEnumerable<IDeviceInfo> Devices { get; }

@@ -8,15 +8,6 @@ namespace AndroidCtrl;
 public class MonitorChangedEventArgs : EventArgs
 {
     /// <summary>
-    /// Initializes a new instance of <see cref="MonitorChangedEventArgs"/>.
-    /// </summary>
-    /// <param name="devices">The devices that were changed.</param>
-    public MonitorChangedEventArgs(IEnumerable<IDeviceInfo> devices)
-    {
-        Devices = devices ?? Array.Empty<IDeviceInfo>();
-    }
-
-    /// <summary>
     /// Gets the devices that were changed.
     /// </summary>
     public IEnumerable<IDeviceInfo> Devices { get; }

@@ -8,15 +8,6 @@ namespace AndroidCtrl;
 public class MonitorRemovedEventArgs : EventArgs
 {
     /// <summary>
-    /// Initializes a new instance of <see cref="MonitorRemovedEventArgs"/>.
-    /// </summary>
-    /// <param name="devices">The devices that were removed.</param>
-    public MonitorRemovedEventArgs(IEnumerable<IDeviceInfo> devices)
-    {
-        Devices = devices ?? Array.Empty<IDeviceInfo>();
-    }
-
-    /// <summary>
     /// Gets the devices that were removed.
     /// </summary>
     public IEnumerable<IDeviceInfo> Devices { get; }

@@ -7,10 +7,6 @@ namespace AndroidCtrl.ADB.Device.IO;
 /// </summary>
 public abstract class ADirectoryInfo : AFileSystemInfo
 {
-    protected ADirectoryInfo()
-    {
-    }
-
     /// <summary>
     /// Gets the parent directory.
     /// </summary>

@@ -7,10 +7,6 @@ namespace AndroidCtrl.ADB.Device.IO;
 /// </summary>
 public abstract class AFileInfo : AFileSystemInfo
 {
-    protected AFileInfo()
-    {
-    }
-
     /// <summary>
     /// Gets the full device path of the containing directory.
     /// </summary>

@@ -8,10 +8,6 @@ namespace AndroidCtrl.ADB.Device.IO;
 /// </summary>
 public abstract class AFileSystemInfo
 {
-    protected AFileSystemInfo()
-    {
-    }
-
     #region Properties
 
     /// <summary>

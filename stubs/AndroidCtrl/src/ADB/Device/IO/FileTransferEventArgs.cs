@@ -8,15 +8,6 @@ namespace AndroidCtrl.ADB.Device.IO;
 public class FileTransferEventArgs : EventArgs
 {
     /// <summary>
-    /// Initializes a new instance of <see cref="FileTransferEventArgs"/>.
-    /// </summary>
-    /// <param name="message">The transfer message.</param>
-    public FileTransferEventArgs(ITransferMessage message)
-    {
-        Message = message;
-    }
-
-    /// <summary>
     /// Gets the transfer message.
     /// </summary>
     public ITransferMessage Message { get; }

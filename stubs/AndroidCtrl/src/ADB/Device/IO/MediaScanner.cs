@@ -8,10 +8,6 @@ namespace AndroidCtrl.ADB.Device.IO;
 /// </summary>
 public abstract class MediaScanner
 {
-    protected MediaScanner()
-    {
-    }
-
     /// <summary>
     /// Collects the paths below a directory that the scanner should look at.
     /// </summary>

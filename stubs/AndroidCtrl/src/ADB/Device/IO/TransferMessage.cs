@@ -33,10 +33,8 @@ public class TransferMessage : INotify, ITransferMessage
     public TransferMessage(TransferMode mode, string id, string srcPath, string destPath, TransferState state, long size = -1, double progress = 0)
     {
         Mode = mode;
-        ID = id;
         SrcPath = srcPath;
         DestPath = destPath;
-        Size = size;
         _state = state;
         _progress = progress;
 
@@ -65,21 +63,11 @@ public class TransferMessage : INotify, ITransferMessage
         }
     }
 
-    /// <summary>
-    /// Gets the serial number of the device, or null.
-    /// </summary>
-    public string ID { get; }
-
     /// <inheritdoc/>
     public TransferMode Mode { get; }
 
     /// <inheritdoc/>
     public double Progress => _progress;
-
-    /// <summary>
-    /// Gets the size in bytes; -1 if unknown.
-    /// </summary>
-    public long Size { get; }
 
     /// <inheritdoc/>
     public string SrcPath { get; }

@@ -6,21 +6,21 @@ namespace AndroidCtrl.ADB.Device.Provider;
 /// </summary>
 public sealed class ContactsName
 {
-    public string DisplayName { get; init; }
+    public string DisplayName { get; }
 
-    public string FamilyName { get; init; }
+    public string FamilyName { get; }
 
-    public string GivenName { get; init; }
+    public string GivenName { get; }
 
-    public string MiddleName { get; init; }
+    public string MiddleName { get; }
 
-    public string PhoneticFamilyName { get; init; }
+    public string PhoneticFamilyName { get; }
 
-    public string PhoneticGivenName { get; init; }
+    public string PhoneticGivenName { get; }
 
-    public string PhoneticMiddleName { get; init; }
+    public string PhoneticMiddleName { get; }
 
-    public string Prefix { get; init; }
+    public string Prefix { get; }
 
-    public string Suffix { get; init; }
+    public string Suffix { get; }
 }

@@ -7,5 +7,5 @@ namespace AndroidCtrl.ADB.Device.Provider;
 /// </summary>
 public sealed class ContactsNickname
 {
-    public string Nickname { get; init; }
+    public string Nickname { get; }
 }

@@ -1,5 +1,4 @@
-// Stand-in for the Android device control library (AndroidCtrl): the organization of a contact. Plain data;
-// no field of it is read from C#.
+// Stand-in for the Android device control library (AndroidCtrl): the organization of a contact. Plain data.
 namespace AndroidCtrl.ADB.Device.Provider;
 
 /// <summary>
@@ -7,4 +6,6 @@ namespace AndroidCtrl.ADB.Device.Provider;
 /// </summary>
 public sealed class ContactsOrganization
 {
+    public string Company { get; }
+    public string Title { get; }
 }

@@ -10,5 +10,5 @@ public sealed class ContactsPhoto
     /// <summary>
     /// Gets the image bytes as the database stores them.
     /// </summary>
-    public IEnumerable<byte> RawPhoto { get; init; }
+    public IEnumerable<byte> RawPhoto { get; }
 }

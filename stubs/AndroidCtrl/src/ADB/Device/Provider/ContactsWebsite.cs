@@ -1,5 +1,4 @@
-// Stand-in for the Android device control library (AndroidCtrl): a website of a contact. Plain data;
-// no field of it is read from C#.
+// Stand-in for the Android device control library (AndroidCtrl): a website of a contact. Plain data.
 namespace AndroidCtrl.ADB.Device.Provider;
 
 /// <summary>
@@ -7,4 +6,5 @@ namespace AndroidCtrl.ADB.Device.Provider;
 /// </summary>
 public sealed class ContactsWebsite
 {
+    public string Url { get; }
 }

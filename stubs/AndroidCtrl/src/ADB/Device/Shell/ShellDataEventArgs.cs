@@ -8,15 +8,6 @@ namespace AndroidCtrl.ADB.Device.Shell;
 public class ShellDataEventArgs : EventArgs
 {
     /// <summary>
-    /// Initializes a new instance of <see cref="ShellDataEventArgs"/>.
-    /// </summary>
-    /// <param name="data">The line.</param>
-    public ShellDataEventArgs(string data)
-    {
-        Data = data;
-    }
-
-    /// <summary>
     /// Gets the line.
     /// </summary>
     public string Data { get; }
