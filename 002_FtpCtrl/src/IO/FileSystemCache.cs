@@ -6,7 +6,6 @@ namespace FtpCtrl.IO
     /// <summary>
     /// One parsed directory entry of a LIST or MLSx listing.
     /// </summary>
-    [Serializable]
     public sealed class FileSystemCache : IFileSystemCache
     {
         public FileSystemCache(string name, string path, string symPath, FileType id, string type, string permission, string owner, string group, long size, DateTime time)
@@ -22,10 +21,6 @@ namespace FtpCtrl.IO
             Size = size;
             Time = time;
         }
-
-        private FileSystemCache(SerializationInfo info, StreamingContext context)
-            : this(info.GetString(nameof(Name)), info.GetString(nameof(Path)), info.GetString(nameof(SymPath)), (FileType)info.GetInt32(nameof(ID)), info.GetString(nameof(Type)),
-                   info.GetString(nameof(Permission)), info.GetString(nameof(Owner)), info.GetString(nameof(Group)), info.GetInt64(nameof(Size)), info.GetDateTime(nameof(Time))) { }
 
         public string Group { get; }
 
@@ -48,10 +43,6 @@ namespace FtpCtrl.IO
         public string Type { get; }
 
         public bool Equals(IFileSystemCache? other) => other is not null && ID == other.ID && Path == other.Path;
-
-        public override bool Equals(object? obj) => Equals(obj as IFileSystemCache);
-
-        public override int GetHashCode() => HashCode.Combine(ID, Path);
 
         public void GetObjectData(SerializationInfo info, StreamingContext context)
         {

@@ -7,13 +7,12 @@ namespace FtpCtrl.IO
     /// </summary>
     public class FileTransferEventArgs : EventArgs
     {
+        /// <param name="clientID">The client's ID; handlers get it as the sender, and the message carries it too.</param>
+        /// <param name="message">The message of the operation.</param>
         public FileTransferEventArgs(string clientID, TransferMessage message)
         {
-            ID = clientID;
             Message = message;
         }
-
-        public string ID { get; }
 
         public TransferMessage Message { get; }
     }

@@ -7,7 +7,6 @@ namespace FtpCtrl.IO
     /// <summary>
     /// Describes one transfer operation; State and Progress are announced through PropertyChanged.
     /// </summary>
-    [Serializable]
     public sealed class TransferMessage : INotify, ITransferMessage
     {
         public TransferMessage(TransferMode mode, string id, string pathFrom, string pathTo, TransferState state, long size, double progress)
@@ -20,19 +19,6 @@ namespace FtpCtrl.IO
             Size = size;
             Progress = progress;
             StartTime = DateTime.Now;
-        }
-
-        private TransferMessage(SerializationInfo info, StreamingContext context)
-        {
-            EndTime = (DateTime?)info.GetValue(nameof(EndTime), typeof(DateTime?));
-            ID = info.GetString(nameof(ID));
-            Mode = (TransferMode)info.GetInt32(nameof(Mode));
-            PathFrom = info.GetString(nameof(PathFrom));
-            PathTo = info.GetString(nameof(PathTo));
-            Progress = info.GetDouble(nameof(Progress));
-            Size = info.GetInt64(nameof(Size));
-            StartTime = info.GetDateTime(nameof(StartTime));
-            State = (TransferState)info.GetInt32(nameof(State));
         }
 
         public DateTime? EndTime { get; private set; }

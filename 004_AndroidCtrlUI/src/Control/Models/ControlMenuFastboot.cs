@@ -54,7 +54,7 @@ namespace AndroidCtrlUI.Control.Models
     {
       if (!_disposed)
       {
-        if (ActOnDllSelection)
+        if (_actOnDllSelection)
         {
           Fastboot.Removed -= Removed;
           Fastboot.Selected -= Selected;
@@ -73,36 +73,6 @@ namespace AndroidCtrlUI.Control.Models
 
     #region Proprietà
 
-    public bool ActOnDllSelection
-    {
-      get
-      {
-        lock (syncActOnDllSelection)
-          return _actOnDllSelection;
-      }
-      set
-      {
-        lock (syncActOnDllSelection)
-        {
-          if (_actOnDllSelection != value)
-          {
-            _actOnDllSelection = value;
-            OnPropertyChanged("ActOnDllSelection");
-
-            if (_actOnDllSelection)
-            {
-              Fastboot.Removed += Removed;
-              Fastboot.Selected += Selected;
-            }
-            else
-            {
-              Fastboot.Removed -= Removed;
-              Fastboot.Selected -= Selected;
-            }
-          }
-        }
-      }
-    }
     private bool _actOnDllSelection;
 
     public IDeviceInfo Device
@@ -115,7 +85,7 @@ namespace AndroidCtrlUI.Control.Models
       set
       {
         // While selection is driven by the library, outside assignments are ignored silently.
-        if (!ActOnDllSelection)
+        if (!_actOnDllSelection)
         {
           lock (syncDevice)
           {
@@ -202,7 +172,6 @@ namespace AndroidCtrlUI.Control.Models
 
     #region Sync
 
-    private readonly object syncActOnDllSelection = new object();
     private readonly object syncDevice = new object();
     private readonly object syncUpdate = new object();
 

@@ -18,25 +18,13 @@ namespace AndroidCtrlUI.Control.Models
   {
     #region Constructors
 
-    public ControlMenuShell()
-      : this(BridgeMode.Current, false)
-    { }
-
     public ControlMenuShell(bool actOnDllSelection, IDeviceInfo device = null)
-      : this(BridgeMode.Current, actOnDllSelection, device)
-    { }
-
-    public ControlMenuShell(BridgeMode bridge, bool actOnDllSelection, IDeviceInfo device = null)
     {
-      // BridgeMode.None is rejected because the bridge must be created from a concrete mode.
-      if (bridge == BridgeMode.None)
-        throw ExFactory.ArgumentADBridgeModeNone(nameof(bridge));
-
       lock (syncDevice)
       {
         _device = device;
         _actOnDllSelection = actOnDllSelection;
-        _bridge = ADBridge.CreateFrom(_device, bridge);
+        _bridge = ADBridge.CreateFrom(_device, BridgeMode.Current);
 
         if (_actOnDllSelection)
         {
@@ -72,36 +60,6 @@ namespace AndroidCtrlUI.Control.Models
 
     #region Proprietà
 
-    public bool ActOnDllSelection
-    {
-      get
-      {
-        lock (syncActOnDllSelection)
-          return _actOnDllSelection;
-      }
-      set
-      {
-        lock (syncActOnDllSelection)
-        {
-          if (_actOnDllSelection != value)
-          {
-            _actOnDllSelection = value;
-            OnPropertyChanged("ActOnDllSelection");
-
-            if (_actOnDllSelection)
-            {
-              _bridge.Removed += Removed;
-              _bridge.Selected += Selected;
-            }
-            else
-            {
-              _bridge.Removed -= Removed;
-              _bridge.Selected -= Selected;
-            }
-          }
-        }
-      }
-    }
     private bool _actOnDllSelection;
 
     public IDeviceInfo Device
@@ -114,7 +72,7 @@ namespace AndroidCtrlUI.Control.Models
       set
       {
         // While selection is driven by the library, outside assignments are ignored silently.
-        if (!ActOnDllSelection)
+        if (!_actOnDllSelection)
         {
           lock (syncDevice)
           {
@@ -185,7 +143,6 @@ namespace AndroidCtrlUI.Control.Models
 
     #region Sync
 
-    private readonly object syncActOnDllSelection = new object();
     private readonly object syncDevice = new object();
     private readonly object syncUpdate = new object();
 
