@@ -1855,10 +1855,7 @@ namespace FtpCtrl.Sockets
                     var rpl = ReadReply(ctrl);
                     // Only replies that ValidateReply has queued wake a waiting GetResponse; 421
                     // and 503 replies are handled there and never wake a waiter.
-                    if (ValidateReply(rpl))
-                    {
-                        _wait.Set();
-                    }
+                    ValidateReply(rpl);
 
                     // ---
                     Thread.Sleep(5);
@@ -1902,7 +1899,9 @@ namespace FtpCtrl.Sockets
             else
             {
                 // ---
-                lock (_replies) { _replies.Add(reply); }
+                // The event is set under the same lock as the Add, so a GetResponse that takes
+                // this reply before the event is set cannot leave it set over an empty queue.
+                lock (_replies) { _replies.Add(reply); _wait.Set(); }
 
                 // ---
                 return true;
