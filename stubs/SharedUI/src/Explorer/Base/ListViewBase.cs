@@ -31,6 +31,7 @@ namespace SharedUI.Explorer.Base
         private ListMode _mode;
         private TListViewItem _selectedItem;
         private SortType _sortType;
+        private ICommand _iOnDragEnter;
         private ICommand _iOnKeyDown;
         private ICommand _iOnMouseDown;
         private ICommand _iSort;
@@ -260,6 +261,20 @@ namespace SharedUI.Explorer.Base
         }
 
         /// <summary>
+        /// Makes the row the only selected one; null selects none.
+        /// </summary>
+        internal void SelectOnly(TListViewItem item)
+        {
+            IsSelecting = true;
+            foreach (TListViewItem e in SelectedItems.ToArray())
+                e.IsSelected = false;
+            if (item is not null)
+                item.IsSelected = true;
+            IsSelecting = false;
+            OnSelectionChanged();
+        }
+
+        /// <summary>
         /// Follows a row's selection change (unless <see cref="IsSelecting"/>).
         /// </summary>
         internal void OnItemSelected(TListViewItem item)
@@ -328,6 +343,13 @@ namespace SharedUI.Explorer.Base
         public abstract ICommand IProperties { get; }
 
         /// <summary>
+        /// Gets the command for the DragEnter event of the list's empty space: nothing is selected,
+        /// so a drop there goes into the current folder. A row's own DragEnter marks the event
+        /// handled, so this runs only where no row is.
+        /// </summary>
+        public ICommand IOnDragEnter => _iOnDragEnter ??= new UICommand<DragEventArgs>(p => SelectOnly(null));
+
+        /// <summary>
         /// Gets the command for the KeyDown event: while the selected row is renamed, Enter saves
         /// and Escape cancels; otherwise F2 starts renaming it and Delete runs <see cref="IDelete"/>.
         /// A key it acts on is marked handled.
@@ -375,14 +397,7 @@ namespace SharedUI.Explorer.Base
 
             DragStartPoint = p.GetPosition(null);
             if (p.ChangedButton == MouseButton.Right && (p.OriginalSource as FrameworkElement)?.DataContext is TListViewItem item && !item.IsSelected)
-            {
-                IsSelecting = true;
-                foreach (TListViewItem e in SelectedItems.ToArray())
-                    e.IsSelected = false;
-                item.IsSelected = true;
-                IsSelecting = false;
-                OnSelectionChanged();
-            }
+                SelectOnly(item);
         });
 
         /// <summary>

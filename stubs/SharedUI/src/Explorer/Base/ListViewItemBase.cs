@@ -20,6 +20,7 @@ namespace SharedUI.Explorer.Base
 
         private ElementType _id;
         private bool _isSelected;
+        private ICommand _iOnDragEnter;
         private ICommand _iRename;
 
         #endregion
@@ -185,6 +186,19 @@ namespace SharedUI.Explorer.Base
         #endregion
 
         #region Commands
+
+        /// <summary>
+        /// Gets the command for the DragEnter event of the row: a folder row becomes the only
+        /// selected row, so a drop goes into it; over any other row nothing is selected, so a drop
+        /// goes into the current folder. The event is marked handled, so the list's own DragEnter
+        /// does not clear the selection again.
+        /// </summary>
+        public ICommand IOnDragEnter => _iOnDragEnter ??= new UICommand<DragEventArgs>(p =>
+        {
+            RootModel.SelectOnly(ID is ElementType.Folder or ElementType.FolderLink or ElementType.UpDirectory or ElementType.DirectoryNoAccess
+                or ElementType.MountPoint or ElementType.MountPointVirtual ? (TListViewItem)this : null);
+            p.Handled = true;
+        });
 
         /// <summary>
         /// Gets the command for the MouseMove event of the row (starts a drag).

@@ -26,6 +26,7 @@ namespace SharedUI.Explorer.Base
 
         private bool _isBusy;
         private TTreeViewItem _selectedItem;
+        private ICommand _iOnDragEnter;
         private ICommand _iOnKeyDown;
         private ICommand _iOnMouseDown;
         private ICommand _iRefresh;
@@ -209,6 +210,13 @@ namespace SharedUI.Explorer.Base
         /// Gets the command that shows the properties of the selected node.
         /// </summary>
         public abstract ICommand IProperties { get; }
+
+        /// <summary>
+        /// Gets the command for the DragEnter event of the tree's empty area: no node is selected,
+        /// so a drop there goes nowhere. A node's own DragEnter marks the event handled, so this
+        /// runs only where no node is.
+        /// </summary>
+        public ICommand IOnDragEnter => _iOnDragEnter ??= new UICommand<DragEventArgs>(p => SelectedItem = null);
 
         /// <summary>
         /// Gets the command for the KeyDown event: while a node is renamed, Enter saves and Escape

@@ -28,6 +28,7 @@ namespace SharedUI.Explorer.Base
         private bool _isExpanded;
         private bool _isExpanding;
         private bool _isSelected;
+        private ICommand _iOnDragEnter;
         private ICommand _iRename;
 
         #endregion
@@ -253,6 +254,18 @@ namespace SharedUI.Explorer.Base
         #endregion
 
         #region Commands
+
+        /// <summary>
+        /// Gets the command for the DragEnter event of the node: the node under the pointer becomes
+        /// the tree's <see cref="TreeViewBase{TTreeView, TTreeViewItem}.SelectedItem"/>, where a drop
+        /// goes. The event is marked handled, so neither the parent nodes nor the tree select
+        /// anything else.
+        /// </summary>
+        public ICommand IOnDragEnter => _iOnDragEnter ??= new UICommand<DragEventArgs>(p =>
+        {
+            IsSelected = true;
+            p.Handled = true;
+        });
 
         /// <summary>
         /// Gets the command for the MouseLeftButtonUp event of the node.
