@@ -267,9 +267,10 @@ start_all() {
 
     run vsftpd /usr/sbin/vsftpd "$DIR/vsftpd.conf"
     run vsftpd-implicit /usr/sbin/vsftpd "$DIR/vsftpd-implicit.conf"
-    # as ftptest, so that what it writes in the home belongs to ftptest as with vsftpd
+    # as ftptest, so that what it writes in the home belongs to ftptest as with vsftpd; in its home,
+    # as pyftpdlib changes back into the folder it started in after each CWD
     run pyftpdlib setpriv --reuid="$USER_NAME" --regid="$USER_NAME" --init-groups \
-        /usr/bin/python3 "$DIR/pyftpdlib_server.py"
+        env -C "$USER_HOME" /usr/bin/python3 "$DIR/pyftpdlib_server.py"
     run danted-none /usr/sbin/danted -f "$DIR/danted-none.conf" -p "$DIR/danted-none.pidfile"
     run danted-username /usr/sbin/danted -f "$DIR/danted-username.conf" -p "$DIR/danted-username.pidfile"
     run sshd /usr/sbin/sshd -D -e -f "$DIR/sshd_config"
