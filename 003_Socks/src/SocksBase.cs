@@ -51,8 +51,8 @@ public abstract class SocksBase : ISocks
 
         set
         {
-            // Setting the address resolves it again through DNS, and that can throw for names that
-            // do not resolve.
+            // Setting the address resolves it again through DNS; a name that does not resolve
+            // leaves no endpoint.
             _address = Regex.Replace(value, """^((http|ftp)(s)?\:\/\/|\\\\)?(?<HOST>(([0-9]{1,3}\.){3}[0-9]{1,3}|([a-f0-9]{0,4}\:){4,7}[a-f0-9]{0,4}|(www([0-9]{1,})?\.)?[\w_-]{1,255}(\.[\w_-]{1,255}){1,}))(\/.*?)?$""", """${HOST}""", RegexOptions.IgnoreCase);
 
             IPEndPoint = TryGetIPEndPoint(_address, Math.Max(Port, 0));
@@ -195,7 +195,16 @@ public abstract class SocksBase : ISocks
                 }
             }
 
-            var ips = Dns.GetHostEntry(domain).AddressList;
+            IPAddress[] ips;
+
+            try
+            {
+                ips = Dns.GetHostEntry(domain).AddressList;
+            }
+            catch (SocketException)
+            {
+                ips = Array.Empty<IPAddress>();
+            }
 
             for (int i = 0; i < ips.Length; i++)
             {

@@ -92,6 +92,17 @@ public class SocksTests
         AssertFails(new Socks4(Peer.Host, closed), Peer.Host, Peer.Ftp, "Can't establish Socks4");
     }
 
+    [Fact]
+    public void NamesThatDoNotResolveGiveNoEndpointAndNoSocket()
+    {
+        using var proxy = new Socks5("nohost.invalid", Peer.DanteNone);
+        Assert.Null(proxy.IPEndPoint);
+        Assert.Null(proxy.Connect(Peer.Host, Peer.Ftp));
+
+        using var target = new Socks4(Peer.Host, Peer.DanteNone);
+        Assert.Null(target.Connect("nohost.invalid", Peer.Ftp));
+    }
+
     /// <summary>
     /// Binds through the proxy; in the callback a peer connects to the announced port and sends at
     /// once, as an FTP server does on an active data connection, and waits so that the proxy's
