@@ -276,10 +276,10 @@ public static class FtpManager
             // nothing.
             if (client == null || client != _selectedClient)
             {
-                // An empty string is treated as null and clears the selection.
-                _selectedClient = !string.IsNullOrEmpty(client) ? client : null;
+                // An empty string, like an ID that is not registered, is treated as null and clears
+                // the selection.
+                _selectedClient = !string.IsNullOrEmpty(client) && _instances.TryGetValue(client, out _selectedInstance) ? client : null;
                 if (_selectedClient == null) _selectedInstance = null;
-                else _instances.TryGetValue(_selectedClient, out _selectedInstance);
 
                 _selected?.Invoke(null, new ClientSelectedEventArgs(_selectedClient ?? string.Empty));
             }

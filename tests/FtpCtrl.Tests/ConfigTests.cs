@@ -11,19 +11,22 @@ using FtpCtrl.Tools;
 namespace FtpCtrl.Tests;
 
 /// <summary>
-/// Creates the ConfigManager singleton once for the config tests: first with a wrong key, then with
-/// the key of the config.ftp.bin placed next to the assembly.
+/// Creates the ConfigManager singleton once for the config tests: first with a wrong key for the
+/// config.ftp.bin placed next to the assembly, then with the right key while a plain
+/// config.ftp.xml lies beside it, which takes its place.
 /// </summary>
 public sealed class ConfigFixture : IDisposable
 {
     public static readonly string Default = Path.Combine(AppContext.BaseDirectory, "config.ftp.bin");
+    public static readonly string Plain = Path.Combine(AppContext.BaseDirectory, "config.ftp.xml");
     public readonly Exception WrongKey;
     public readonly string[] Groups;
 
     public ConfigFixture()
     {
-        ConfigTests.Write(Default, "<config version=\"2.0.0.0\"><groups><group id=\"3\"><parent>0</parent><name>kept</name><expanded>True</expanded></group></groups><servers/></config>", "key");
+        ConfigTests.Write(Default, "<config version=\"2.0.0.0\"><groups/><servers/></config>", "key");
         WrongKey = Record.Exception(() => ConfigManager.Create(ConfigTests.Secure("wrong"), ConfigTests.Secure("iv")));
+        File.WriteAllText(Plain, "<config version=\"2.0.0.0\"><groups><group id=\"3\"><parent>0</parent><name>kept</name><expanded>True</expanded></group></groups><servers/></config>");
         ConfigManager.Create(ConfigTests.Secure("key"), ConfigTests.Secure("iv"));
         Groups = ConfigManager.Instance.GetGroups().Select(g => g.Name).ToArray();
     }
@@ -77,6 +80,9 @@ public class ConfigTests : IClassFixture<ConfigFixture>, IDisposable
         var config = ConfigManager.Instance;
         Assert.IsType<InvalidOperationException>(_fixture.WrongKey);
         Assert.Equal(new[] { "kept" }, _fixture.Groups);
+        Assert.False(File.Exists(ConfigFixture.Plain));
+        Assert.True(config.Load(Secure("key"), Secure("iv"), ConfigFixture.Default)); // the plain file's data, now encrypted
+        Assert.Equal(new[] { "kept" }, config.GetGroups().Select(g => g.Name));
         Assert.Throws<InvalidOperationException>(() => ConfigManager.Create(Secure("key"), Secure("iv")));
 
         string path = NewFile("<config version=\"2.0.0.0\"><groups/><servers/></config>");

@@ -36,9 +36,10 @@ public class ErrorTests
     }
 
     [Fact]
-    public void AnExistingTargetIsNotOverwritten()
+    public async Task AnExistingTargetIsNotOverwritten()
     {
         string remote = Peer.NewFolder("exists");
+        string local = Path.GetTempFileName();
         File.WriteAllText(Path.Combine(remote, "a.txt"), "a");
         File.WriteAllText(Path.Combine(remote, "b.txt"), "b");
         Directory.CreateDirectory(Path.Combine(remote, "d"));
@@ -50,12 +51,19 @@ public class ErrorTests
             Assert.False(client.IO.FileInfo(remote + "/a.txt").Rename("b.txt"));
             Assert.False(client.IO.DirectoryInfo(remote + "/d").Rename("e"));
             Assert.False(client.IO.DirectoryInfo(remote + "/d").Create());
+            // an upload whose local source can't be opened leaves the remote file as it was
+            using (new FileStream(local, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+                Assert.False(client.IO.FileInfo(remote + "/a.txt").PushFrom(new FileInfo(local)));
+                Assert.False(await client.IO.FileInfo(remote + "/b.txt").PushFromAsync(new FileInfo(local)));
+            }
             Assert.Equal(("a", "b"), (File.ReadAllText(Path.Combine(remote, "a.txt")), File.ReadAllText(Path.Combine(remote, "b.txt"))));
             Assert.True(Directory.Exists(Path.Combine(remote, "d")));
         }
         finally
         {
             Peer.Drop(client, remote);
+            File.Delete(local);
         }
     }
 }

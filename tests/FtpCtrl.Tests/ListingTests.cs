@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using FtpCtrl;
 
 namespace FtpCtrl.Tests;
@@ -38,13 +39,15 @@ public class ListingTests
         }
     }
 
-    [Fact]
+    [Fact, System.Runtime.Versioning.SupportedOSPlatform("linux")]
     public void StatsOverMlstAndSetsTheModifyTime()
     {
         string local = Peer.NewFolder("mlst");
         File.WriteAllText(Path.Combine(local, "a.txt"), "alpha");
         File.WriteAllText(Path.Combine(local, "data.txt"), "data");
+        Directory.CreateDirectory(Path.Combine(local, "locked"));
         Peer.Chown(local);
+        File.SetUnixFileMode(Path.Combine(local, "locked"), UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 
         var client = Peer.Connect("mlst", c => c.Port = Peer.MlstPort);
         try
@@ -58,6 +61,11 @@ public class ListingTests
             Assert.True(file.ModifyDateTime(new DateTime(2020, 1, 2, 3, 4, 5)));
             Assert.Equal("20200102030405", file.GetDateTime());
             Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5), File.GetLastWriteTimeUtc(Path.Combine(local, "a.txt")));
+
+            // a refused listing (550) is its own last reply: no wait for another
+            var watch = Stopwatch.StartNew();
+            Assert.Empty(client.IO.DirectoryInfo(Peer.OnMlstPeer(local) + "/locked").GetFileSystemInfos());
+            Assert.InRange(watch.ElapsedMilliseconds, 0, client.ReadTimeout / 2);
         }
         finally
         {

@@ -33,6 +33,10 @@ public class SessionTests
             Assert.Equal("disconnected " + anon.ID, events.Last());
 
             anon.SetCredentials(Peer.User, Peer.Password);
+            anon.Host = "nohost.invalid"; // no longer the address of the last connection
+            Assert.False(anon.Connect());
+            using (var socket = new FtpSocket("dns", "nohost.invalid")) Assert.False(socket.Connect());
+            anon.Host = Peer.Host;
             Assert.True(anon.Connect());
             Assert.Equal(Peer.Home, anon.WorkingDirectory);
         }

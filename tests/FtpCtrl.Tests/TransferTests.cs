@@ -132,6 +132,8 @@ public class TransferTests
         File.WriteAllText(Path.Combine(remote, "f.txt"), "f");
         Directory.CreateDirectory(Path.Combine(remote, "tree", "sub"));
         File.WriteAllText(Path.Combine(remote, "tree", "sub", "x.txt"), "x");
+        Directory.CreateDirectory(Path.Combine(remote, "keep"));
+        File.WriteAllText(Path.Combine(remote, "keep", "k.txt"), "k");
         Peer.Chown(remote);
 
         var client = Peer.Connect("manage");
@@ -147,16 +149,20 @@ public class TransferTests
             Assert.Equal(UnixFileMode.UserRead | UnixFileMode.UserWrite, File.GetUnixFileMode(Path.Combine(remote, "f.txt")));
             Assert.True(file.MoveTo(remote + "/renamed/f.txt"));
             Assert.True(file.Rename("g.txt"));
-            Assert.True(File.Exists(Path.Combine(remote, "renamed", "g.txt")));
+            Assert.True(file.MoveTo("h.txt")); // relative: the server resolves it in the file's folder
+            Assert.True(File.Exists(Path.Combine(remote, "renamed", "h.txt")));
             Assert.True(file.Delete());
-            Assert.False(File.Exists(Path.Combine(remote, "renamed", "g.txt")));
+            Assert.False(File.Exists(Path.Combine(remote, "renamed", "h.txt")));
 
+            // a link to a folder outside the tree goes, its target stays
+            File.CreateSymbolicLink(Path.Combine(remote, "tree", "link"), Path.Combine(remote, "keep"));
             var events = new Peer.Events();
             Assert.True(client.IO.DirectoryInfo(remote + "/tree").Delete(events.Handler));
             Assert.False(Directory.Exists(Path.Combine(remote, "tree")));
+            Assert.True(File.Exists(Path.Combine(remote, "keep", "k.txt")));
             Assert.Equal((TransferState.Done, remote + "/tree/", null), events[^1]);
-            // the delete dialog lists each item (tree/, sub/, x.txt) when its Transfer state arrives
-            Assert.Equal(3, events.Count(e => e.State == TransferState.Transfer));
+            // the delete dialog lists each item (tree/, link, sub/, x.txt) when its Transfer state arrives
+            Assert.Equal(4, events.Count(e => e.State == TransferState.Transfer));
         }
         finally
         {

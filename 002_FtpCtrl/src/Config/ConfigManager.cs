@@ -860,13 +860,15 @@ namespace FtpCtrl.Config
           Version = ((node = _xdoc.SelectSingleNode("config/@version")) != null) ? Version.Parse(node.InnerText) : new Version();
         }
 
-        // The plain file is removed before migration; for a version that is already current the
-        // data stays only in memory until saved.
+        // The plain file is removed before migration; a version that is already current is saved
+        // encrypted at once.
         File.Delete(path);
 
         // Migrate, when required
         if (Version < MVER)
           Migrate();
+        else
+          Save();
       }
       else
       {

@@ -136,18 +136,19 @@ namespace FtpCtrl.IO
                 }
             } else {
                 // Subfolders are deleted depth-first. The first child that fails stops the walk
-                // and reports Error for this folder, so the folder itself is kept.
+                // and reports Error for this folder, so the folder itself is kept. A link to a
+                // folder is removed like a file, so its target, outside this tree, is kept.
                 foreach (var item in GetFileSystemInfos(cancellationToken)) {
                     // A cancel only stops the walk over children. RMD is still tried afterwards,
                     // and it fails while children remain.
                     if (cancellationToken.IsCancellationRequested) { break; }
-                    if (item is FDirectoryInfo di) {
+                    if (item is FDirectoryInfo { SymbolicPath: null } di) {
                         if (!di.Delete(transferEventHandler, cancellationToken)) {
                             msg.UpdateState(TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                             return false;
                         }
-                    } else if (item is FFileInfo fi) {
+                    } else if ((item as FFileInfo ?? new FFileInfo(Client, item.FullName)) is { } fi) {
                         if (!fi.Delete(transferEventHandler)) {
                             msg.UpdateState(TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
@@ -352,12 +353,13 @@ namespace FtpCtrl.IO
                         items.AddRange(Client.OutputEncoding.GetString(ms.ToArray()).Split(Helper.SPLIT_CRLF, StringSplitOptions.RemoveEmptyEntries));
                     }
                 }
-                // The final reply is always read, even after a cancel or a failed open, so the
-                // control channel stays in step with the server. The collected lines are only kept
-                // on a 226 or 250 reply with no cancel; otherwise the result is empty. The data
-                // stream is closed first, as a server may send that reply only after it ends.
+                // The final reply is read even after a cancel or a failed open, so the control
+                // channel stays in step with the server, unless the command's own reply was final
+                // (a refused command gets no other). The collected lines are only kept on a 226 or
+                // 250 reply with no cancel; otherwise the result is empty. The data stream is
+                // closed first, as a server may send that reply only after it ends.
                 st?.Dispose();
-                if (!Client.GetResponse().Equals(new[] { ReplyID.R226, ReplyID.R250 }) || cancellationToken.IsCancellationRequested) { items.Clear(); }
+                if (r.C1 > 1 || !Client.GetResponse().Equals(new[] { ReplyID.R226, ReplyID.R250 }) || cancellationToken.IsCancellationRequested) { items.Clear(); }
                 Client.Block(false);
             }
             return items;

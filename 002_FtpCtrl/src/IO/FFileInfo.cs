@@ -290,12 +290,11 @@ namespace FtpCtrl.IO
                 {
                     if (Client.Send(FtpCmd.RNTO, destination).Equals(ReplyID.R250))
                     {
-                        // adjust own filename
-                        FullName = destination;
+                        // adjust own filename; a relative destination lies in the old directory,
+                        // as the server resolved it there
+                        FullName = UPath.AdjustFile(destination.StartsWith(UPath.DirectorySeparator, StringComparison.Ordinal)
+                            ? destination : UPath.Combine(DirectoryName!, destination));
 
-                        // FullName has just taken the destination string as given, without the
-                        // path adjustment the constructors apply, so later path-derived members
-                        // work on that raw string.
                         transferInfo.UpdateState(TransferState.Done);
                         transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
                         return true;
@@ -648,6 +647,9 @@ namespace FtpCtrl.IO
                 source.Length,
                 0);
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
+            // Set once the remote file is opened for writing; only then is there a partial upload
+            // to remove.
+            bool stored = false;
 
             try
             {
@@ -659,6 +661,7 @@ namespace FtpCtrl.IO
                     // opens the remote stream without an offset.
                     using (FFileStream destinationStream = Open(FFileAccess.Write, resume ? Size : -1))
                     {
+                        stored = true;
                         transferInfo.UpdateState(TransferState.Transfer);
                         transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
                         if (resume)
@@ -716,7 +719,10 @@ namespace FtpCtrl.IO
             }
 
             // cleanup
-            Delete();
+            if (stored)
+            {
+                Delete();
+            }
 
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
             return false;
@@ -775,6 +781,7 @@ namespace FtpCtrl.IO
                 source.Length,
                 0);
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
+            bool stored = false;
 
             try
             {
@@ -782,6 +789,7 @@ namespace FtpCtrl.IO
                 {
                     using (FFileStream destinationStream = Open(FFileAccess.Write, resume ? Size : -1))
                     {
+                        stored = true;
                         transferInfo.UpdateState(TransferState.Transfer);
                         transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
                         if (resume)
@@ -835,7 +843,10 @@ namespace FtpCtrl.IO
             }
 
             // cleanup
-            Delete();
+            if (stored)
+            {
+                Delete();
+            }
 
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, transferInfo));
             return false;

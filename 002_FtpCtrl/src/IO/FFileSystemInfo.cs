@@ -302,11 +302,12 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                         list.AddRange(Client.OutputEncoding.GetString(ms.ToArray()).Split(Helper.SPLIT_CRLF, StringSplitOptions.RemoveEmptyEntries));
                     }
                 }
-                // The closing reply is read even when the transfer never started, after the data
-                // stream is closed, as a server may send it only then. Unless it is 226 or 250,
-                // everything received is discarded, so a partial listing is never parsed.
+                // The closing reply is read unless the command's own reply was final (a refused
+                // command gets no other), after the data stream is closed, as a server may send it
+                // only then. Unless it is 226 or 250, everything received is discarded, so a
+                // partial listing is never parsed.
                 stream?.Dispose();
-                if (!Client.GetResponse().Equals(ReplyID.R226, ReplyID.R250))
+                if (resp.C1 < 2 && !Client.GetResponse().Equals(ReplyID.R226, ReplyID.R250))
                 {
                     list.Clear();
                 }
@@ -363,7 +364,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                     }
                 }
                 stream?.Dispose();
-                if (!Client.GetResponse().Equals(ReplyID.R226, ReplyID.R250))
+                if (resp.C1 < 2 && !Client.GetResponse().Equals(ReplyID.R226, ReplyID.R250))
                 {
                     list.Clear();
                 }

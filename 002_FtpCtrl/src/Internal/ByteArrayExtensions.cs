@@ -22,7 +22,7 @@ internal static class ByteArrayExtensions
     public static int GetInt24BE(this byte[] b, int pos)
         => b[pos] << 16 | b[pos + 1] << 8 | b[pos + 2];
     public static int GetInt24LE(this byte[] b, int pos)
-        => b[pos] << 8 | b[pos + 1] << 16 | b[pos + 2] << 24;
+        => b[pos] | b[pos + 1] << 8 | b[pos + 2] << 16;
     /// <summary>
     /// The first byte is shifted into bit 31, so bytes 80 00 00 00 read as int.MinValue.
     /// </summary>
@@ -45,7 +45,7 @@ internal static class ByteArrayExtensions
     public static uint GetUInt24BE(this byte[] b, int pos)
         => ((uint)b[pos]) << 16 | ((uint)b[pos + 1]) << 8 | ((uint)b[pos + 2]);
     public static uint GetUInt24LE(this byte[] b, int pos)
-        => ((uint)b[pos]) << 8 | ((uint)b[pos + 1]) << 16 | ((uint)b[pos + 2]) << 24;
+        => b[pos] | ((uint)b[pos + 1]) << 8 | ((uint)b[pos + 2]) << 16;
     public static uint GetUInt32BE(this byte[] b, int pos)
         => ((uint)b[pos]) << 24 | ((uint)b[pos + 1]) << 16 | ((uint)b[pos + 2]) << 8 | ((uint)b[pos + 3]);
     public static uint GetUInt32LE(this byte[] b, int pos)

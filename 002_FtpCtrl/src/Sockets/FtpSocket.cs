@@ -749,7 +749,8 @@ namespace FtpCtrl.Sockets
             // ---
             if (!IsConnected && !string.IsNullOrEmpty(Host))
             {
-                // ---
+                // The address of an earlier connection is dropped, as Host may have changed since.
+                _hostIP = null;
                 _soc = CreateSocket(null, Port);
 
                 // ---
@@ -1221,6 +1222,8 @@ namespace FtpCtrl.Sockets
                 {
                     // ---
                     _exit = true;
+                    // The TLS closure (close_notify both ways) ends the reader's pending read.
+                    (_ctrl as SslStream)?.ShutdownAsync().GetAwaiter().GetResult();
                     _reader?.Wait();
                     _nop?.Wait();
 
@@ -1231,7 +1234,12 @@ namespace FtpCtrl.Sockets
                     _ctrl = new NetworkStream(_soc);
 
                     // ---
+                    _exit = false;
                     StartReader();
+                    if (KeepAlive)
+                    {
+                        StartNOOP();
+                    }
 
                     // ---
                     Block(false);
@@ -2091,7 +2099,7 @@ namespace FtpCtrl.Sockets
                 // ---
                 var stm = SslMode == SslMode.Implicit
                     ? CreateStream(CreateSocket(null, Port))
-                    : new NetworkStream(CreateSocket(null, Port), true);
+                    : CreateStream(null as string, Port);
                 if (stm is not null)
                 {
                     // ---
@@ -2608,9 +2616,9 @@ namespace FtpCtrl.Sockets
                     }
                 }
             }
-            catch
+            catch (SocketException)
             {
-                throw;
+                // A name that does not resolve gives None, which callers read as a failure.
             }
 
             // ---

@@ -83,6 +83,10 @@ public static class ToolBox
                             // gives "1777".
                             iA[i + 1]++;
                             break;
+
+                        case 'T': // sticky without execute
+                            iA[0]++;
+                            break;
                     }
                 }
             }
@@ -168,9 +172,8 @@ public static class ToolBox
                                  (int)Chmod.Write + (int)Chmod.Execute or
                                  (int)Chmod.Execute)
                     {
-                        // Sticky always writes 't', even when the other triplet has no execute
-                        // bit.
-                        cA[i][2] = 't';
+                        // Sticky writes 't' over an execute bit and 'T' where there is none.
+                        cA[i][2] = cA[i][2] == '-' ? 'T' : 't';
                         continue;
                     }
                 }
