@@ -54,7 +54,8 @@ namespace FtpCtrlUI.ServerManager
         private void Dispose(Boolean disposing)
         {
             // Runs on every Dispose call, repeated ones included. Only the tree disposal is
-            // guarded by _disposed, and the finalizer skips this step.
+            // guarded by _disposed, and the finalizer skips this step. The tree is missing when
+            // the constructor failed before creating it.
             if (disposing)
             {
                 this.ServerView.Edit(null);
@@ -63,7 +64,7 @@ namespace FtpCtrlUI.ServerManager
             if (!this._disposed)
             {
                 this._disposed = true;
-                this.TreeView.Dispose();
+                this.TreeView?.Dispose();
             }
         }
 
