@@ -133,8 +133,9 @@ namespace FtpCtrlUI.Explorer.Log
     private void LogHandler(object sender, LogEventArgs e)
     {
       // Log events may arrive from socket threads; the collection is bound to the UI, so it is
-      // only changed on the dispatcher thread. No application means the event is dropped.
-      Application.Current?.Dispatcher.Invoke(() =>
+      // only changed on the dispatcher thread, without making the socket thread wait for it. No
+      // application means the event is dropped.
+      Application.Current?.Dispatcher.BeginInvoke(() =>
       {
         // limit the log list 
         if (Elements.Count > 500)

@@ -271,10 +271,11 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 		private void TransferEventHandler(object? sender, FtpCtrl.IO.FileTransferEventArgs e)
 		{
 			// Only messages in the Transfer state are listed; the collection is bound to the UI,
-			// so it is updated on the dispatcher.
+			// so it is updated on the dispatcher. The worker does not wait for it, since Dispose
+			// waits on the UI thread for the worker.
 			if (e.Message.State == FtpCtrl.IO.TransferState.Transfer)
 			{
-				Application.Current?.Dispatcher.Invoke(new Action(() =>
+				Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
 				{
 					CurrentElement = e.Message;
 					ElementList.Add(e.Message);

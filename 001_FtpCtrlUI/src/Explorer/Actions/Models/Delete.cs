@@ -153,9 +153,11 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 
 		private void TransferEventHandler(object? sender, FtpCtrl.IO.FileTransferEventArgs e)
 		{
+			// The worker does not wait for the dispatcher, since Dispose waits on the UI thread for
+			// the worker.
 			if (e.Message.State == FtpCtrl.IO.TransferState.Transfer)
 			{
-				Application.Current?.Dispatcher.Invoke(new Action(() =>
+				Application.Current?.Dispatcher.BeginInvoke(new Action(() =>
 				{
 					ElementList.Add(e.Message);
 				}));
