@@ -163,15 +163,38 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 							if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo directory && directory.Exists)
 							{
 								// Skips an item whose destination path equals its own path,
-								// because moving a folder onto itself would fail or be pointless.
+								// because moving or copying a folder onto itself would fail or be
+								// pointless.
 								if (item != FtpCtrl.IO.UPath.Combine(_destination, directory.Name, FtpCtrl.IO.UPath.DirectorySeparator))
-									directory.MoveTo(FtpCtrl.IO.UPath.Combine(_destination, directory.Name, FtpCtrl.IO.UPath.DirectorySeparator), TransferEventHandler);
+								{
+									if (IsMoving == true)
+										directory.MoveTo(FtpCtrl.IO.UPath.Combine(_destination, directory.Name, FtpCtrl.IO.UPath.DirectorySeparator), TransferEventHandler);
+									else
+									{
+										// FTP has no copy on the server, so a copy is pulled into a local
+										// temporary folder and pushed from there.
+										var temp = IO.Directory.CreateTempSubdirectory();
+										if (directory.PullTo(temp, TransferEventHandler, _cts.Token) == true)
+											_cache.DirectoryInfo(FtpCtrl.IO.UPath.Combine(_destination, directory.Name)).PushFrom(temp, TransferEventHandler, _cts.Token);
+										temp.Delete(true);
+									}
+								}
 							}
 							// is file
 							else if (_cache.FileInfo(item) is FtpCtrl.IO.FFileInfo file && file.Exists)
 							{
 								if (item != FtpCtrl.IO.UPath.Combine(_destination, file.Name))
-									file.MoveTo(FtpCtrl.IO.UPath.Combine(_destination, file.Name), TransferEventHandler);
+								{
+									if (IsMoving == true)
+										file.MoveTo(FtpCtrl.IO.UPath.Combine(_destination, file.Name), TransferEventHandler);
+									else
+									{
+										var temp = new IO.FileInfo(IO.Path.GetTempFileName());
+										if (file.PullTo(temp, TransferEventHandler, _cts.Token) == true)
+											_cache.FileInfo(FtpCtrl.IO.UPath.Combine(_destination, file.Name)).PushFrom(temp, TransferEventHandler, _cts.Token);
+										temp.Delete();
+									}
+								}
 							}
 						}
 					}
