@@ -140,143 +140,151 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 			{
 				var member = 0;
 
-				// Receiver is ftp
-				if (_receiver == "ftp")
+				try
 				{
-					// Sender is ftp
-					if (_sender == "ftp")
+					// Receiver is ftp
+					if (_receiver == "ftp")
 					{
-						// Iterate all paths to copy
-						foreach (var item in _data)
+						// Sender is ftp
+						if (_sender == "ftp")
 						{
-							if (_cts.IsCancellationRequested)
-								break;
-
-							if (string.IsNullOrEmpty(item))
-								continue;
-
-							// Post-increment makes Element zero-based: for three items it shows 0,
-							// 1, 2.
-							Element = member++;
-
-							// is directory
-							if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo directory && directory.Exists)
+							// Iterate all paths to copy
+							foreach (var item in _data)
 							{
-								// Skips an item whose destination path equals its own path,
-								// because moving or copying a folder onto itself would fail or be
-								// pointless.
-								if (item != FtpCtrl.IO.UPath.Combine(_destination, directory.Name, FtpCtrl.IO.UPath.DirectorySeparator))
+								if (_cts.IsCancellationRequested)
+									break;
+
+								if (string.IsNullOrEmpty(item))
+									continue;
+
+								// Post-increment makes Element zero-based: for three items it shows 0,
+								// 1, 2.
+								Element = member++;
+
+								// is directory
+								if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo directory && directory.Exists)
 								{
-									if (IsMoving == true)
-										directory.MoveTo(FtpCtrl.IO.UPath.Combine(_destination, directory.Name, FtpCtrl.IO.UPath.DirectorySeparator), TransferEventHandler);
-									else
+									// Skips an item whose destination path equals its own path,
+									// because moving or copying a folder onto itself would fail or be
+									// pointless.
+									if (item != FtpCtrl.IO.UPath.Combine(_destination, directory.Name, FtpCtrl.IO.UPath.DirectorySeparator))
 									{
-										// FTP has no copy on the server, so a copy is pulled into a local
-										// temporary folder and pushed from there.
-										var temp = IO.Directory.CreateTempSubdirectory();
-										if (directory.PullTo(temp, TransferEventHandler, _cts.Token) == true)
-											_cache.DirectoryInfo(FtpCtrl.IO.UPath.Combine(_destination, directory.Name)).PushFrom(temp, TransferEventHandler, _cts.Token);
-										temp.Delete(true);
+										if (IsMoving == true)
+											directory.MoveTo(FtpCtrl.IO.UPath.Combine(_destination, directory.Name, FtpCtrl.IO.UPath.DirectorySeparator), TransferEventHandler);
+										else
+										{
+											// FTP has no copy on the server, so a copy is pulled into a local
+											// temporary folder and pushed from there.
+											var temp = IO.Directory.CreateTempSubdirectory();
+											if (directory.PullTo(temp, TransferEventHandler, _cts.Token) == true)
+												_cache.DirectoryInfo(FtpCtrl.IO.UPath.Combine(_destination, directory.Name)).PushFrom(temp, TransferEventHandler, _cts.Token);
+											temp.Delete(true);
+										}
 									}
 								}
-							}
-							// is file
-							else if (_cache.FileInfo(item) is FtpCtrl.IO.FFileInfo file && file.Exists)
-							{
-								if (item != FtpCtrl.IO.UPath.Combine(_destination, file.Name))
+								// is file
+								else if (_cache.FileInfo(item) is FtpCtrl.IO.FFileInfo file && file.Exists)
 								{
-									if (IsMoving == true)
-										file.MoveTo(FtpCtrl.IO.UPath.Combine(_destination, file.Name), TransferEventHandler);
-									else
+									if (item != FtpCtrl.IO.UPath.Combine(_destination, file.Name))
 									{
-										var temp = new IO.FileInfo(IO.Path.GetTempFileName());
-										if (file.PullTo(temp, TransferEventHandler, _cts.Token) == true)
-											_cache.FileInfo(FtpCtrl.IO.UPath.Combine(_destination, file.Name)).PushFrom(temp, TransferEventHandler, _cts.Token);
-										temp.Delete();
+										if (IsMoving == true)
+											file.MoveTo(FtpCtrl.IO.UPath.Combine(_destination, file.Name), TransferEventHandler);
+										else
+										{
+											var temp = new IO.FileInfo(IO.Path.GetTempFileName());
+											if (file.PullTo(temp, TransferEventHandler, _cts.Token) == true)
+												_cache.FileInfo(FtpCtrl.IO.UPath.Combine(_destination, file.Name)).PushFrom(temp, TransferEventHandler, _cts.Token);
+											temp.Delete();
+										}
 									}
 								}
 							}
 						}
-					}
-					// Sender  is local
-					else
-					{
-						// Iterate all paths to copy
-						foreach (var item in _data)
+						// Sender  is local
+						else
 						{
-							if (_cts.IsCancellationRequested)
-								break;
-
-							if (string.IsNullOrEmpty(item))
-								continue;
-
-							Element = member++;
-
-							// is directory
-							if (IO.Directory.Exists(item) == true)
+							// Iterate all paths to copy
+							foreach (var item in _data)
 							{
-								var dir = new IO.DirectoryInfo(item);
+								if (_cts.IsCancellationRequested)
+									break;
 
-								// The local source is deleted only for a move and only after the
-								// push reports success.
-								if (_cache!.DirectoryInfo(FtpCtrl.IO.UPath.Combine(_destination, dir.Name)).PushFrom(dir, TransferEventHandler, _cts.Token) == true)
-									if (IsMoving == true)
-										dir.Delete(true);
+								if (string.IsNullOrEmpty(item))
+									continue;
+
+								Element = member++;
+
+								// is directory
+								if (IO.Directory.Exists(item) == true)
+								{
+									var dir = new IO.DirectoryInfo(item);
+
+									// The local source is deleted only for a move and only after the
+									// push reports success.
+									if (_cache!.DirectoryInfo(FtpCtrl.IO.UPath.Combine(_destination, dir.Name)).PushFrom(dir, TransferEventHandler, _cts.Token) == true)
+										if (IsMoving == true)
+											dir.Delete(true);
+								}
+								// is file
+								else if (IO.File.Exists(item) == true)
+								{
+									var file = new IO.FileInfo(item);
+
+									if (_cache!.FileInfo(FtpCtrl.IO.UPath.Combine(_destination, file.Name)).PushFrom(file, TransferEventHandler, _cts.Token) == true)
+										if (IsMoving == true)
+											file.Delete();
+								}
 							}
-							// is file
-							else if (IO.File.Exists(item) == true)
-							{
-								var file = new IO.FileInfo(item);
+						}
+					}
+					// receiver is local
+					else if (_receiver == "local")
+					{
+						// check if the destination is a file
+						if (IO.File.Exists(_destination))
+						{
+							var file = new IO.FileInfo(_destination);
+							_destination = file.DirectoryName!; // get directory
+						}
 
-								if (_cache!.FileInfo(FtpCtrl.IO.UPath.Combine(_destination, file.Name)).PushFrom(file, TransferEventHandler, _cts.Token) == true)
-									if (IsMoving == true)
-										file.Delete();
+						// sender is ftp
+						if (_sender == "ftp")
+						{
+							// copy all from ftp to local
+							foreach (var item in _data)
+							{
+								if (_cts.IsCancellationRequested)
+									break;
+
+								if (string.IsNullOrEmpty(item))
+									continue;
+
+								Element = member++;
+
+								// is directory
+								if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo directory && directory.Exists)
+								{
+									// CheckFreeLocalPath picks a local name that is not taken yet, so
+									// existing files are not overwritten.
+									if (directory.PullTo(new IO.DirectoryInfo(Helper.CheckFreeLocalPath(IO.Path.Combine(_destination, FtpCtrl.IO.UPath.NormalizePath(directory.Name)))), TransferEventHandler, _cts.Token) == true)
+										if (IsMoving == true)
+											directory.Delete();
+								}
+								// is file
+								else if (_cache.FileInfo(item) is FtpCtrl.IO.FFileInfo file && file.Exists)
+								{
+									if(file.PullTo(new IO.FileInfo(Helper.CheckFreeLocalPath(IO.Path.Combine(_destination, FtpCtrl.IO.UPath.NormalizePath(file.Name)))), TransferEventHandler, _cts.Token) == true)
+										if (IsMoving == true)
+											file.Delete();
+								}
 							}
 						}
 					}
 				}
-				// receiver is local
-				else if (_receiver == "local")
+				catch (Exception ex)
 				{
-					// check if the destination is a file
-					if (IO.File.Exists(_destination))
-					{
-						var file = new IO.FileInfo(_destination);
-						_destination = file.DirectoryName!; // get directory
-					}
-
-					// sender is ftp
-					if (_sender == "ftp")
-					{
-						// copy all from ftp to local
-						foreach (var item in _data)
-						{
-							if (_cts.IsCancellationRequested)
-								break;
-
-							if (string.IsNullOrEmpty(item))
-								continue;
-
-							Element = member++;
-
-							// is directory
-							if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo directory && directory.Exists)
-							{
-								// CheckFreeLocalPath picks a local name that is not taken yet, so
-								// existing files are not overwritten.
-								if (directory.PullTo(new IO.DirectoryInfo(Helper.CheckFreeLocalPath(IO.Path.Combine(_destination, FtpCtrl.IO.UPath.NormalizePath(directory.Name)))), TransferEventHandler, _cts.Token) == true)
-									if (IsMoving == true)
-										directory.Delete();
-							}
-							// is file
-							else if (_cache.FileInfo(item) is FtpCtrl.IO.FFileInfo file && file.Exists)
-							{
-								if(file.PullTo(new IO.FileInfo(Helper.CheckFreeLocalPath(IO.Path.Combine(_destination, FtpCtrl.IO.UPath.NormalizePath(file.Name)))), TransferEventHandler, _cts.Token) == true)
-									if (IsMoving == true)
-										file.Delete();
-							}
-						}
-					}
+					// A failed call ends the loop; the error is shown and the dialog still closes below.
+					Application.Current?.Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(ex.Message, Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error)));
 				}
 
 				// Runs only if Dispose has not already closed; the delay keeps the finished list

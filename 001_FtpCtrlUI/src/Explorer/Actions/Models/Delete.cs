@@ -8,6 +8,7 @@ using System.Windows;
 using System.Windows.Input;
 using FtpCtrl;
 using FtpCtrl.Internal;
+using FtpCtrlUI.Internal;
 using SharedUI.Tools;
 using SharedUI.XTools;
 using ExFactory = SharedUI.Tools.ExFactory;
@@ -119,25 +120,33 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 			_delete = Task.Factory.StartNew(async () =>
 			{
 				var member = 0;
-				foreach (var item in _toDelete)
+				try
 				{
-					if (_cts.IsCancellationRequested)
-						break;
-
-					// Pre-increment makes Element one-based: for three items it shows 1, 2, 3.
-					Element = ++member;
-					CurrentElement = item;
-
-					if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo dto && dto.Exists)
+					foreach (var item in _toDelete)
 					{
-						dto.Delete(TransferEventHandler, _cts.Token);
+						if (_cts.IsCancellationRequested)
+							break;
+
+						// Pre-increment makes Element one-based: for three items it shows 1, 2, 3.
+						Element = ++member;
+						CurrentElement = item;
+
+						if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo dto && dto.Exists)
+						{
+							dto.Delete(TransferEventHandler, _cts.Token);
+						}
+						else if (_cache.FileInfo(item) is FtpCtrl.IO.FFileInfo dfo && dfo.Exists)
+						{
+							// File deletion takes no token, so cancelling takes effect only between
+							// items.
+							dfo.Delete(TransferEventHandler);
+						}
 					}
-					else if (_cache.FileInfo(item) is FtpCtrl.IO.FFileInfo dfo && dfo.Exists)
-					{
-						// File deletion takes no token, so cancelling takes effect only between
-						// items.
-						dfo.Delete(TransferEventHandler);
-					}
+				}
+				catch (Exception ex)
+				{
+					// A failed call ends the loop; the error is shown and the dialog still closes below.
+					Application.Current?.Dispatcher.BeginInvoke(new Action(() => MessageBox.Show(ex.Message, Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error)));
 				}
 
 				// The delay leaves the result list visible for 2.5 seconds before the close
