@@ -227,14 +227,23 @@ namespace FtpCtrlUI.Explorer.Models
                                 BaseModel.IsBusy = ListingMode.Done;
                             }
                         }
+                        catch (Exception ex)
+                        {
+                            // A failed listing resets the busy flags as a finished one does, and
+                            // shows why it failed.
+                            if (BaseModel.SyncTreeView) BaseModel.TreeView.SetBusy(false);
+                            IsBusy = false;
+                            BaseModel.IsBusy = ListingMode.Done;
+                            SynchronizationContext.Post((x) => MessageBox.Show(ex.Message, Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error), null);
+                        }
                         finally
                         {
                             // Disposes only the source created by this run, even if _cts was
-                            // replaced meanwhile.
+                            // replaced meanwhile; the field is cleared first, also when the
+                            // listing failed.
+                            _cts = null;
                             localCTS?.Dispose();
                         }
-
-                        _cts = null;
                     }
                 }, CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
             }
