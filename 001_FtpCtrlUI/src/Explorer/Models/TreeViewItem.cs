@@ -295,43 +295,54 @@ namespace FtpCtrlUI.Explorer.Models
 					RootModel.SetBusy(true);
 					RootModel.BaseModel.IsBusy = ListingMode.TreeViewItem;
 
-					lock (ChildrenSyncObject)
+					try
 					{
-						Children.Clear();
-					}
-
-					// Steps to ListDir (on each listing)
-					// 1. Create an instance for FDirectoryInfo
-					// 2. Create an instance for TreeViewItem
-					// 3. Add to Model.Child
-
-					foreach (FtpCtrl.IO.FDirectoryInfo di in _di.GetDirectories(cancellationToken))
-					{
-						if (cancellationToken.IsCancellationRequested)
-						{
-							break;
-						}
-
-						var item = new TreeViewItem(di, this, RootModel);
-
 						lock (ChildrenSyncObject)
 						{
-							Children.Add(item);
+							Children.Clear();
 						}
-					}
 
-					if (!cancellationToken.IsCancellationRequested)
-					{
-						if (Children.Count > 0)
+						// Steps to ListDir (on each listing)
+						// 1. Create an instance for FDirectoryInfo
+						// 2. Create an instance for TreeViewItem
+						// 3. Add to Model.Child
+
+						foreach (FtpCtrl.IO.FDirectoryInfo di in _di.GetDirectories(cancellationToken))
 						{
-							Sort(cancellationToken);
+							if (cancellationToken.IsCancellationRequested)
+							{
+								break;
+							}
+
+							var item = new TreeViewItem(di, this, RootModel);
+
+							lock (ChildrenSyncObject)
+							{
+								Children.Add(item);
+							}
 						}
 
-						RootModel.SetBusy(false);
-					}
+						if (!cancellationToken.IsCancellationRequested)
+						{
+							if (Children.Count > 0)
+							{
+								Sort(cancellationToken);
+							}
 
-					RootModel.BaseModel.IsBusy = ListingMode.Done;
-					IsExpanding = false;
+							RootModel.SetBusy(false);
+						}
+					}
+					catch
+					{
+						// A failed listing clears the busy indicator as a finished one does.
+						RootModel.SetBusy(false);
+						throw;
+					}
+					finally
+					{
+						RootModel.BaseModel.IsBusy = ListingMode.Done;
+						IsExpanding = false;
+					}
 				}
 			}
 		}
