@@ -284,20 +284,27 @@ namespace FtpCtrlUI.Explorer.Models
           lock (syncReader)
           {
             IsBusy = true;
-            // The field is replaced so a later Refresh can cancel this search; it is cleared after
-            // the using block so no disposed source is cancelled.
+            // The field is replaced so a later Refresh can cancel this search; it is cleared before
+            // the using block disposes the source, also when the search fails, so no disposed
+            // source is cancelled.
             using (CancellationTokenSource cts = _cts = new CancellationTokenSource())
             {
-              SelectedItem = SearchItem(path, Elements[0], true, StringComparison.Ordinal, _cts.Token);
-              // On cancellation the callback is skipped and IsBusy stays true, since the next
-              // queued refresh sets it again.
-              if (!_cts.IsCancellationRequested)
+              try
               {
-                callback?.Invoke(_cts.Token);
-                IsBusy = false;
+                SelectedItem = SearchItem(path, Elements[0], true, StringComparison.Ordinal, _cts.Token);
+                // On cancellation the callback is skipped and IsBusy stays true, since the next
+                // queued refresh sets it again.
+                if (!_cts.IsCancellationRequested)
+                {
+                  callback?.Invoke(_cts.Token);
+                  IsBusy = false;
+                }
+              }
+              finally
+              {
+                _cts = null;
               }
             }
-            _cts = null;
           }
         }
         , CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
@@ -430,9 +437,9 @@ namespace FtpCtrlUI.Explorer.Models
       base.IOnKeyDown.Execute(p);
       if (!p.Handled)
       {
-        // While renaming, keys belong to the edit box, so shortcuts are skipped; a null selection
-        // also passes this check.
-        if (SelectedItem?.IsRename != true)
+        // While renaming, keys belong to the edit box, so shortcuts are skipped; without a
+        // selection there is nothing to refresh or paste into, so they are skipped too.
+        if (SelectedItem != null && !SelectedItem.IsRename)
         {
           // REFRESH
           if (p.Key == Key.F5)
