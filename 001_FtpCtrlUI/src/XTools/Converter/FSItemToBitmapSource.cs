@@ -30,7 +30,7 @@ namespace FtpCtrlUI.XTools.Converter
                 {
                     if (values[0] is SharedUI.Explorer.ElementType type)
                     {
-                        if (values.Length == 3 && Boolean.TryParse(values[2].ToString(), out Boolean icon))
+                        if (values.Length == 3 && Boolean.TryParse(values[2]?.ToString(), out Boolean icon))
                         {
                             return Internal.Helper.GetIcon(type, filename, icon);
                         }
