@@ -239,9 +239,12 @@ namespace FtpCtrlUI.Explorer
 					// The close command captures the new session so it removes itself by ID.
 					fsvm.IClose = new UICommand(p => { UnregisterClient(fsvm.ID); });
 
-					for (int i = 0; i < _copyHandler.Count; i++)
+					lock (syncCopyHandler)
 					{
-						fsvm.RegisterCopyHandler(_copyHandler[i].Sender, _copyHandler[i].DataType, _copyHandler[i].Action);
+						for (int i = 0; i < _copyHandler.Count; i++)
+						{
+							fsvm.RegisterCopyHandler(_copyHandler[i].Sender, _copyHandler[i].DataType, _copyHandler[i].Action);
+						}
 					}
 
 					if (WindowDelete != null)
