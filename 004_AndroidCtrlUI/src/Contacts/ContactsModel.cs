@@ -236,44 +236,45 @@ namespace AndroidCtrlUI.Contacts
         /// </summary>
         public void Refresh()
         {
-            lock (syncRefresh)
+            // Without a device there is no client, so the refresh quietly does nothing and the
+            // list keeps its current content. The client is taken once here, so a device change
+            // during the load can neither null it nor mix two devices' data.
+            var cache = this.Cache;
+            if (cache is null) { return; }
+            // Only the task takes the refresh lock: it waits on the UI thread while holding it, so
+            // a refresh started from the UI thread must not wait for the lock.
+            Task.Factory.StartNew(() =>
             {
-                // Without a device there is no client, so the refresh quietly does nothing and the
-                // list keeps its current content.
-                if (this.Cache is null) { return; }
-                Task.Factory.StartNew(() =>
+                // Syncing...
+                lock (syncRefresh)
                 {
-                    // Syncing...
-                    lock (syncRefresh)
+                    // The path is copied at load time, so a change to SQLitePath applies only
+                    // from the next refresh.
+                    cache.Device.Provider.Contacts.SQLitePath = this.SQLitePath;
+
+                    // On a failed load the error is shown, but the list is still cleared and
+                    // refilled from whatever IDs the provider returns.
+                    if (!cache.Device.Provider.Contacts.LoadData())
                     {
-                        // The path is copied at load time, so a change to SQLitePath applies only
-                        // from the next refresh.
-                        this.Cache.Device.Provider.Contacts.SQLitePath = this.SQLitePath;
-
-                        // On a failed load the error is shown, but the list is still cleared and
-                        // refilled from whatever IDs the provider returns.
-                        if (!this.Cache.Device.Provider.Contacts.LoadData())
-                        {
-                            MessageBox.Show(Helper.GetString("error_contacts_init"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
-                        }
-
-                        // Clear
-                        Application.Current?.Dispatcher.Invoke(() => { this.Contacts.Clear(); });
-
-                        // Load and feed
-                        foreach (var id in this.Cache.Device.Provider.Contacts.GetContactIDs())
-                        {
-                            // Only positive IDs become contacts; zero and negative IDs are
-                            // skipped. Each add is marshalled to the UI thread because the
-                            // collection is bound there.
-                            if (id > 0) { Application.Current?.Dispatcher.Invoke(() => { this.Contacts.Add(new Contact(id, this)); }); }
-                        }
-
-                        // Sort
-                        this.Sort();
+                        MessageBox.Show(Helper.GetString("error_contacts_init"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error, MessageBoxResult.OK);
                     }
-                }, CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
-            }
+
+                    // Clear
+                    Application.Current?.Dispatcher.Invoke(() => { this.Contacts.Clear(); });
+
+                    // Load and feed
+                    foreach (var id in cache.Device.Provider.Contacts.GetContactIDs())
+                    {
+                        // Only positive IDs become contacts; zero and negative IDs are
+                        // skipped. Each add is marshalled to the UI thread because the
+                        // collection is bound there.
+                        if (id > 0) { Application.Current?.Dispatcher.Invoke(() => { this.Contacts.Add(new Contact(id, this, cache)); }); }
+                    }
+
+                    // Sort
+                    this.Sort();
+                }
+            }, CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
         }
 
         /// <summary>

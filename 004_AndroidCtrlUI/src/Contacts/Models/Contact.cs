@@ -1,6 +1,7 @@
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Media.Imaging;
+using AndroidCtrl.ADB;
 using AndroidCtrl.ADB.Device.Provider;
 using SharedUI.Base;
 using SharedUI.Tools;
@@ -26,27 +27,29 @@ public sealed class Contact : INotify
     public ObservableCollection<ContactsSipAddress> SipAddresses { get; private set; } = new();
     public ObservableCollection<ContactsWebsite> Websites { get; private set; } = new();
 
-    public Contact(long id, ContactsModel rootModel)
+    public Contact(long id, ContactsModel rootModel, IADBClient cache)
     {
         // A null root model throws before any provider call is made.
         _rootModel = rootModel ?? throw ExFactory.ArgumentNull(nameof(rootModel), typeof(ContactsModel));
 
+        // Every detail is read through the client of the load that made this contact, so all of
+        // them come from the same device.
         ID = id;
-        Name = rootModel.Cache.Device.Provider.Contacts.GetName(id);
-        Nickname = rootModel.Cache.Device.Provider.Contacts.GetNickname(id);
-        Organization = rootModel.Cache.Device.Provider.Contacts.GetOrganization(id);
+        Name = cache.Device.Provider.Contacts.GetName(id);
+        Nickname = cache.Device.Provider.Contacts.GetNickname(id);
+        Organization = cache.Device.Provider.Contacts.GetOrganization(id);
 
         // Image stays null when the contact has no photo; otherwise the raw photo bytes go through
         // the hex converter into a bitmap.
-        if (rootModel.Cache.Device.Provider.Contacts.GetPhoto(id) is { } photo)
+        if (cache.Device.Provider.Contacts.GetPhoto(id) is { } photo)
         {
             Image = ImgConverter.HexToImage(photo.RawPhoto.ToArray());
         }
 
-        Note = rootModel.Cache.Device.Provider.Contacts.GetNote(id);
+        Note = cache.Device.Provider.Contacts.GetNote(id);
 
         // contact data
-        var pN = rootModel.Cache.Device.Provider.Contacts.GetPhoneNumbers(id);
+        var pN = cache.Device.Provider.Contacts.GetPhoneNumbers(id);
         // A null list from the provider keeps the empty collection from the initializer, so
         // bindings never see null; the same rule holds for every list below.
         if (pN != null)
@@ -54,43 +57,43 @@ public sealed class Contact : INotify
             PhoneNumbers = new(pN);
         }
 
-        var sipA = rootModel.Cache.Device.Provider.Contacts.GetSipAddresses(id);
+        var sipA = cache.Device.Provider.Contacts.GetSipAddresses(id);
         if (sipA != null)
         {
             SipAddresses = new(sipA);
         }
 
-        var emails = rootModel.Cache.Device.Provider.Contacts.GetEmails(id);
+        var emails = cache.Device.Provider.Contacts.GetEmails(id);
         if (emails != null)
         {
             Emails = new(emails);
         }
 
-        var iMs = rootModel.Cache.Device.Provider.Contacts.GetIMs(id);
+        var iMs = cache.Device.Provider.Contacts.GetIMs(id);
         if (iMs != null)
         {
             IMs = new(iMs);
         }
 
-        var websites = rootModel.Cache.Device.Provider.Contacts.GetWebsites(id);
+        var websites = cache.Device.Provider.Contacts.GetWebsites(id);
         if (websites != null)
         {
             Websites = new(websites);
         }
 
-        var pAs = rootModel.Cache.Device.Provider.Contacts.GetAddresses(id);
+        var pAs = cache.Device.Provider.Contacts.GetAddresses(id);
         if (pAs != null)
         {
             PostalAddresses = new(pAs);
         }
 
-        var events = rootModel.Cache.Device.Provider.Contacts.GetEvents(id);
+        var events = cache.Device.Provider.Contacts.GetEvents(id);
         if (events != null)
         {
             Events = new(events);
         }
 
-        var rels = rootModel.Cache.Device.Provider.Contacts.GetRelations(id);
+        var rels = cache.Device.Provider.Contacts.GetRelations(id);
         if (rels != null)
         {
             Relations = new(rels);
