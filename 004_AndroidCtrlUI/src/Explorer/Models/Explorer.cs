@@ -385,9 +385,11 @@ namespace AndroidCtrlUI.Explorer.Models
 									{
 										// The views are rebuilt only when the tree is empty or its
 										// first node has a single child, which suggests the
-										// earlier load was incomplete.
+										// earlier load was incomplete. Reset builds UI objects, so
+										// it is posted to the captured UI context; a Send would
+										// wait there for syncDevice, which this task holds.
 										if (TreeView.Elements.Count == 0 || TreeView.Elements[0].Children.Count == 1)
-											Reset();
+											SynchronizationContext.Post(new SendOrPostCallback((x) => { Reset(); }), null);
 									}
 								}
 							}
