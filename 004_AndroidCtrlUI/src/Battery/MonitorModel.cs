@@ -83,9 +83,14 @@ public sealed class MonitorModel : INotify, IDisposable
             Stop();
 
             _wait.Wait(100);
-            _wait.Dispose();
+            // A worker still polling or waiting uses the event and the bridge until it has left
+            // its loop, so they are disposed once it has ended (at once without a worker).
+            (_worker ?? Task.CompletedTask).ContinueWith(_ =>
+            {
+                _wait.Dispose();
 
-            _bridge?.Dispose();
+                _bridge?.Dispose();
+            }, TaskScheduler.Default);
             _cache = null;
 
             GC.SuppressFinalize(this);
