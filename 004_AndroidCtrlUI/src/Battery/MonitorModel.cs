@@ -39,7 +39,7 @@ public sealed class MonitorModel : INotify, IDisposable
     /// </summary>
     private int _interval = 30000;
     /// <summary>
-    /// Starts true so IsAlive is false until the worker task actually runs; volatile because the
+    /// Starts true so IsAlive is false until Start launches the worker; volatile because the
     /// worker thread reads it while the UI thread sets it.
     /// </summary>
     private volatile bool _exit = true;
@@ -325,17 +325,23 @@ public sealed class MonitorModel : INotify, IDisposable
     public void Start()
     {
         // No-op without a device, while the device is offline, or while a worker already exists,
-        // so at most one poll loop runs.
+        // so at most one poll loop runs. A worker that Stop has told to leave but that is still in
+        // its loop starts the new loop once it has ended, unless the model is disposed by then.
         if (Device == null || _worker is not null || Device.State == DeviceState.Offline)
         {
+            if (_exit && _worker is { IsCompleted: false } leaving)
+            {
+                leaving.ContinueWith(_ => { if (!_disposed) Start(); }, TaskScheduler.Default);
+            }
             return;
         }
 
+        // Cleared here rather than in the worker, so a Stop right after Start already reaches it.
+        _exit = false;
         // LongRunning gives the loop its own thread, since it blocks on the wait handle between
         // polls.
         _worker = Task.Factory.StartNew(() =>
         {
-            _exit = false;
             OnPropertyChanged(nameof(IsAlive));
 
             // The loop also ends when no client can be created for the device.
