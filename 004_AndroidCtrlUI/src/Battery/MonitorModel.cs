@@ -370,13 +370,14 @@ public sealed class MonitorModel : INotify, IDisposable
                     });
                 }
 
-                // A signal already set is cleared before waiting, so each wait lasts up to
-                // Interval unless a new Refresh or Stop arrives.
+                // A Refresh or Stop that arrived during the poll ends the wait at once; the signal
+                // is cleared after the wait, so the next wait lasts up to Interval unless a new
+                // Refresh or Stop arrives.
+                _wait?.Wait(Interval);
                 if (_wait?.IsSet == true)
                 {
                     _wait.Reset();
                 }
-                _wait?.Wait(Interval);
             }
 
             _exit = true;
