@@ -285,211 +285,218 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
     private async Task DoCopy()
     {
       int i = 0;
-      // Local-to-local is not handled: a "local" receiver with a "local" sender copies nothing and
-      // goes straight to the scan and close steps.
-      if (_receiver == "android")
+      try
       {
-        if (_sender == "android")
+        // Local-to-local is not handled: a "local" receiver with a "local" sender copies nothing and
+        // goes straight to the scan and close steps.
+        if (_receiver == "android")
         {
-
-          foreach (string path in _data)
+          if (_sender == "android")
           {
-            if (_cts.IsCancellationRequested)
-            {
-              break;
-            }
-            if (string.IsNullOrEmpty(path))
-            {
-              continue;
-            }
 
-            // Element is one-based, as in Delete and Tar: the first item reports 1.
-            Element = ++i;
-
-            ADirectoryInfo di = _sCache.Device.IO.DirectoryInfo(path);
-            if (di.Exists)
+            foreach (string path in _data)
             {
-
-              if (_dCache is not null)
+              if (_cts.IsCancellationRequested)
               {
-                // With a move, the source is deleted only when the cross-device copy reports
-                // success.
-                if (await di.CopyToAsync(_dCache, _dCache.Device.IO.DirectoryInfo(UPath.Combine(_destination, di.Name)), TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
+                break;
+              }
+              if (string.IsNullOrEmpty(path))
+              {
+                continue;
+              }
+
+              // Element is one-based, as in Delete and Tar: the first item reports 1.
+              Element = ++i;
+
+              ADirectoryInfo di = _sCache.Device.IO.DirectoryInfo(path);
+              if (di.Exists)
+              {
+
+                if (_dCache is not null)
+                {
+                  // With a move, the source is deleted only when the cross-device copy reports
+                  // success.
+                  if (await di.CopyToAsync(_dCache, _dCache.Device.IO.DirectoryInfo(UPath.Combine(_destination, di.Name)), TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
+                  {
+                    await di.DeleteAsync().ConfigureAwait(false);
+                  }
+                }
+                else
+                {
+                  // Skips an item whose target would be its own path, so copying or moving into the
+                  // same folder does nothing.
+                  if (path != UPath.Combine(_destination, di.Name, UPath.DirectorySeparator))
+                  {
+                    if (IsMoving)
+                    {
+                      await di.MoveToAsync(UPath.Combine(_destination, di.Name, UPath.DirectorySeparator), TransferEventHandler, _cts.Token).ConfigureAwait(false);
+                    }
+                    else
+                    {
+                      await di.CopyToAsync(UPath.Combine(_destination, di.Name, UPath.DirectorySeparator), TransferEventHandler, _cts.Token).ConfigureAwait(false);
+                    }
+                  }
+                }
+              }
+              else
+              {
+                AFileInfo fi = _sCache.Device.IO.FileInfo(path);
+                if (fi.Exists)
+                {
+
+                  if (_dCache is not null)
+                  {
+                    if (await fi.CopyToAsync(_dCache, _dCache.Device.IO.FileInfo(UPath.Combine(_destination, fi.Name)), TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
+                    {
+                      await fi.DeleteAsync().ConfigureAwait(false);
+                    }
+                  }
+                  else
+                  {
+                    if (path != UPath.Combine(_destination, fi.Name))
+                    {
+                      if (IsMoving)
+                      {
+                        await fi.MoveToAsync(UPath.Combine(_destination, fi.Name), TransferEventHandler, _cts.Token).ConfigureAwait(false);
+                      }
+                      else
+                      {
+                        await fi.CopyToAsync(UPath.Combine(_destination, fi.Name), TransferEventHandler, _cts.Token).ConfigureAwait(false);
+                      }
+                    }
+                  }
+
+                }
+              }
+
+            }
+          }
+          else
+          {
+            foreach (string path in _data)
+            {
+              if (_cts.IsCancellationRequested)
+              {
+                break;
+              }
+              if (string.IsNullOrEmpty(path))
+              {
+                continue;
+              }
+
+              Element = ++i;
+
+              // Each local path is tried as a folder first and then as a file; a path that is
+              // neither is skipped without a log entry.
+              DirectoryInfo di = new(path);
+              if (di.Exists)
+              {
+                if (await _sCache.Device.IO.DirectoryInfo(UPath.Combine(_destination, di.Name)).PushFromAsync(di, TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
+                {
+                  di.Delete();
+                }
+              }
+              else
+              {
+                FileInfo fi = new(path);
+                if (fi.Exists)
+                {
+                  if (await _sCache.Device.IO.FileInfo(UPath.Combine(_destination, fi.Name)).PushFromAsync(fi, TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
+                  {
+                    fi.Delete();
+                  }
+                }
+              }
+
+            }
+          }
+        }
+        else if (_receiver == "local")
+        {
+          // A destination that names an existing file is reduced to its folder, so pulled items land
+          // next to it.
+          if (File.Exists(_destination))
+          {
+            _destination = Path.GetDirectoryName(_destination);
+          }
+
+          if (_sender == "android")
+          {
+            foreach (string path in _data)
+            {
+              if (_cts.IsCancellationRequested)
+              {
+                break;
+              }
+              if (string.IsNullOrEmpty(path))
+              {
+                continue;
+              }
+
+              Element = ++i;
+
+              ADirectoryInfo di = _sCache.Device.IO.DirectoryInfo(path);
+              if (di.Exists)
+              {
+                // The free-path helper picks the local target, and the name is normalised before use
+                // as a Windows path.
+                if (await di.PullToAsync(new DirectoryInfo(Helper.CheckFreeLocalPath(Path.Combine(_destination, UPath.NormalizePath(di.Name)))), TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
                 {
                   await di.DeleteAsync().ConfigureAwait(false);
                 }
               }
               else
               {
-                // Skips an item whose target would be its own path, so copying or moving into the
-                // same folder does nothing.
-                if (path != UPath.Combine(_destination, di.Name, UPath.DirectorySeparator))
+                AFileInfo fi = _sCache.Device.IO.FileInfo(path);
+                if (fi.Exists)
                 {
-                  if (IsMoving)
-                  {
-                    await di.MoveToAsync(UPath.Combine(_destination, di.Name, UPath.DirectorySeparator), TransferEventHandler, _cts.Token).ConfigureAwait(false);
-                  }
-                  else
-                  {
-                    await di.CopyToAsync(UPath.Combine(_destination, di.Name, UPath.DirectorySeparator), TransferEventHandler, _cts.Token).ConfigureAwait(false);
-                  }
-                }
-              }
-            }
-            else
-            {
-              AFileInfo fi = _sCache.Device.IO.FileInfo(path);
-              if (fi.Exists)
-              {
-
-                if (_dCache is not null)
-                {
-                  if (await fi.CopyToAsync(_dCache, _dCache.Device.IO.FileInfo(UPath.Combine(_destination, fi.Name)), TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
+                  if (await fi.PullToAsync(new FileInfo(Helper.CheckFreeLocalPath(Path.Combine(_destination, UPath.NormalizePath(fi.Name)))), TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
                   {
                     await fi.DeleteAsync().ConfigureAwait(false);
                   }
                 }
-                else
-                {
-                  if (path != UPath.Combine(_destination, fi.Name))
-                  {
-                    if (IsMoving)
-                    {
-                      await fi.MoveToAsync(UPath.Combine(_destination, fi.Name), TransferEventHandler, _cts.Token).ConfigureAwait(false);
-                    }
-                    else
-                    {
-                      await fi.CopyToAsync(UPath.Combine(_destination, fi.Name), TransferEventHandler, _cts.Token).ConfigureAwait(false);
-                    }
-                  }
-                }
-
               }
-            }
 
+            }
           }
         }
-        else
+
+        if (UseMediaScanner)
         {
-          foreach (string path in _data)
+          // CurrentElement must be non-null because the scan message reuses its transfer mode; if no
+          // transfer started, the scan is skipped.
+          if ((_toScanDest.Count > 0 || _toScanSrc.Count > 0) && CurrentElement is not null)
           {
-            if (_cts.IsCancellationRequested)
+            TransferMessage m = new(CurrentElement.Mode, null, Helper.GetString("explorer_mediascanner_run"), null, TransferState.OperationStart, -1, 0);
+            CurrentElement = m;
+            if (_dCache is not null && _toScanDest.Count > 0)
             {
-              break;
+              // Scan progress is shown in two halves: 50 after the destination device scan, then the
+              // end state after the source scan.
+              await _dCache.Device.IO.MediaScanner.ScanFileAsync(_toScanDest, MediaScanMode.MediaStoreOnly, _cts.Token).ConfigureAwait(false);
             }
-            if (string.IsNullOrEmpty(path))
+            m.SetProgress(50);
+            if (_toScanSrc.Count > 0)
             {
-              continue;
+              await _sCache.Device.IO.MediaScanner.ScanFileAsync(_toScanSrc, MediaScanMode.MediaStoreOnly, _cts.Token).ConfigureAwait(false);
             }
-
-            Element = ++i;
-
-            // Each local path is tried as a folder first and then as a file; a path that is
-            // neither is skipped without a log entry.
-            DirectoryInfo di = new(path);
-            if (di.Exists)
-            {
-              if (await _sCache.Device.IO.DirectoryInfo(UPath.Combine(_destination, di.Name)).PushFromAsync(di, TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
-              {
-                di.Delete();
-              }
-            }
-            else
-            {
-              FileInfo fi = new(path);
-              if (fi.Exists)
-              {
-                if (await _sCache.Device.IO.FileInfo(UPath.Combine(_destination, fi.Name)).PushFromAsync(fi, TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
-                {
-                  fi.Delete();
-                }
-              }
-            }
-
+            m.UpdateState(TransferState.OperationEnd);
           }
         }
       }
-      else if (_receiver == "local")
+      finally
       {
-        // A destination that names an existing file is reduced to its folder, so pulled items land
-        // next to it.
-        if (File.Exists(_destination))
+        // The close step runs also when the job throws or is cancelled during the scan, so the
+        // window still closes.
+        // _closed is set before the 2.5-second pause so a Dispose during that pause does not dispose
+        // the token source again.
+        if (!_closed)
         {
-          _destination = Path.GetDirectoryName(_destination);
+          _closed = true;
+          await Task.Delay(2500).ConfigureAwait(false);
+          _onClose?.Invoke(this, EventArgs.Empty);
+          _cts.Dispose();
         }
-
-        if (_sender == "android")
-        {
-          foreach (string path in _data)
-          {
-            if (_cts.IsCancellationRequested)
-            {
-              break;
-            }
-            if (string.IsNullOrEmpty(path))
-            {
-              continue;
-            }
-
-            Element = ++i;
-
-            ADirectoryInfo di = _sCache.Device.IO.DirectoryInfo(path);
-            if (di.Exists)
-            {
-              // The free-path helper picks the local target, and the name is normalised before use
-              // as a Windows path.
-              if (await di.PullToAsync(new DirectoryInfo(Helper.CheckFreeLocalPath(Path.Combine(_destination, UPath.NormalizePath(di.Name)))), TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
-              {
-                await di.DeleteAsync().ConfigureAwait(false);
-              }
-            }
-            else
-            {
-              AFileInfo fi = _sCache.Device.IO.FileInfo(path);
-              if (fi.Exists)
-              {
-                if (await fi.PullToAsync(new FileInfo(Helper.CheckFreeLocalPath(Path.Combine(_destination, UPath.NormalizePath(fi.Name)))), TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
-                {
-                  await fi.DeleteAsync().ConfigureAwait(false);
-                }
-              }
-            }
-
-          }
-        }
-      }
-
-      if (UseMediaScanner)
-      {
-        // CurrentElement must be non-null because the scan message reuses its transfer mode; if no
-        // transfer started, the scan is skipped.
-        if ((_toScanDest.Count > 0 || _toScanSrc.Count > 0) && CurrentElement is not null)
-        {
-          TransferMessage m = new(CurrentElement.Mode, null, Helper.GetString("explorer_mediascanner_run"), null, TransferState.OperationStart, -1, 0);
-          CurrentElement = m;
-          if (_dCache is not null && _toScanDest.Count > 0)
-          {
-            // Scan progress is shown in two halves: 50 after the destination device scan, then the
-            // end state after the source scan.
-            await _dCache.Device.IO.MediaScanner.ScanFileAsync(_toScanDest, MediaScanMode.MediaStoreOnly, _cts.Token).ConfigureAwait(false);
-          }
-          m.SetProgress(50);
-          if (_toScanSrc.Count > 0)
-          {
-            await _sCache.Device.IO.MediaScanner.ScanFileAsync(_toScanSrc, MediaScanMode.MediaStoreOnly, _cts.Token).ConfigureAwait(false);
-          }
-          m.UpdateState(TransferState.OperationEnd);
-        }
-      }
-
-      // _closed is set before the 2.5-second pause so a Dispose during that pause does not dispose
-      // the token source again.
-      if (!_closed)
-      {
-        _closed = true;
-        await Task.Delay(2500).ConfigureAwait(false);
-        _onClose?.Invoke(this, EventArgs.Empty);
-        _cts.Dispose();
       }
     }
 
