@@ -387,11 +387,12 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
               Element = ++i;
 
               // Each local path is tried as a folder first and then as a file; a path that is
-              // neither is skipped without a log entry.
+              // neither is skipped without a log entry. Items go to the destination device when
+              // one is given, else to the source device.
               DirectoryInfo di = new(path);
               if (di.Exists)
               {
-                if (await _sCache.Device.IO.DirectoryInfo(UPath.Combine(_destination, di.Name)).PushFromAsync(di, TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
+                if (await (_dCache ?? _sCache).Device.IO.DirectoryInfo(UPath.Combine(_destination, di.Name)).PushFromAsync(di, TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
                 {
                   di.Delete();
                 }
@@ -401,7 +402,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                 FileInfo fi = new(path);
                 if (fi.Exists)
                 {
-                  if (await _sCache.Device.IO.FileInfo(UPath.Combine(_destination, fi.Name)).PushFromAsync(fi, TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
+                  if (await (_dCache ?? _sCache).Device.IO.FileInfo(UPath.Combine(_destination, fi.Name)).PushFromAsync(fi, TransferEventHandler, _cts.Token).ConfigureAwait(false) && IsMoving)
                   {
                     fi.Delete();
                   }
