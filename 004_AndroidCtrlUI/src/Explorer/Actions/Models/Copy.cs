@@ -94,7 +94,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
         throw ExFactory.ArgumentNull(nameof(srcDevice), typeof(IDeviceInfo));
       }
 
-      // Null or empty sender is accepted and later treated as "local".
+      // Null or empty sender is accepted and later taken as the side the receiver is not.
       if (!string.IsNullOrEmpty(sender) && sender != "android" && sender != "local")
       {
         throw ExFactory.Argument(nameof(sender), $"The provided {typeof(string)} is not valid. Only null, android and local are allowed.");
@@ -155,8 +155,9 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
       _useMediaScanner = scanMedia;
 
       // Any sender other than "local" or empty is "android", since the constructor already
-      // rejected other values.
-      _sender = sender is "local" || string.IsNullOrEmpty(sender) ? "local" : "android";
+      // rejected other values. A null or empty sender is the other side of the receiver: "android"
+      // for a local receiver, as documented, and "local" for files dropped from the computer.
+      _sender = sender is "local" || (string.IsNullOrEmpty(sender) && _receiver == "android") ? "local" : "android";
       IsAndroid = _receiver == "android";
       Sender = Helper.GetString("explorer_copy_", _sender);
       Receiver = Helper.GetString("explorer_copy_", _receiver);
