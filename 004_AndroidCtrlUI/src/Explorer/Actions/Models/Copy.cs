@@ -183,7 +183,9 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
           if (!_copy.IsCompleted && !_copy.IsFaulted && !_cts.IsCancellationRequested)
           {
             _cts.Cancel();
-            _copy.Wait(2500);
+            // WaitAny only waits, so a job that ends cancelled or faulted meanwhile does not throw
+            // out of Dispose.
+            Task.WaitAny(new[] { _copy }, 2500);
           }
           _cts.Dispose();
         }

@@ -97,7 +97,9 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
           if (!_delete.IsCompleted && !_delete.IsFaulted && !_cts.IsCancellationRequested)
           {
             _cts.Cancel(false);
-            _delete.Wait(2500);
+            // WaitAny only waits, so a deletion that ends cancelled or faulted meanwhile does not
+            // throw out of Dispose.
+            Task.WaitAny(new[] { _delete }, 2500);
           }
 
           _cts.Dispose();

@@ -99,7 +99,9 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                     if (!_tar!.IsCompleted && !_tar.IsFaulted && !_cts.IsCancellationRequested)
                     {
                         _cts.Cancel(false);
-                        _tar.Wait(TimeSpan.FromMilliseconds(2500));
+                        // WaitAny only waits, so a task that ends faulted meanwhile does not throw
+                        // out of Dispose.
+                        Task.WaitAny(new[] { _tar }, TimeSpan.FromMilliseconds(2500));
                     }
                     _cts.Dispose();
                 }
