@@ -176,84 +176,91 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
     {
       int i = 0;
       List<string> toScan = new();
-      foreach (string item in _toDelete)
+      try
       {
-        if (_cts.IsCancellationRequested)
+        foreach (string item in _toDelete)
         {
-          break;
-        }
-
-        // Element is one-based here: the first item reports 1.
-        Element = ++i;
-        CurrentElement = item;
-
-        ADirectoryInfo di = _cache.Device.IO.DirectoryInfo(item);
-        if (di.Exists)
-        {
-
-          // Folder contents are listed before deletion, because once deleted they can no longer be
-          // enumerated for the scan.
-          if (UseMediaScanner)
+          if (_cts.IsCancellationRequested)
           {
-            // A folder whose cached type is not a media file (or that has no cache entry) is walked
-            // on a worker thread to collect the scan paths inside it.
-            if (di.GetCache()?.ID != FileType.MediaFile)
-            {
-              CurrentElement = Helper.GetString("explorer_mediascanner_collect");
-              await Task.Run(() => _cache.Device.IO.MediaScanner.CreateScanList(item, toScan, MediaScanMode.MediaStoreOnly, _cts.Token)).ConfigureAwait(false);
-            }
-            else
-            {
-              toScan.Add(di.FullName);
-            }
+            break;
           }
 
-          await di.DeleteAsync(false, (s, e) =>
+          // Element is one-based here: the first item reports 1.
+          Element = ++i;
+          CurrentElement = item;
+
+          ADirectoryInfo di = _cache.Device.IO.DirectoryInfo(item);
+          if (di.Exists)
           {
-            if (e.Message.State == TransferState.OperationStart)
+
+            // Folder contents are listed before deletion, because once deleted they can no longer be
+            // enumerated for the scan.
+            if (UseMediaScanner)
             {
-              Application.Current?.Dispatcher.Invoke(() => ElementList.Add(e.Message));
+              // A folder whose cached type is not a media file (or that has no cache entry) is walked
+              // on a worker thread to collect the scan paths inside it.
+              if (di.GetCache()?.ID != FileType.MediaFile)
+              {
+                CurrentElement = Helper.GetString("explorer_mediascanner_collect");
+                await Task.Run(() => _cache.Device.IO.MediaScanner.CreateScanList(item, toScan, MediaScanMode.MediaStoreOnly, _cts.Token)).ConfigureAwait(false);
+              }
+              else
+              {
+                toScan.Add(di.FullName);
+              }
             }
-          }).ConfigureAwait(false);
-        }
-        else
-        {
-          AFileInfo fi = _cache.Device.IO.FileInfo(item);
-          if (fi.Exists)
-          {
-            // For files, the scan path is taken from the end message, so only files reported as
-            // deleted are scanned.
-            await fi.DeleteAsync(false, (s, e) =>
+
+            await di.DeleteAsync(false, (s, e) =>
             {
               if (e.Message.State == TransferState.OperationStart)
               {
                 Application.Current?.Dispatcher.Invoke(() => ElementList.Add(e.Message));
               }
-              else if (UseMediaScanner && e.Message.State == TransferState.OperationEnd)
-              {
-                toScan.Add(e.Message.SrcPath);
-              }
             }).ConfigureAwait(false);
           }
+          else
+          {
+            AFileInfo fi = _cache.Device.IO.FileInfo(item);
+            if (fi.Exists)
+            {
+              // For files, the scan path is taken from the end message, so only files reported as
+              // deleted are scanned.
+              await fi.DeleteAsync(false, (s, e) =>
+              {
+                if (e.Message.State == TransferState.OperationStart)
+                {
+                  Application.Current?.Dispatcher.Invoke(() => ElementList.Add(e.Message));
+                }
+                else if (UseMediaScanner && e.Message.State == TransferState.OperationEnd)
+                {
+                  toScan.Add(e.Message.SrcPath);
+                }
+              }).ConfigureAwait(false);
+            }
+          }
+
         }
-
+        // The scan runs even after a cancel, with the token already cancelled, so the scan call
+        // decides whether it stops.
+        if (UseMediaScanner && toScan.Count > 0)
+        {
+          CurrentElement = Helper.GetString("explorer_mediascanner_run");
+          await _cache.Device.IO.MediaScanner.ScanFileAsync(toScan, MediaScanMode.MediaStoreOnly, _cts.Token).ConfigureAwait(false);
+        }
       }
-      // The scan runs even after a cancel, with the token already cancelled, so the scan call
-      // decides whether it stops.
-      if (UseMediaScanner && toScan.Count > 0)
+      finally
       {
-        CurrentElement = Helper.GetString("explorer_mediascanner_run");
-        await _cache.Device.IO.MediaScanner.ScanFileAsync(toScan, MediaScanMode.MediaStoreOnly, _cts.Token).ConfigureAwait(false);
-      }
-
-      // _closed is set before the pause so a Dispose during the 2.5-second wait does not dispose
-      // the token source twice.
-      if (!_closed)
-      {
-        _closed = true;
-        await Task.Delay(2500).ConfigureAwait(false);
-        _onClose?.Invoke(this, EventArgs.Empty);
-        _cts.Dispose();
+        // The close step runs also when a deletion throws or the scan is cancelled, so the window
+        // still closes.
+        // _closed is set before the pause so a Dispose during the 2.5-second wait does not dispose
+        // the token source twice.
+        if (!_closed)
+        {
+          _closed = true;
+          await Task.Delay(2500).ConfigureAwait(false);
+          _onClose?.Invoke(this, EventArgs.Empty);
+          _cts.Dispose();
+        }
       }
     }
 

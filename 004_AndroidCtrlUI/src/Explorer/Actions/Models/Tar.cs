@@ -197,52 +197,59 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                 int element = 0;
                 bool result;
                 TransferMessage msg;
-                foreach (TarItem tarElement in _tarElements)
+                try
                 {
-                    if (_cts.IsCancellationRequested) { break; }
-                    element++;
-                    Element = element;
-                    CurrentElement = tarElement.Path;
+                    foreach (TarItem tarElement in _tarElements)
+                    {
+                        if (_cts.IsCancellationRequested) { break; }
+                        element++;
+                        Element = element;
+                        CurrentElement = tarElement.Path;
 
-                    result = false;
-                    // With no sub-list the item type picks the single-path call; a type in neither
-                    // group leaves the result false and reports a failure.
-                    if (tarElement.Elements is null)
-                    {
-                        if (tarElement.Type == ElementType.file || tarElement.Type == ElementType.configFile || tarElement.Type == ElementType.pipe || tarElement.Type == ElementType.socket)
+                        result = false;
+                        // With no sub-list the item type picks the single-path call; a type in neither
+                        // group leaves the result false and reports a failure.
+                        if (tarElement.Elements is null)
                         {
-                            // It's only one file, not a dir
-                            result = _cache!.Device!.BusyBox!.Tar!.CreateFromFile(tarElement.Path, tarElement.Compression, _cts.Token);
+                            if (tarElement.Type == ElementType.file || tarElement.Type == ElementType.configFile || tarElement.Type == ElementType.pipe || tarElement.Type == ElementType.socket)
+                            {
+                                // It's only one file, not a dir
+                                result = _cache!.Device!.BusyBox!.Tar!.CreateFromFile(tarElement.Path, tarElement.Compression, _cts.Token);
+                            }
+                            else if (tarElement.Type == ElementType.directory || tarElement.Type == ElementType.other)
+                            {
+                                // It's a folder (other could also be a folder but reporting wrong)
+                                result = _cache!.Device!.BusyBox!.Tar!.CreateFromDirectory(tarElement.Path, tarElement.Compression, _cts.Token);
+                            }
                         }
-                        else if (tarElement.Type == ElementType.directory || tarElement.Type == ElementType.other)
+                        else if (tarElement.Type == ElementType.directory)
                         {
-                            // It's a folder (other could also be a folder but reporting wrong)
-                            result = _cache!.Device!.BusyBox!.Tar!.CreateFromDirectory(tarElement.Path, tarElement.Compression, _cts.Token);
+                            // One or more entries of the directory
+                            result = _cache!.Device!.BusyBox!.Tar!.CreateFromDirectoryList(tarElement.Path, tarElement.Elements, tarElement.Compression, _cts.Token);
                         }
+                        msg = new TransferMessage(TransferMode.tar, _cache!.ID!, tarElement.Path, null, result ? TransferState.Success : TransferState.Failure, -1, 0);
+                        // The collection is bound to the UI, so it is added to on the dispatcher
+                        // thread; with no Application nothing is recorded.
+                        Application.Current?.Dispatcher.Invoke(new Action(() => { ElementList.Add(msg); }));
+                        // A rescan runs only after the message exists, and it reads the flag each time
+                        // so a change during the run takes effect.
+                        if (UseMediaScanner) { _cache.Device.IO!.MediaScanner!.ScanObject(msg, MediaScanMode.create); }
                     }
-                    else if (tarElement.Type == ElementType.directory)
-                    {
-                        // One or more entries of the directory
-                        result = _cache!.Device!.BusyBox!.Tar!.CreateFromDirectoryList(tarElement.Path, tarElement.Elements, tarElement.Compression, _cts.Token);
-                    }
-                    msg = new TransferMessage(TransferMode.tar, _cache!.ID!, tarElement.Path, null, result ? TransferState.Success : TransferState.Failure, -1, 0);
-                    // The collection is bound to the UI, so it is added to on the dispatcher
-                    // thread; with no Application nothing is recorded.
-                    Application.Current?.Dispatcher.Invoke(new Action(() => { ElementList.Add(msg); }));
-                    // A rescan runs only after the message exists, and it reads the flag each time
-                    // so a change during the run takes effect.
-                    if (UseMediaScanner) { _cache.Device.IO!.MediaScanner!.ScanObject(msg, MediaScanMode.create); }
                 }
-                // The _closed flag keeps this block and Dispose from both closing and disposing
-                // the token source.
-                if (!_closed)
+                finally
                 {
-                    _closed = true;
-                    // The 2500 ms delay leaves the last result on screen before the close handler
-                    // runs.
-                    await Task.Delay(2500).ConfigureAwait(false);
-                    _onClose?.Invoke(this, EventArgs.Empty);
-                    _cts.Dispose();
+                    // The close step runs also when an item throws, so the window still closes.
+                    // The _closed flag keeps this block and Dispose from both closing and disposing
+                    // the token source.
+                    if (!_closed)
+                    {
+                        _closed = true;
+                        // The 2500 ms delay leaves the last result on screen before the close handler
+                        // runs.
+                        await Task.Delay(2500).ConfigureAwait(false);
+                        _onClose?.Invoke(this, EventArgs.Empty);
+                        _cts.Dispose();
+                    }
                 }
             });
         }
@@ -257,46 +264,53 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                 int element = 0;
                 bool result;
                 TransferMessage msg;
-                foreach (TarItem tarElement in _tarElements)
+                try
                 {
-                    if (_cts.IsCancellationRequested) { break; }
-                    element++;
-                    Element = element;
-                    CurrentElement = tarElement.Path;
+                    foreach (TarItem tarElement in _tarElements)
+                    {
+                        if (_cts.IsCancellationRequested) { break; }
+                        element++;
+                        Element = element;
+                        CurrentElement = tarElement.Path;
 
-                    result = false;
-                    // The longer suffixes are tested first, because the bare ".tar" pattern also
-                    // matches "x.tar.gz" and would pick no compression. These patterns are not
-                    // anchored, so they can match anywhere in the path.
-                    if (Regex.IsMatch(tarElement.Path, @"\.tar\.bz2"))
-                    {
-                        result = _cache!.Device!.BusyBox!.Tar!.Extract(tarElement.Path, CompressionTar.bz2, _cts.Token);
-                    } 
-                    else if (Regex.IsMatch(tarElement.Path, @"\.tar\.gz"))
-                    {
-                        result = _cache!.Device!.BusyBox!.Tar!.Extract(tarElement.Path, CompressionTar.gzip, _cts.Token);
+                        result = false;
+                        // The longer suffixes are tested first, because the bare ".tar" pattern also
+                        // matches "x.tar.gz" and would pick no compression. These patterns are not
+                        // anchored, so they can match anywhere in the path.
+                        if (Regex.IsMatch(tarElement.Path, @"\.tar\.bz2"))
+                        {
+                            result = _cache!.Device!.BusyBox!.Tar!.Extract(tarElement.Path, CompressionTar.bz2, _cts.Token);
+                        } 
+                        else if (Regex.IsMatch(tarElement.Path, @"\.tar\.gz"))
+                        {
+                            result = _cache!.Device!.BusyBox!.Tar!.Extract(tarElement.Path, CompressionTar.gzip, _cts.Token);
+                        }
+                        else if (Regex.IsMatch(tarElement.Path, @"\.tar\.lz"))
+                        {
+                            result = _cache!.Device!.BusyBox!.Tar!.Extract(tarElement.Path, CompressionTar.lzip, _cts.Token);
+                        }
+                        else if (Regex.IsMatch(tarElement.Path, @"\.tar\.xz"))
+                        {
+                            result = _cache!.Device!.BusyBox!.Tar!.Extract(tarElement.Path, CompressionTar.xz, _cts.Token);
+                        }
+                        else if (Regex.IsMatch(tarElement.Path, @"\.tar"))
+                        {
+                            result = _cache!.Device!.BusyBox!.Tar!.Extract(tarElement.Path, CompressionTar.none, _cts.Token);
+                        }
+                        msg = new TransferMessage(TransferMode.extract, _cache!.ID!, tarElement.Path, null, result ? TransferState.Success : TransferState.Failure, -1, 0);
+                        Application.Current?.Dispatcher.Invoke(new Action(() => { ElementList.Add(msg); }));
                     }
-                    else if (Regex.IsMatch(tarElement.Path, @"\.tar\.lz"))
-                    {
-                        result = _cache!.Device!.BusyBox!.Tar!.Extract(tarElement.Path, CompressionTar.lzip, _cts.Token);
-                    }
-                    else if (Regex.IsMatch(tarElement.Path, @"\.tar\.xz"))
-                    {
-                        result = _cache!.Device!.BusyBox!.Tar!.Extract(tarElement.Path, CompressionTar.xz, _cts.Token);
-                    }
-                    else if (Regex.IsMatch(tarElement.Path, @"\.tar"))
-                    {
-                        result = _cache!.Device!.BusyBox!.Tar!.Extract(tarElement.Path, CompressionTar.none, _cts.Token);
-                    }
-                    msg = new TransferMessage(TransferMode.extract, _cache!.ID!, tarElement.Path, null, result ? TransferState.Success : TransferState.Failure, -1, 0);
-                    Application.Current?.Dispatcher.Invoke(new Action(() => { ElementList.Add(msg); }));
                 }
-                if (!_closed)
+                finally
                 {
-                    _closed = true;
-                    await Task.Delay(2500).ConfigureAwait(false);
-                    _onClose?.Invoke(this, EventArgs.Empty);
-                    _cts.Dispose();
+                    // The close step runs also when an item throws, so the window still closes.
+                    if (!_closed)
+                    {
+                        _closed = true;
+                        await Task.Delay(2500).ConfigureAwait(false);
+                        _onClose?.Invoke(this, EventArgs.Empty);
+                        _cts.Dispose();
+                    }
                 }
             });
         }
