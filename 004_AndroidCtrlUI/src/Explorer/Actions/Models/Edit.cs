@@ -313,13 +313,13 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                     _msg.PropertyChanged += TaskbarProgress;
                     break;
 
-                case TransferState.Error:
+                default:
                     Timestamp = e.Message.EndTime;
                     TaskbarInfo.Dispatcher.Invoke(() => TaskbarInfo.ProgressState = TaskbarItemProgressState.None);
                     _msg.PropertyChanged -= TaskbarProgress;
                     break;
 
-                default:
+                case TransferState.Error:
                     Timestamp = e.Message.EndTime;
                     TaskbarInfo.Dispatcher.Invoke
                     (
