@@ -152,11 +152,16 @@ namespace AndroidCtrlUI.Explorer.Models
           }
           finally
           {
+            // The field is cleared here, also when the listing throws, so a later Refresh never
+            // cancels a disposed source; a listing that throws clears the busy state too, while a
+            // cancelled one leaves it to the newer refresh.
+            this._cts = (CancellationTokenSource) null;
+            if (!ct.IsCancellationRequested)
+              this.IsBusy = false;
             // The local reference is disposed rather than the field, so this refresh never
             // disposes a source another path has already replaced.
             ct?.Dispose();
           }
-          this._cts = (CancellationTokenSource) null;
         }
       }), CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
     }

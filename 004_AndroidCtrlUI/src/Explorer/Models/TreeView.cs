@@ -121,11 +121,14 @@ namespace AndroidCtrlUI.Explorer.Models
                     }
                     finally
                     {
+                        // Cleared before disposal, also when the search or callback throws, so
+                        // Dispose and a later Refresh do not cancel a disposed source through the
+                        // field; a search that throws clears the busy state too.
+                        _cts = null;
+                        if (!cts.IsCancellationRequested)
+                            IsBusy = false;
                         cts?.Dispose();
                     }
-                    // Cleared after disposal so Dispose and a later Refresh do not cancel a
-                    // disposed source through the field.
-                    _cts = null;
                 }
             }, CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
         }
