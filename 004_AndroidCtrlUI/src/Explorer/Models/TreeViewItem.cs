@@ -350,28 +350,35 @@ namespace AndroidCtrlUI.Explorer.Models
                     Children.Clear();
 
                 TreeViewItem treeViewItem;
-                foreach (var item in _di.GetDirectories(cancellationToken))
+                try
                 {
-                    // A cancelled refresh stops adding children and keeps what was added so far,
-                    // unsorted.
-                    if (cancellationToken.IsCancellationRequested) { break; }
+                    foreach (var item in _di.GetDirectories(cancellationToken))
+                    {
+                        // A cancelled refresh stops adding children and keeps what was added so far,
+                        // unsorted.
+                        if (cancellationToken.IsCancellationRequested) { break; }
 
-                    treeViewItem = new TreeViewItem(item, this, RootModel);
-                    lock (ChildrenSyncObject)
-                        Children.Add(treeViewItem);
+                        treeViewItem = new TreeViewItem(item, this, RootModel);
+                        lock (ChildrenSyncObject)
+                            Children.Add(treeViewItem);
+                    }
                 }
-
-                // Sorting and clearing the busy state are skipped on cancellation, so the busy
-                // flag set above stays on after a cancelled refresh.
-                if (!cancellationToken.IsCancellationRequested)
+                finally
                 {
-                    if (Children.Count > 0)
-                        Sort(cancellationToken);
+                    // Sorting and clearing the busy state are skipped on cancellation, so the busy
+                    // flag set above stays on after a cancelled refresh until the tree refresh that
+                    // cancelled it ends; they also run when the listing throws, so a failed listing
+                    // does not leave the explorer busy.
+                    if (!cancellationToken.IsCancellationRequested)
+                    {
+                        if (Children.Count > 0)
+                            Sort(cancellationToken);
 
-                    RootModel.SetBusy(false);
-                }
+                        RootModel.SetBusy(false);
+                    }
                 
-                IsExpanding = false;
+                    IsExpanding = false;
+                }
             }
         }
         public override bool RenameSave()
