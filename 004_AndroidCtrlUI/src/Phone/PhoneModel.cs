@@ -250,7 +250,7 @@ namespace AndroidCtrlUI.Phone
 							{
 								// The serial is checked again under syncDevice because the device
 								// may have been removed or replaced after the task was queued.
-								if (_device.Serial == device?.Serial)
+								if (_device?.Serial == device?.Serial)
 								{
 									_cache = null;
 

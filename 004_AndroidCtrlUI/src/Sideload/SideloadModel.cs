@@ -248,7 +248,7 @@ namespace AndroidCtrlUI.Sideload
 						{
 							lock (syncDevice)
 							{
-								if (_device.Serial == device?.Serial)
+								if (_device?.Serial == device?.Serial)
 								{
 									_cache = null;
 									_device = device;

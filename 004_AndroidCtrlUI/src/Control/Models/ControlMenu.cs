@@ -353,7 +353,7 @@ namespace AndroidCtrlUI.Control.Models
               {
                 // A refresh is applied only if the serial still matches, so a stale update
                 // arriving after a device switch is dropped.
-                if (_device.Serial == device?.Serial)
+                if (_device?.Serial == device?.Serial)
                 {
                   _cache = null;
                   _device = device;

@@ -123,7 +123,7 @@ namespace AndroidCtrlUI.Control.Models
               {
                 // Updates are applied only while the serial still matches, dropping stale info
                 // after a switch.
-                if (_device.Serial == device?.Serial)
+                if (_device?.Serial == device?.Serial)
                 {
                   _cache = null;
                   _device = device;

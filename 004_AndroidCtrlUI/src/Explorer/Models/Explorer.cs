@@ -372,7 +372,7 @@ namespace AndroidCtrlUI.Explorer.Models
 							{
 								// The update applies only to the same serial, so a late update for
 								// a device that was switched away is dropped.
-								if (_device.Serial == device?.Serial)
+								if (_device?.Serial == device?.Serial)
 								{
 									_cache = null;
 									_device = device;
