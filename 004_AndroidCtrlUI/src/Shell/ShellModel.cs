@@ -169,10 +169,11 @@ public sealed class ShellModel :
                     _device = value;
                     _bridge.Switch(_device);
 
-                    // Unlike the constructor, ClosedEventHandler is not attached here, so
-                    // HasExited change notices come only from a shell started in the constructor.
+                    // The new shell gets the same handlers as in the constructor, so its exit is
+                    // reported through HasExited as well.
                     if ((_sh = Cache?.GetShell()) != null)
                     {
+                        _sh.ClosedEventHandler += OnClosed;
                         _sh.ErrorEventHandler += OnErrorReceived;
                         _sh.OutputEventHandler += OnOutputReceived;
 
