@@ -416,10 +416,10 @@ namespace AndroidCtrlUI.Explorer.Models
 
     private void HandleKeyDown(KeyEventArgs p)
     {
-      // The base handler gets the key first. Anything it handled, or any key press while nothing
-      // is selected or an item is being renamed, ends handling here.
+      // The base handler gets the key first. Anything it handled, or any key press while an item
+      // is being renamed, ends handling here; with nothing selected the keys below still work.
       base.IOnKeyDown.Execute((object) p);
-      if (p.Handled || (this.SelectedItem?.IsRename ?? true))
+      if (p.Handled || (this.SelectedItem?.IsRename ?? false))
         return;
       switch (p.Key)
       {
