@@ -653,13 +653,14 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                         _editName = _mpi.RootDirectory;
                     }
                     NotifyUI();
-                    // On the first refresh, started from a constructor, the dialog ends marked
-                    // saved, even after the flag updates made while loading the permission.
+                    // Every refresh, the first one started from a constructor included, ends marked
+                    // saved, even after the flag updates made while loading the permission, since
+                    // it replaces any edit with the device's values.
                     if (!_init)
                     {
                         _init = true;
-                        IsSaved = true;
                     }
+                    IsSaved = true;
                 }));
             }
         }
