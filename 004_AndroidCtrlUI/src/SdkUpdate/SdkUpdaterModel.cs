@@ -143,8 +143,13 @@ public sealed class SdkUpdaterModel : SdkPlatformTools, IDisposable
                     _ = MessageBox.Show(exception.Message, Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
                 }
 
-                catch (Exception)
+                catch (Exception exception)
                 {
+                    // A cancelled download is reported below; any other failure is shown here.
+                    if (!_cts.IsCancellationRequested)
+                    {
+                        _ = MessageBox.Show(exception.Message, Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
+                    }
                 }
 
                 if (_cts.IsCancellationRequested)
