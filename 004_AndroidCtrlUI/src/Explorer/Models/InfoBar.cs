@@ -31,8 +31,8 @@ namespace AndroidCtrlUI.Explorer.Models
 				return Helper.GetIcon(SharedUI.Explorer.ElementType.Storage, "Android");
 
 			// Mount points such as "/sdcard/", "/extSdCard/", "/storage/sdcard1/" or
-			// "/mnt/media_rw/sdcard-ext/" get the SD card icon; the path must end with "/".
-			if (Regex.IsMatch(path, @"^(/(mnt(/media_rw)?|storage))?/(ext)?sd(card)?(-)?(ext)?[0-9]{0,}/$"))
+			// "/mnt/media_rw/sdcard-ext/" get the SD card icon, in any case; the path must end with "/".
+			if (Regex.IsMatch(path, @"^(/(mnt(/media_rw)?|storage))?/(ext)?sd(card)?(-)?(ext)?[0-9]{0,}/$", RegexOptions.IgnoreCase))
 				return Helper.GetIcon(SharedUI.Explorer.ElementType.SdCard, null, false);
 
 			return Helper.GetIcon(SharedUI.Explorer.ElementType.Directory, path, false);
