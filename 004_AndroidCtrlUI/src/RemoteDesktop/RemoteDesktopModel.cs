@@ -155,6 +155,7 @@ namespace AndroidCtrlUI.RemoteDesktop
                 _eventResumed = null;
                 _eventStarted = null;
                 _eventStopped = null;
+                _eventUpdated = null;
 
                 // -- Note: 7.2.8zy version change (remove change event handler on dispose just to be sure there is no reference and garbage collector call time is better handled than in the idle timer.)
                 InputLanguageManager.Current.InputLanguageChanged -= InputLangChanged;
