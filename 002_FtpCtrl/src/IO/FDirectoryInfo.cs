@@ -148,7 +148,8 @@ namespace FtpCtrl.IO
                             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                             return false;
                         }
-                    } else if ((item as FFileInfo ?? new FFileInfo(Client, item.FullName)) is { } fi) {
+                    } else {
+                        var fi = item as FFileInfo ?? new FFileInfo(Client, item.FullName);
                         if (!fi.Delete(transferEventHandler)) {
                             msg.UpdateState(TransferState.Error);
                             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
