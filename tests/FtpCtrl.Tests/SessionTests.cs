@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Sockets;
 using FtpCtrl;
 using FtpCtrl.Sockets;
 
@@ -43,6 +44,33 @@ public class SessionTests
         finally
         {
             Peer.Drop(anon);
+        }
+    }
+
+    [Fact]
+    public void ActiveModePassesOverATakenPortOfItsRange()
+    {
+        string remote = Peer.NewFolder("taken");
+        File.WriteAllText(Path.Combine(remote, "f.txt"), "f");
+        var taken = new TcpListener(IPAddress.Any, 0);
+        taken.Start();
+        int port = ((IPEndPoint)taken.LocalEndpoint).Port;
+        var client = Peer.Connect("taken", c =>
+        {
+            c.PassiveMode = false;
+            c.ActiveClientIP = IPAddress.Loopback;
+            c.ActiveClientPortStart = port;
+            c.ActiveClientPortEnd = port + 2;
+        });
+        try
+        {
+            // each listing draws port or port + 1 anew; the taken one must not end it
+            for (int i = 0; i < 8; i++) Assert.Equal(new[] { "f.txt" }, client.IO.DirectoryInfo(remote).GetFileSystemInfos().Select(f => f.Name));
+        }
+        finally
+        {
+            taken.Stop();
+            Peer.Drop(client, remote);
         }
     }
 

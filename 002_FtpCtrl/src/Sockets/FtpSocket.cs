@@ -2312,8 +2312,19 @@ namespace FtpCtrl.Sockets
             // ---
             using (var soc = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp))
             {
-                // ---
-                soc.Bind(new IPEndPoint(IPAddress.Any, port));
+                // A port in use (by a listener, or by a connection still in TIME_WAIT) is passed
+                // over for the next one of the range; each port is tried once.
+                for (var left = ActiveClientPortEnd - ActiveClientPortStart; ; port = port + 1 < ActiveClientPortEnd ? port + 1 : ActiveClientPortStart)
+                {
+                    try
+                    {
+                        soc.Bind(new IPEndPoint(IPAddress.Any, port));
+                        break;
+                    }
+                    catch (SocketException e) when (e.SocketErrorCode == SocketError.AddressAlreadyInUse && --left > 0)
+                    {
+                    }
+                }
                 // The socket listens before the port is announced, so the server's connection
                 // attempt cannot arrive before the listener exists.
                 soc.Listen(1);
