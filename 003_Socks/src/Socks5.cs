@@ -301,7 +301,7 @@ public sealed class Socks5 : SocksBase
             {
                 // Strips an optional scheme or \\ prefix and any trailing path, keeping only the
                 // host part of the address.
-                destAddress = Regex.Replace(destAddress, """^((http|ftp)(s)?\:\/\/|\\\\)?(?<HOST>(([0-9]{1,3}\.){3}[0-9]{1,3}|([a-f0-9]{0,4}\:){4,7}[a-f0-9]{0,4}|(www([0-9]{1,})?\.)?[\w_-]{1,255}(\.[\w_-]{1,255}){1,}))(\/.*?)?$""", """${HOST}""", RegexOptions.IgnoreCase);
+                destAddress = Regex.Replace(destAddress, RegEx.Replace.HOST_s, RegEx.Replace.HOST_r, RegexOptions.IgnoreCase);
 
                 Span<byte> dest = ip is null
                     ? Encoding.ASCII.GetBytes(destAddress) // Host to Bytes

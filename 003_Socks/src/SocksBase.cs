@@ -1,3 +1,5 @@
+using Socks.Internal;
+
 using System.Net;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
@@ -53,7 +55,7 @@ public abstract class SocksBase : ISocks
         {
             // Setting the address resolves it again through DNS; a name that does not resolve
             // leaves no endpoint.
-            _address = Regex.Replace(value, """^((http|ftp)(s)?\:\/\/|\\\\)?(?<HOST>(([0-9]{1,3}\.){3}[0-9]{1,3}|([a-f0-9]{0,4}\:){4,7}[a-f0-9]{0,4}|(www([0-9]{1,})?\.)?[\w_-]{1,255}(\.[\w_-]{1,255}){1,}))(\/.*?)?$""", """${HOST}""", RegexOptions.IgnoreCase);
+            _address = Regex.Replace(value, RegEx.Replace.HOST_s, RegEx.Replace.HOST_r, RegexOptions.IgnoreCase);
 
             IPEndPoint = TryGetIPEndPoint(_address, Math.Max(Port, 0));
         }
@@ -143,10 +145,6 @@ public abstract class SocksBase : ISocks
                 passwordPtr = Marshal.SecureStringToGlobalAllocUnicode(password);
 
                 return Marshal.PtrToStringUni(passwordPtr);
-            }
-            catch
-            {
-                throw;
             }
             finally
             {
@@ -254,7 +252,7 @@ public abstract class SocksBase : ISocks
     /// <exception cref="ArgumentNullException"><paramref name="address"/> is null.</exception>
     protected SocksBase(string address, int port)
     {
-        _address = Regex.Replace(address, """^((http|ftp)(s)?\:\/\/|\\\\)?(?<HOST>(([0-9]{1,3}\.){3}[0-9]{1,3}|([a-f0-9]{0,4}\:){4,7}[a-f0-9]{0,4}|(www([0-9]{1,})?\.)?[\w_-]{1,255}(\.[\w_-]{1,255}){1,}))(\/.*?)?$""", """${HOST}""", RegexOptions.IgnoreCase);
+        _address = Regex.Replace(address, RegEx.Replace.HOST_s, RegEx.Replace.HOST_r, RegexOptions.IgnoreCase);
 
         IPEndPoint = TryGetIPEndPoint(_address, port);
     }
@@ -270,9 +268,7 @@ public abstract class SocksBase : ISocks
 
     protected virtual void Dispose(bool dispose)
     {
-        // Uses non-short-circuit &, but both operands are plain booleans, so the outcome is the
-        // same as &&.
-        if (!_disposed & dispose)
+        if (!_disposed && dispose)
         {
             // Clearing handlers lets subscribers be collected and stops later log raising.
             _log = null;

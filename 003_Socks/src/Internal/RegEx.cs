@@ -1,8 +1,7 @@
 namespace Socks.Internal;
 
 /// <summary>
-/// Holds the host-stripping pattern and its replacement text, which the same regex written inline
-/// elsewhere also uses.
+/// Holds the host-stripping pattern and its replacement text.
 /// </summary>
 internal static class RegEx
 {
