@@ -2,7 +2,6 @@ using Socks.Internal;
 
 using System.Net;
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Security;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -119,7 +118,7 @@ public sealed class Socks5 : SocksBase
 
         lock (syncBind)
         {
-            Socket? _socks = null;
+            Socket? socks = null;
 
             Span<byte> response = new byte[512];
 
@@ -127,11 +126,11 @@ public sealed class Socks5 : SocksBase
             {
                 // 0x02 asks the server for a bind; the first reply carries the address and port
                 // the server listens on for the incoming connection.
-                _socks = Connect(destAddress, destPort, 0x02);
+                socks = Connect(destAddress, destPort, 0x02);
 
                 // A null socket counts as zero bytes received, so the length check below fails and
                 // the method falls through to dispose and return null.
-                var received = _socks is null ? 0 : ReceiveReply(_socks, response);
+                var received = socks is null ? 0 : ReceiveReply(socks, response);
 
                 // Ten bytes is the smallest reply: version, status, reserved, address type, four
                 // IPv4 bytes and a two-byte port.
@@ -209,13 +208,13 @@ public sealed class Socks5 : SocksBase
                         {
                             // The second reply arrives only once a peer has connected to the bound
                             // port; this receive blocks until then or until ReadTimeout ends it.
-                            received = ReceiveReply(_socks!, response);
+                            received = ReceiveReply(socks!, response);
 
                             if (received >= 10 && Verify(response, destAddress, destPort))
                             {
                                 RaiseLog(destAddress, destPort, "Socks5-Tunnel to {host} established!", LogType.SYSTEM);
 
-                                return _socks;
+                                return socks;
                             }
                         }
                         catch (SocketException ex)
@@ -234,7 +233,7 @@ public sealed class Socks5 : SocksBase
             // half-finished tunnel never leaks.
             RaiseLog("Socks5-Connection to {host} has been closed!", LogType.SYSTEM);
 
-            _socks?.Dispose();
+            socks?.Dispose();
         }
 
         return null;
@@ -249,7 +248,7 @@ public sealed class Socks5 : SocksBase
     /// <remarks>Use <see cref="SocksBase.IP"/> or <see cref="SocksBase.IPEndPoint"/> or <see cref="SocksBase.Log"/> to get further information.</remarks>
     public override Socket? Connect(string destAddress, int destPort)
     {
-        Socket? _socks = null;
+        Socket? socks = null;
 
         Span<byte> response = new byte[512];
 
@@ -257,16 +256,16 @@ public sealed class Socks5 : SocksBase
         {
             // 0x01 asks the server to connect out; one reply follows, and its status byte decides
             // success.
-            _socks = Connect(destAddress, destPort, 0x01);
+            socks = Connect(destAddress, destPort, 0x01);
 
-            var received = _socks is null ? 0 : ReceiveReply(_socks, response);
+            var received = socks is null ? 0 : ReceiveReply(socks, response);
 
             // The reply is not parsed beyond the status byte; the bound address in it is ignored.
             if (received >= 10 && Verify(response, destAddress, destPort))
             {
                 RaiseLog(destAddress, destPort, "Socks5-Tunnel to {host} established!", LogType.SYSTEM);
 
-                return _socks;
+                return socks;
             }
         }
         catch (SocketException ex)
@@ -276,7 +275,7 @@ public sealed class Socks5 : SocksBase
 
         RaiseLog("Socks5-Connection to {host} has been closed!", LogType.SYSTEM);
 
-        _socks?.Dispose();
+        socks?.Dispose();
 
         return null;
     }
@@ -295,9 +294,9 @@ public sealed class Socks5 : SocksBase
                 ip = null;
             }
 
-            Socket? _socks = Login();
+            Socket? socks = Login();
 
-            if (_socks?.Connected ?? false)
+            if (socks?.Connected ?? false)
             {
                 // Strips an optional scheme or \\ prefix and any trailing path, keeping only the
                 // host part of the address.
@@ -347,9 +346,9 @@ public sealed class Socks5 : SocksBase
                 try
                 {
                     // A short send is treated as failure, and the socket is disposed below.
-                    if (_socks!.Send(request) == request.Length)
+                    if (socks!.Send(request) == request.Length)
                     {
-                        return _socks;
+                        return socks;
                     }
                 }
                 catch (SocketException ex)
@@ -360,7 +359,7 @@ public sealed class Socks5 : SocksBase
                 RaiseLog("Socks5-Connection to {host} has been closed!", LogType.SYSTEM);
             }
 
-            _socks?.Dispose();
+            socks?.Dispose();
         }
 
         return null;
@@ -386,7 +385,7 @@ public sealed class Socks5 : SocksBase
         // unresolved address, returns null without logging.
         if ((IPEndPoint?.AddressFamily == AddressFamily.InterNetwork || IPEndPoint?.AddressFamily == AddressFamily.InterNetworkV6) == true) // IP
         {
-            Socket _socks = new(IPEndPoint!.AddressFamily, SocketType.Stream, ProtocolType.Tcp)
+            Socket socks = new(IPEndPoint!.AddressFamily, SocketType.Stream, ProtocolType.Tcp)
             {
                 ReceiveTimeout = ReadTimeout,
                 SendTimeout = WriteTimeout
@@ -394,7 +393,7 @@ public sealed class Socks5 : SocksBase
 
             try
             {
-                _socks.Connect(IPEndPoint);
+                socks.Connect(IPEndPoint);
             }
             catch (SocketException ex)
             {
@@ -403,7 +402,7 @@ public sealed class Socks5 : SocksBase
 
             // Connect failures are only logged, so this check decides whether the handshake is
             // attempted at all.
-            if (_socks.Connected)
+            if (socks.Connected)
             {
                 Span<byte> response = new byte[5];
 
@@ -413,14 +412,14 @@ public sealed class Socks5 : SocksBase
 
                 try
                 {
-                    if (_socks.Send(request) == request.Length && _socks.Receive(response) >= 2)
+                    if (socks.Send(request) == request.Length && socks.Receive(response) >= 2)
                     {
                         switch (response[1])
                         {
                             case 0x00:
                                 RaiseLog("Socks5-Connection to {host} established!", LogType.SYSTEM);
 
-                                return _socks;
+                                return socks;
 
                             case 0x01:
                                 RaiseLog("GSSAPI is not supported!", LogType.ERROR);
@@ -448,11 +447,11 @@ public sealed class Socks5 : SocksBase
                                 {
                                     // The reply is a version and a status byte; status 0x00
                                     // means the credentials were accepted.
-                                    if (_socks.Send(request) == request.Length && _socks.Receive(response) >= 2 && response[1] == 0x00)
+                                    if (socks.Send(request) == request.Length && socks.Receive(response) >= 2 && response[1] == 0x00)
                                     {
                                         RaiseLog("Socks5-Connection to {host} established!", LogType.SYSTEM);
 
-                                        return _socks;
+                                        return socks;
                                     }
                                 }
                                 catch (SocketException ex)
@@ -476,7 +475,7 @@ public sealed class Socks5 : SocksBase
 
             RaiseLog("Can't establish Socks5-Connection to {host}!", LogType.ERROR);
 
-            _socks.Dispose();
+            socks.Dispose();
         }
 
         return null;
@@ -519,7 +518,7 @@ public sealed class Socks5 : SocksBase
         // Buffers shorter than 8 bytes always return false, and nothing is logged for them.
         if (bytes.Length >= 8)
         {
-            string _error = "Socks5-Tunnel to {host} couldn't be established! ";
+            string error = "Socks5-Tunnel to {host} couldn't be established! ";
 
             switch (bytes[1])
             {
@@ -527,39 +526,39 @@ public sealed class Socks5 : SocksBase
                     return true;
 
                 case 0x01:
-                    RaiseLog(host, port, _error + "There was a general Socks server failure!", LogType.ERROR);
+                    RaiseLog(host, port, error + "There was a general Socks server failure!", LogType.ERROR);
                     break;
 
                 case 0x02:
-                    RaiseLog(host, port, _error + "The connection is not allowed by ruleset!", LogType.ERROR);
+                    RaiseLog(host, port, error + "The connection is not allowed by ruleset!", LogType.ERROR);
                     break;
 
                 case 0x03:
-                    RaiseLog(host, port, _error + "Network unreachable!", LogType.ERROR);
+                    RaiseLog(host, port, error + "Network unreachable!", LogType.ERROR);
                     break;
 
                 case 0x04:
-                    RaiseLog(host, port, _error + "Host unreachable!", LogType.ERROR);
+                    RaiseLog(host, port, error + "Host unreachable!", LogType.ERROR);
                     break;
 
                 case 0x05:
-                    RaiseLog(host, port, _error + "Connection refused!", LogType.ERROR);
+                    RaiseLog(host, port, error + "Connection refused!", LogType.ERROR);
                     break;
 
                 case 0x06:
-                    RaiseLog(host, port, _error + "TTL expired!", LogType.ERROR);
+                    RaiseLog(host, port, error + "TTL expired!", LogType.ERROR);
                     break;
 
                 case 0x07:
-                    RaiseLog(host, port, _error + "Command not supported!", LogType.ERROR);
+                    RaiseLog(host, port, error + "Command not supported!", LogType.ERROR);
                     break;
 
                 case 0x08:
-                    RaiseLog(host, port, _error + "Address type not supported!", LogType.ERROR);
+                    RaiseLog(host, port, error + "Address type not supported!", LogType.ERROR);
                     break;
 
                 default:
-                    RaiseLog(host, port, $"{_error}There was an unknown error! Error-Code: (0x{bytes[1]:X2}.", LogType.ERROR);
+                    RaiseLog(host, port, $"{error}There was an unknown error! Error-Code: (0x{bytes[1]:X2}.", LogType.ERROR);
                     break;
             }
         }
