@@ -99,7 +99,6 @@ internal static class SpanExtensions
     public static int GetInt24BE(this Span<byte> b, int pos)
     {
         return (b[pos] << 16) | (b[pos + 1] << 8) | b[pos + 2];
-
     }
 
     /// <summary>
@@ -276,7 +275,7 @@ internal static class SpanExtensions
     {
         b[pos] = (byte)val;
         b[pos + 1] = (byte)(val >> 8);
-        b[pos + 2] = (byte)((val >> 16));
+        b[pos + 2] = (byte)(val >> 16);
     }
 
     /// <summary>
@@ -298,7 +297,7 @@ internal static class SpanExtensions
     {
         b[pos] = (byte)val;
         b[pos + 1] = (byte)(val >> 8);
-        b[pos + 2] = (byte)((val >> 16 ));
+        b[pos + 2] = (byte)(val >> 16);
     }
 
     /// <summary>
