@@ -383,7 +383,7 @@ public sealed class Socks5 : SocksBase
     {
         // Only an IPv4 or IPv6 proxy endpoint is dialed; a null endpoint, for example an
         // unresolved address, returns null without logging.
-        if ((IPEndPoint?.AddressFamily == AddressFamily.InterNetwork || IPEndPoint?.AddressFamily == AddressFamily.InterNetworkV6) == true) // IP
+        if (IPEndPoint?.AddressFamily == AddressFamily.InterNetwork || IPEndPoint?.AddressFamily == AddressFamily.InterNetworkV6) // IP
         {
             Socket socks = new(IPEndPoint!.AddressFamily, SocketType.Stream, ProtocolType.Tcp)
             {
