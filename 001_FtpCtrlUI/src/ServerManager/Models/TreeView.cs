@@ -297,7 +297,7 @@ public sealed class TreeViewItem : INotify, IEquatable<TreeViewItem>, IDisposabl
 
     private string _editName;
 
-    private Point _dsp;
+    private Point _dragStartPoint;
 
     private readonly ConfigItem _cache;
 
@@ -484,7 +484,7 @@ public sealed class TreeViewItem : INotify, IEquatable<TreeViewItem>, IDisposabl
 
     public ICommand IOnMouseLeftButtonDown => _iOnMouseLeftButtonDown ??= new UICommand<MouseButtonEventArgs>(p =>
     {
-        _dsp = p.GetPosition(null);
+        _dragStartPoint = p.GetPosition(null);
 
         // The toggle button is the expander arrow, so clicks on it never rename or connect.
         if (IsSelected && !IsRename && !(p.Source is System.Windows.Controls.Primitives.ToggleButton))
@@ -522,7 +522,7 @@ public sealed class TreeViewItem : INotify, IEquatable<TreeViewItem>, IDisposabl
         // selection still works.
         if (p.OriginalSource is TextBoxBase || !IsSelected || IsRename) return;
 
-        var diff = _dsp - p.GetPosition(null);
+        var diff = _dragStartPoint - p.GetPosition(null);
         // The movement must reach the system minimum drag distance in either axis before a drag
         // starts.
         if (p.LeftButton == MouseButtonState.Pressed && (Math.Abs(diff.X) >= SystemParameters.MinimumHorizontalDragDistance || Math.Abs(diff.Y) >= SystemParameters.MinimumVerticalDragDistance))
@@ -555,15 +555,15 @@ public sealed class TreeViewItem : INotify, IEquatable<TreeViewItem>, IDisposabl
 
     #region Functions
 
-    public bool Equals(TreeViewItem obj)
+    public bool Equals(TreeViewItem other)
     {
         // Equality compares current state, including selection and rename flags, so it changes as
         // the item is used.
-        return obj != null && (obj.Children.Count == Children.Count
-                            && obj.IsRename == IsRename
-                            && obj.IsSelected == IsSelected
-                            && obj.Name == Name
-                            && obj.CacheObject == CacheObject);
+        return other != null && (other.Children.Count == Children.Count
+                              && other.IsRename == IsRename
+                              && other.IsSelected == IsSelected
+                              && other.Name == Name
+                              && other.CacheObject == CacheObject);
     }
 
     public override bool Equals(object obj)
