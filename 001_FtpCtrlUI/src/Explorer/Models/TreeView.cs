@@ -99,7 +99,7 @@ namespace FtpCtrlUI.Explorer.Models
     {
       get
       {
-        return _iCreate ?? (_iCreate = new UICommand<CreationMode>(ch));
+        return _iCreate ?? (_iCreate = new UICommand<CreationMode>(OnCreate));
       }
     }
 
@@ -193,7 +193,7 @@ namespace FtpCtrlUI.Explorer.Models
     {
       get
       {
-        return _iOnKeyDown ?? (_iOnKeyDown = new UICommand<System.Windows.Input.KeyEventArgs>(cl));
+        return _iOnKeyDown ?? (_iOnKeyDown = new UICommand<System.Windows.Input.KeyEventArgs>(OnKeyDown));
       }
     }
 
@@ -352,7 +352,7 @@ namespace FtpCtrlUI.Explorer.Models
     /// Executes the create file/directory command.
     /// </summary>
     /// <param name="p">The parameter</param>
-    private void ch(CreationMode p)
+    private void OnCreate(CreationMode p)
     {
       if (SelectedItem != null)
       {
@@ -431,7 +431,7 @@ namespace FtpCtrlUI.Explorer.Models
     /// Executes the handle keydown function command.
     /// </summary>
     /// <param name="p">The parameter</param>
-    private void cl(System.Windows.Input.KeyEventArgs p)
+    private void OnKeyDown(System.Windows.Input.KeyEventArgs p)
     {
       // The base handler runs first; this handler only acts on keys it left unhandled.
       base.IOnKeyDown.Execute(p);
