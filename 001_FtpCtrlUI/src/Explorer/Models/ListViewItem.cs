@@ -365,14 +365,14 @@ namespace FtpCtrlUI.Explorer.Models
                         // The old full path is captured before Rename, because after a successful
                         // rename and Refresh _di.FullName reports the new path. The tree view
                         // needs the old path to find and resync its cached node.
-                        string path = _di.FullName;
+                        string oldPath = _di.FullName;
                         if (_di.Rename(_editName))
                         {
                             _di.Refresh();
                             IsRename = false;
                             NotifyUI();
                             RootModel.Sort();
-                            RootModel.BaseModel.TreeView.SyncItemCache(path, _di);
+                            RootModel.BaseModel.TreeView.SyncItemCache(oldPath, _di);
                             return true;
                         }
                     }

@@ -357,14 +357,14 @@ namespace FtpCtrlUI.Explorer.Models
 			{
 				#region OldItem = NewItem
 
-				var newequalsold = false;
+				var nameUnchanged = false;
 
 				if (ID == SharedUI.Explorer.ElementType.Remote || ID == SharedUI.Explorer.ElementType.Local)
 				{
-					newequalsold = _di.Name == _editName;
+					nameUnchanged = _di.Name == _editName;
 				}
 
-				if (newequalsold)
+				if (nameUnchanged)
 				{
 					IsRename = false;
 					return true;
@@ -376,7 +376,7 @@ namespace FtpCtrlUI.Explorer.Models
 
 				if (!string.IsNullOrEmpty(_editName) && !Regex.IsMatch(_editName, @"(\\|\/|\*|\"")", RegexOptions.Singleline))
 				{
-					string currentpath = _di.FullName;
+					string oldPath = _di.FullName;
 
 					if (_di.Rename(_editName))
 					{
@@ -395,7 +395,7 @@ namespace FtpCtrlUI.Explorer.Models
 							Refresh(CancellationToken.None);
 						}
 
-						RootModel.BaseModel.ListView.SyncItemCache(currentpath, _di);
+						RootModel.BaseModel.ListView.SyncItemCache(oldPath, _di);
 
 						#endregion Cache
 
