@@ -63,7 +63,7 @@ namespace FtpCtrlUI.Explorer.Models
 		/// </summary>
 		public object CacheObject
 		{
-			get => _di != null ? _di : null;
+			get => _di;
 		}
 
 		/// <summary>
@@ -227,7 +227,7 @@ namespace FtpCtrlUI.Explorer.Models
 				{
 					if (_isRename != value)
 					{
-						_editName = value == true ? Name : string.Empty;
+						_editName = value ? Name : string.Empty;
 						_isRename = value;
 						OnPropertyChanged(nameof(IsRename));
 					}
@@ -426,7 +426,7 @@ namespace FtpCtrlUI.Explorer.Models
 			get => _iOnMouseMove ?? (_iOnMouseMove = new SharedUI.XTools.UICommand<MouseEventArgs>(
 					(MouseEventArgs p) =>
 					{
-						if (p?.OriginalSource as System.Windows.Controls.Primitives.TextBoxBase is not null || !IsSelected || IsRename)
+						if (p?.OriginalSource is System.Windows.Controls.Primitives.TextBoxBase || !IsSelected || IsRename)
 						{
 							return;
 						}
