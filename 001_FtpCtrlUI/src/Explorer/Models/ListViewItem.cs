@@ -63,13 +63,12 @@ namespace FtpCtrlUI.Explorer.Models
                 // symbolic.
                 if (ID is ElementType.FOLDER || ID is ElementType.SYMBOLIC_FOLDER || ID is ElementType.LOCAL)
                 {
-                    MenuItem material = new MenuItem { Command = RootModel.IOpen, Header = Helper.GetString("explorer_contextitem_open") };
-                    yield return material;
+                    yield return new MenuItem { Command = RootModel.IOpen, Header = Helper.GetString("explorer_contextitem_open") };
                     yield return new Separator();
                 }
                 if (ID is ElementType.FILE || ID is ElementType.SYMBOLIC_FILE || ID is ElementType.FOLDER || ID is ElementType.SYMBOLIC_FOLDER)
                 {
-                    MenuItem material = new MenuItem
+                    yield return new MenuItem
                     {
                         Command = RootModel.ICut,
                         Header = Helper.GetString("general_cut"),
@@ -80,11 +79,10 @@ namespace FtpCtrlUI.Explorer.Models
                             Source = Helper.GetImage("SharedUI", "ui/cut.ico")
                         }
                     };
-                    yield return material;
                 }
                 if (ID is ElementType.FILE || ID is ElementType.SYMBOLIC_FILE || ID is ElementType.FOLDER || ID is ElementType.SYMBOLIC_FOLDER)
                 {
-                    MenuItem material = new MenuItem
+                    yield return new MenuItem
                     {
                         Command = RootModel.ICopy,
                         Header = Helper.GetString("general_copy"),
@@ -95,8 +93,7 @@ namespace FtpCtrlUI.Explorer.Models
                             Source = Helper.GetImage("SharedUI", "ui/copy.ico")
                         }
                     };
-                    yield return material;
-                    material = new MenuItem
+                    yield return new MenuItem
                     {
                         Command = RootModel.IPaste,
                         CommandParameter = Path,
@@ -108,18 +105,16 @@ namespace FtpCtrlUI.Explorer.Models
                             Source = Helper.GetImage("SharedUI", "ui/paste.ico")
                         }
                     };
-                    yield return material;
                     yield return new Separator();
                 }
                 if (ID is not ElementType.LOCAL)
                 {
                     // The shortcut item is always added disabled for every non-local row.
-                    MenuItem material = new MenuItem { IsEnabled = false, Command = RootModel.ICreate, CommandParameter = CreationMode.SHORTCUT, Header = Helper.GetString("explorer_contextitem_createshortcut") };
-                    yield return material;
+                    yield return new MenuItem { IsEnabled = false, Command = RootModel.ICreate, CommandParameter = CreationMode.SHORTCUT, Header = Helper.GetString("explorer_contextitem_createshortcut") };
                 }
                 if (ID is ElementType.FILE || ID is ElementType.SYMBOLIC_FILE || ID is ElementType.FOLDER || ID is ElementType.SYMBOLIC_FOLDER)
                 {
-                    MenuItem material = new MenuItem
+                    yield return new MenuItem
                     {
                         Command = RootModel.IDelete,
                         Header = Helper.GetString("general_delete"),
@@ -130,8 +125,7 @@ namespace FtpCtrlUI.Explorer.Models
                             Source = Helper.GetImage("SharedUI", "ui/delete.ico")
                         }
                     };
-                    yield return material;
-                    material = new MenuItem
+                    yield return new MenuItem
                     {
                         Command = IRename,
                         Header = Helper.GetString("explorer_contextitem_rename"),
@@ -142,13 +136,9 @@ namespace FtpCtrlUI.Explorer.Models
                             Source = Helper.GetImage("SharedUI", "ui/rename.ico")
                         }
                     };
-                    yield return material;
                 }
-                {
-                    yield return new Separator();
-                    MenuItem material = new MenuItem { Command = RootModel.IProperties, CommandParameter = CacheObject, Header = Helper.GetString("explorer_contextitem_properties") };
-                    yield return material;
-                }
+                yield return new Separator();
+                yield return new MenuItem { Command = RootModel.IProperties, CommandParameter = CacheObject, Header = Helper.GetString("explorer_contextitem_properties") };
             }
         }
 
