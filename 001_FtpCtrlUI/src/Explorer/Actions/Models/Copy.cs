@@ -138,7 +138,7 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 			// await, not when the work finishes.
 			_copy = Task.Factory.StartNew(async () =>
 			{
-				var member = 0;
+				var index = 0;
 
 				try
 				{
@@ -159,7 +159,7 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 
 								// Post-increment makes Element zero-based: for three items it shows 0,
 								// 1, 2.
-								Element = member++;
+								Element = index++;
 
 								// is directory
 								if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo directory && directory.Exists)
@@ -212,7 +212,7 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 								if (string.IsNullOrEmpty(item))
 									continue;
 
-								Element = member++;
+								Element = index++;
 
 								// is directory
 								if (IO.Directory.Exists(item) == true)
@@ -259,7 +259,7 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 								if (string.IsNullOrEmpty(item))
 									continue;
 
-								Element = member++;
+								Element = index++;
 
 								// is directory
 								if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo directory && directory.Exists)

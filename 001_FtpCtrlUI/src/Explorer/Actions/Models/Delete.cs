@@ -119,7 +119,7 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 		{
 			_delete = Task.Factory.StartNew(async () =>
 			{
-				var member = 0;
+				var index = 0;
 				try
 				{
 					foreach (var item in _toDelete)
@@ -128,18 +128,18 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 							break;
 
 						// Pre-increment makes Element one-based: for three items it shows 1, 2, 3.
-						Element = ++member;
+						Element = ++index;
 						CurrentElement = item;
 
-						if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo dto && dto.Exists)
+						if (_cache!.DirectoryInfo(item) is FtpCtrl.IO.FDirectoryInfo directory && directory.Exists)
 						{
-							dto.Delete(TransferEventHandler, _cts.Token);
+							directory.Delete(TransferEventHandler, _cts.Token);
 						}
-						else if (_cache.FileInfo(item) is FtpCtrl.IO.FFileInfo dfo && dfo.Exists)
+						else if (_cache.FileInfo(item) is FtpCtrl.IO.FFileInfo file && file.Exists)
 						{
 							// File deletion takes no token, so cancelling takes effect only between
 							// items.
-							dfo.Delete(TransferEventHandler);
+							file.Delete(TransferEventHandler);
 						}
 					}
 				}
