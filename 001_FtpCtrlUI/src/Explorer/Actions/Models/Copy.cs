@@ -169,14 +169,14 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 									// pointless.
 									if (item != FtpCtrl.IO.UPath.Combine(_destination, directory.Name, FtpCtrl.IO.UPath.DirectorySeparator))
 									{
-										if (IsMoving == true)
+										if (IsMoving)
 											directory.MoveTo(FtpCtrl.IO.UPath.Combine(_destination, directory.Name, FtpCtrl.IO.UPath.DirectorySeparator), TransferEventHandler);
 										else
 										{
 											// FTP has no copy on the server, so a copy is pulled into a local
 											// temporary folder and pushed from there.
 											var temp = IO.Directory.CreateTempSubdirectory();
-											if (directory.PullTo(temp, TransferEventHandler, _cts.Token) == true)
+											if (directory.PullTo(temp, TransferEventHandler, _cts.Token))
 												_cache.DirectoryInfo(FtpCtrl.IO.UPath.Combine(_destination, directory.Name)).PushFrom(temp, TransferEventHandler, _cts.Token);
 											temp.Delete(true);
 										}
@@ -187,12 +187,12 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 								{
 									if (item != FtpCtrl.IO.UPath.Combine(_destination, file.Name))
 									{
-										if (IsMoving == true)
+										if (IsMoving)
 											file.MoveTo(FtpCtrl.IO.UPath.Combine(_destination, file.Name), TransferEventHandler);
 										else
 										{
 											var temp = new IO.FileInfo(IO.Path.GetTempFileName());
-											if (file.PullTo(temp, TransferEventHandler, _cts.Token) == true)
+											if (file.PullTo(temp, TransferEventHandler, _cts.Token))
 												_cache.FileInfo(FtpCtrl.IO.UPath.Combine(_destination, file.Name)).PushFrom(temp, TransferEventHandler, _cts.Token);
 											temp.Delete();
 										}
@@ -215,23 +215,23 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 								Element = index++;
 
 								// is directory
-								if (IO.Directory.Exists(item) == true)
+								if (IO.Directory.Exists(item))
 								{
 									var dir = new IO.DirectoryInfo(item);
 
 									// The local source is deleted only for a move and only after the
 									// push reports success.
-									if (_cache!.DirectoryInfo(FtpCtrl.IO.UPath.Combine(_destination, dir.Name)).PushFrom(dir, TransferEventHandler, _cts.Token) == true)
-										if (IsMoving == true)
+									if (_cache!.DirectoryInfo(FtpCtrl.IO.UPath.Combine(_destination, dir.Name)).PushFrom(dir, TransferEventHandler, _cts.Token))
+										if (IsMoving)
 											dir.Delete(true);
 								}
 								// is file
-								else if (IO.File.Exists(item) == true)
+								else if (IO.File.Exists(item))
 								{
 									var file = new IO.FileInfo(item);
 
-									if (_cache!.FileInfo(FtpCtrl.IO.UPath.Combine(_destination, file.Name)).PushFrom(file, TransferEventHandler, _cts.Token) == true)
-										if (IsMoving == true)
+									if (_cache!.FileInfo(FtpCtrl.IO.UPath.Combine(_destination, file.Name)).PushFrom(file, TransferEventHandler, _cts.Token))
+										if (IsMoving)
 											file.Delete();
 								}
 							}
@@ -266,15 +266,15 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 								{
 									// CheckFreeLocalPath picks a local name that is not taken yet, so
 									// existing files are not overwritten.
-									if (directory.PullTo(new IO.DirectoryInfo(Helper.CheckFreeLocalPath(IO.Path.Combine(_destination, FtpCtrl.IO.UPath.NormalizePath(directory.Name)))), TransferEventHandler, _cts.Token) == true)
-										if (IsMoving == true)
+									if (directory.PullTo(new IO.DirectoryInfo(Helper.CheckFreeLocalPath(IO.Path.Combine(_destination, FtpCtrl.IO.UPath.NormalizePath(directory.Name)))), TransferEventHandler, _cts.Token))
+										if (IsMoving)
 											directory.Delete();
 								}
 								// is file
 								else if (_cache.FileInfo(item) is FtpCtrl.IO.FFileInfo file && file.Exists)
 								{
-									if(file.PullTo(new IO.FileInfo(Helper.CheckFreeLocalPath(IO.Path.Combine(_destination, FtpCtrl.IO.UPath.NormalizePath(file.Name)))), TransferEventHandler, _cts.Token) == true)
-										if (IsMoving == true)
+									if(file.PullTo(new IO.FileInfo(Helper.CheckFreeLocalPath(IO.Path.Combine(_destination, FtpCtrl.IO.UPath.NormalizePath(file.Name)))), TransferEventHandler, _cts.Token))
+										if (IsMoving)
 											file.Delete();
 								}
 							}
