@@ -75,8 +75,7 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 					_cache = null;
 				}
 
-				if (_delete is not null)
-					_delete = null;
+				_delete = null;
 
 				// This clears the caller's list too, because the list is stored by reference.
 				_toDelete?.Clear();
