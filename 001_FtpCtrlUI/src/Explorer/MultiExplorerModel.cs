@@ -231,32 +231,32 @@ namespace FtpCtrlUI.Explorer
 						}
 					}
 
-					var fsvm = new Models.Explorer(false, clientID)
+					var explorer = new Models.Explorer(false, clientID)
 					{
 						Layout = this.Layout,
 						SyncTreeView = this.SyncTreeView,
 					};
 					// The close command captures the new session so it removes itself by ID.
-					fsvm.IClose = new UICommand(p => { UnregisterClient(fsvm.ID); });
+					explorer.IClose = new UICommand(p => { UnregisterClient(explorer.ID); });
 
 					lock (syncCopyHandler)
 					{
 						for (int i = 0; i < _copyHandler.Count; i++)
 						{
-							fsvm.RegisterCopyHandler(_copyHandler[i].Sender, _copyHandler[i].DataType, _copyHandler[i].Action);
+							explorer.RegisterCopyHandler(_copyHandler[i].Sender, _copyHandler[i].DataType, _copyHandler[i].Action);
 						}
 					}
 
 					if (WindowDelete != null)
 					{
-						fsvm.WindowDelete = WindowDelete;
+						explorer.WindowDelete = WindowDelete;
 					}
 					if (WindowProperties != null)
 					{
-						fsvm.WindowProperties = WindowProperties;
+						explorer.WindowProperties = WindowProperties;
 					}
 
-					Clients.Add(fsvm);
+					Clients.Add(explorer);
 					if (SelectedClient == null && Clients.Count > 0)
 					{
 						SelectedClient = Clients[0];
@@ -293,7 +293,7 @@ namespace FtpCtrlUI.Explorer
 			{
 				lock (Clients)
 				{
-					Models.Explorer remove = null;
+					Models.Explorer removedSelected = null;
 					for (int i = 0; i < Clients.Count; i++)
 					{
 						if (Clients[i].ID == clientID)
@@ -302,14 +302,14 @@ namespace FtpCtrlUI.Explorer
 							// remaining session (or none, after the last) can take its place.
 							if (SelectedClient == Clients[i])
 							{
-								remove = Clients[i];
+								removedSelected = Clients[i];
 							}
 
 							Clients[i].Dispose();
 							Clients.Remove(Clients[i]);
 							FtpManager.Remove(clientID);
 
-							if (remove != null)
+							if (removedSelected != null)
 							{
 								SelectedClient = Clients.Count > 0 ? Clients[0] : null;
 							}

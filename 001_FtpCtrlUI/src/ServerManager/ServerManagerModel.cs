@@ -14,7 +14,7 @@ namespace FtpCtrlUI.ServerManager
     {
         private Boolean _disposed;
         private event EventHandler _onClose;
-        internal readonly Explorer.MultiExplorerModel _fsVM;
+        internal readonly Explorer.MultiExplorerModel _multiExplorer;
         private ICommand _iClose;
         private ICommand _iReload;
         private ICommand _iSave;
@@ -23,9 +23,9 @@ namespace FtpCtrlUI.ServerManager
 
         public ObservableCollection<ServerConfig> Server { get; } = new ObservableCollection<ServerConfig>();
 
-        public ServerManagerModel(Explorer.MultiExplorerModel fsvm, EventHandler onClose = null)
+        public ServerManagerModel(Explorer.MultiExplorerModel multiExplorer, EventHandler onClose = null)
         {
-            this._fsVM = fsvm;
+            this._multiExplorer = multiExplorer;
 
             // Runs before TreeView and ServerView exist, so the first load cannot depend on them.
             // "CONFIG" also makes ConfigManager refresh first.

@@ -447,7 +447,7 @@ namespace FtpCtrlUI.ServerManager.Models
                         // Only a client that is not yet connected and that the explorer accepts is
                         // connected. Only a successful Connect saves and closes the manager. On
                         // failure the manager stays open and nothing is saved.
-                        if (client != null && !client.IsConnected && this._baseModel._fsVM.RegisterClient(client.ID))
+                        if (client != null && !client.IsConnected && this._baseModel._multiExplorer.RegisterClient(client.ID))
                         {
                             if (client.Connect())
                             {
