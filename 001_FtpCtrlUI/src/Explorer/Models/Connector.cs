@@ -17,7 +17,7 @@ namespace FtpCtrlUI.Explorer.Models
 	{
 		#region Variables
 
-		private bool _showDc = true;
+		private bool _showDisconnect = true;
 
 		private string _host;
 		private string _port;
@@ -94,13 +94,13 @@ namespace FtpCtrlUI.Explorer.Models
 		{
 			get
 			{
-				return _showDc;
+				return _showDisconnect;
 			}
 			set
 			{
-				if (_showDc != value)
+				if (_showDisconnect != value)
 				{
-					_showDc = value;
+					_showDisconnect = value;
 					OnPropertyChanged(nameof(ShowDisconnect));
 				}
 			}
@@ -170,18 +170,18 @@ namespace FtpCtrlUI.Explorer.Models
 
 						if (_baseModel is not null)
 						{
-							var i = FtpManager.Register(Host);
+							var client = FtpManager.Register(Host);
 							// Only a new, unconnected session is configured, and it connects only
 							// if the model accepts its ID.
-							if (i != null && !i.IsConnected)
+							if (client != null && !client.IsConnected)
 							{
-								i.Host = Host;
-								i.Port = port;
-								i.SetCredentials(Username, p.SecurePassword.Copy());
+								client.Host = Host;
+								client.Port = port;
+								client.SetCredentials(Username, p.SecurePassword.Copy());
 
-								if (_baseModel.RegisterClient(i.ID))
+								if (_baseModel.RegisterClient(client.ID))
 								{
-									i.Connect();
+									client.Connect();
 								}
 							}
 						}
