@@ -121,32 +121,32 @@ namespace FtpCtrlUI.ServerManager
                         this.Server.Add(server);
                     }
 
-                    Int32 i;
-                    List<GroupConfig> j = new List<GroupConfig>(this.Groups);
-                    List<ServerConfig> k = new List<ServerConfig>(this.Server);
+                    Int32 index;
+                    List<GroupConfig> sortedGroups = new List<GroupConfig>(this.Groups);
+                    List<ServerConfig> sortedServers = new List<ServerConfig>(this.Server);
 
                     // The sorted copies give the target order, and the live collections are
-                    // reordered with Move, which raises move notifications. Slots before l are
+                    // reordered with Move, which raises move notifications. Slots before target are
                     // already final, e.g. [C,A,B]: move A to 0 gives [A,C,B], then move B to 1
                     // gives [A,B,C].
-                    j.Sort();
-                    k.Sort();
+                    sortedGroups.Sort();
+                    sortedServers.Sort();
 
-                    for (Int32 l = 0; l < j.Count; l++)
+                    for (Int32 target = 0; target < sortedGroups.Count; target++)
                     {
-                        i = this.Groups.IndexOf(j[l]);
-                        if (i != l)
+                        index = this.Groups.IndexOf(sortedGroups[target]);
+                        if (index != target)
                         {
-                            this.Groups.Move(i, l);
+                            this.Groups.Move(index, target);
                         }
                     }
 
-                    for (Int32 l = 0; l < k.Count; l++)
+                    for (Int32 target = 0; target < sortedServers.Count; target++)
                     {
-                        i = this.Server.IndexOf(k[l]);
-                        if (i != l)
+                        index = this.Server.IndexOf(sortedServers[target]);
+                        if (index != target)
                         {
-                            this.Server.Move(i, l);
+                            this.Server.Move(index, target);
                         }
                     }
 
