@@ -21,16 +21,16 @@ namespace FtpCtrlUI.ServerManager.Models
         /// still showing it counts as unchanged, so typing exactly this text keeps the old
         /// password.
         /// </summary>
-        private const String DPW = "---FtpCtrlUI---";
+        private const String PasswordPlaceholder = "---FtpCtrlUI---";
         private Boolean _canEdit;
         private ICommand _iPassive;
         private ICommand _iConnect;
         private ICommand _iPasswordLoaded;
         private ICommand _iProxyPasswordLoaded;
-        private PasswordBox _pBox;
-        private PasswordBox _pPBox;
+        private PasswordBox _passwordBox;
+        private PasswordBox _proxyPasswordBox;
         private ServerConfig _cache;
-        private TreeViewItem _tCache;
+        private TreeViewItem _treeItem;
         private readonly ServerManagerModel _baseModel;
 
         public ServerView(ServerManagerModel baseModel)
@@ -397,24 +397,24 @@ namespace FtpCtrlUI.ServerManager.Models
         /// <summary>
         /// Loads the selected tree item into the editor; a group, or null, leaves nothing to edit.
         /// The edits of the server shown before go into ConfigManager first, so Save writes them
-        /// too. Both password boxes get the DPW placeholder, so the stored passwords stay unless
+        /// too. Both password boxes get PasswordPlaceholder, so the stored passwords stay unless
         /// the user types new ones.
         /// </summary>
         public void Edit(TreeViewItem item)
         {
             this.Save();
-            this._tCache = item;
+            this._treeItem = item;
             this._cache = item?.CacheObject as ServerConfig;
             this.CanEdit = this._cache != null;
 
-            if (this._pBox != null)
+            if (this._passwordBox != null)
             {
-                this._pBox.Password = DPW;
+                this._passwordBox.Password = PasswordPlaceholder;
             }
 
-            if (this._pPBox != null)
+            if (this._proxyPasswordBox != null)
             {
-                this._pPBox.Password = DPW;
+                this._proxyPasswordBox.Password = PasswordPlaceholder;
             }
 
             this.Refresh();
@@ -472,11 +472,11 @@ namespace FtpCtrlUI.ServerManager.Models
                 {
                     // Keeps the first PasswordBox that raises Loaded. Later Loaded events are
                     // ignored.
-                    if (this._pBox == null)
+                    if (this._passwordBox == null)
                     {
-                        if (p.OriginalSource is PasswordBox tmp)
+                        if (p.OriginalSource is PasswordBox box)
                         {
-                            this._pBox = tmp;
+                            this._passwordBox = box;
                         }
                     }
                 }));
@@ -490,11 +490,11 @@ namespace FtpCtrlUI.ServerManager.Models
                 return this._iProxyPasswordLoaded ?? (this._iProxyPasswordLoaded = new UICommand<RoutedEventArgs>((RoutedEventArgs p) =>
                 {
                     // Same rule for the proxy password box.
-                    if (this._pPBox == null)
+                    if (this._proxyPasswordBox == null)
                     {
-                        if (p.OriginalSource is PasswordBox tmp)
+                        if (p.OriginalSource is PasswordBox box)
                         {
-                            this._pPBox = tmp;
+                            this._proxyPasswordBox = box;
                         }
                     }
                 }));
@@ -502,28 +502,28 @@ namespace FtpCtrlUI.ServerManager.Models
         }
 
         /// <summary>
-        /// A box whose text differs from DPW holds new input, and an empty box counts, storing an
-        /// empty password. The old SecureString is disposed and a copy stored, so the config holds
-        /// its own instance.
+        /// A box whose text differs from PasswordPlaceholder holds new input, and an empty box
+        /// counts, storing an empty password. The old SecureString is disposed and a copy stored,
+        /// so the config holds its own instance.
         /// </summary>
         private void SetPasswords()
         {
-            if (this._pBox != null && this._pBox.Password != DPW)
+            if (this._passwordBox != null && this._passwordBox.Password != PasswordPlaceholder)
             {
                 this._cache.Password?.Dispose();
-                this._cache.Password = this._pBox.SecurePassword.Copy();
+                this._cache.Password = this._passwordBox.SecurePassword.Copy();
 
-                // Resetting to DPW makes a later Save or Connect without typing keep the stored
-                // password.
-                this._pBox.Password = DPW;
+                // Resetting to PasswordPlaceholder makes a later Save or Connect without typing
+                // keep the stored password.
+                this._passwordBox.Password = PasswordPlaceholder;
             }
 
-            if (this._pPBox != null && this._pPBox.Password != DPW)
+            if (this._proxyPasswordBox != null && this._proxyPasswordBox.Password != PasswordPlaceholder)
             {
                 this._cache.ProxyPassword?.Dispose();
-                this._cache.ProxyPassword = this._pPBox.SecurePassword.Copy();
+                this._cache.ProxyPassword = this._proxyPasswordBox.SecurePassword.Copy();
 
-                this._pPBox.Password = DPW;
+                this._proxyPasswordBox.Password = PasswordPlaceholder;
             }
         }
     }
