@@ -430,17 +430,17 @@ namespace FtpCtrlUI.Explorer.Models
         /// </summary>
         public override ICommand ICopy => _iCopy ?? (_iCopy = new UICommand(p =>
         {
-            var clone = new DataObject();
+            var dataObject = new DataObject();
 
             // The clipboard object carries the effect, a marker text, the explorer ID and the
             // paths so paste can tell copy from cut and which explorer the items came from.
-            clone.SetData(DragDropEffects.Copy);
-            clone.SetData(DataFormats.Text, "ftp");
-            clone.SetData(BaseModel.ID);
-            clone.SetData(DataFormats.FileDrop, SelectedItems.Select(e => e.Path).ToArray());
+            dataObject.SetData(DragDropEffects.Copy);
+            dataObject.SetData(DataFormats.Text, "ftp");
+            dataObject.SetData(BaseModel.ID);
+            dataObject.SetData(DataFormats.FileDrop, SelectedItems.Select(e => e.Path).ToArray());
 
             Clipboard.Clear();
-            Clipboard.SetDataObject(clone);
+            Clipboard.SetDataObject(dataObject);
         }));
 
         #endregion
@@ -464,16 +464,16 @@ namespace FtpCtrlUI.Explorer.Models
         /// </summary>
         public override ICommand ICut => _iCut ?? (_iCut = new UICommand(p =>
         {
-            var clone = new DataObject();
+            var dataObject = new DataObject();
 
             // Same layout as the copy data, but with Move so a paste removes the source.
-            clone.SetData(DragDropEffects.Move);
-            clone.SetData(DataFormats.Text, "ftp");
-            clone.SetData(BaseModel.ID);
-            clone.SetData(DataFormats.FileDrop, SelectedItems.Select(e => e.Path).ToArray());
+            dataObject.SetData(DragDropEffects.Move);
+            dataObject.SetData(DataFormats.Text, "ftp");
+            dataObject.SetData(BaseModel.ID);
+            dataObject.SetData(DataFormats.FileDrop, SelectedItems.Select(e => e.Path).ToArray());
 
             Clipboard.Clear();
-            Clipboard.SetDataObject(clone);
+            Clipboard.SetDataObject(dataObject);
         }));
 
         #endregion
