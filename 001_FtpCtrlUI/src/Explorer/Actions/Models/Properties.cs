@@ -195,7 +195,7 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 		/// </summary>
 		public ICommand IApply => _iApply ??= new UICommandSemiAsync(async p =>
 		{
-			bool noerr = true;
+			bool allSucceeded = true;
 			string? name = Name;
 			if (!string.IsNullOrEmpty(name) && name != _info.Name)
 			{
@@ -208,7 +208,7 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 				{
 					Name = _info.Name;
 					MessageBox.Show(Helper.GetString("error_rename_fail"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
-					noerr = false;
+					allSucceeded = false;
 				}
 			}
 
@@ -224,11 +224,11 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 				{
 					Permission = _info.Permission;
 					MessageBox.Show(Helper.GetString("error_set_permission_fail"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
-					noerr = false;
+					allSucceeded = false;
 				}
 			}
 
-			IsSaved = noerr;
+			IsSaved = allSucceeded;
 		}, p => !IsSaved);
 
 		/// <summary>
