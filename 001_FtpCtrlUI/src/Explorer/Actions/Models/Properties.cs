@@ -256,7 +256,7 @@ namespace FtpCtrlUI.Explorer.Actions.Models
 			_editName = _info.Name;
 			Permission = _info.Permission;
 			NotifyUI();
-			// Loading the permission flags marks the dialog unsaved, so the flag is set last.
+			// Loading the permission flags marks the dialog unsaved, so IsSaved is set last.
 			IsSaved = true;
 		});
 
