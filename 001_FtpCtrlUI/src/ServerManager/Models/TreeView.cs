@@ -370,7 +370,7 @@ public sealed class TreeViewItem : INotify, IEquatable<TreeViewItem>, IDisposabl
                 // collapsing leaves parents alone.
                 if ((((GroupConfig)_cache).Expanded = value) && Parent != null) Parent.IsExpanded = true;
 
-                if (_cache.Type == CfgType.Group) ConfigManager.Instance.Update(_cache);
+                ConfigManager.Instance.Update(_cache);
 
                 OnPropertyChanged(nameof(IsExpanded));
             }
