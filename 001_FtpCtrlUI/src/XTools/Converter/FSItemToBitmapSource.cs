@@ -19,8 +19,8 @@ namespace FtpCtrlUI.XTools.Converter
 
         /// <summary>
         /// Needs values[0] as an ElementType and values[1] as a non-empty file name, otherwise
-        /// returns null. An optional third value is parsed from its string form as the icon flag.
-        /// True is used when that value is absent or unparsable.
+        /// returns null. An optional third value is parsed from its string form as the small-icon
+        /// flag. True is used when that value is absent or unparsable.
         /// </summary>
         public Object Convert(Object[] values, Type targetType, Object parameter, CultureInfo culture)
         {
@@ -30,9 +30,9 @@ namespace FtpCtrlUI.XTools.Converter
                 {
                     if (values[0] is SharedUI.Explorer.ElementType type)
                     {
-                        if (values.Length == 3 && Boolean.TryParse(values[2]?.ToString(), out Boolean icon))
+                        if (values.Length == 3 && Boolean.TryParse(values[2]?.ToString(), out Boolean small))
                         {
-                            return Internal.Helper.GetIcon(type, filename, icon);
+                            return Internal.Helper.GetIcon(type, filename, small);
                         }
                         else
                         {
