@@ -378,9 +378,8 @@ namespace FtpCtrlUI.Explorer.Models
             {
                 // Dragging does not start from inside a text box, from an unselected row, or
                 // during a rename, so text selection and editing keep working. A null argument
-                // also returns here, because the null-conditional makes the TextBoxBase test false
-                // and the !IsSelected / IsRename checks still apply only if the row is selected
-                // and not renaming. In that last case p.GetPosition would be reached with p null.
+                // passes the TextBoxBase test, so it returns here only for an unselected or
+                // renaming row; otherwise p.GetPosition is reached with p null.
                 if (p?.OriginalSource is System.Windows.Controls.Primitives.TextBoxBase || !IsSelected || IsRename) return;
                 var diff = DragStartPoint - p.GetPosition(null);
                 // A drag begins only while the left button is held and the pointer has moved past
