@@ -137,7 +137,7 @@ namespace FtpCtrlUI.Explorer.Models
                     {
 
                         _actOnDllSelection = value;
-                        ((INotify)this).OnPropertyChanged(nameof(ActOnDllSelection));
+                        OnPropertyChanged(nameof(ActOnDllSelection));
 
                         // Subscribing only on a real change of value keeps FtpManager from holding
                         // duplicate handlers, which would reset the explorer twice per selection.
@@ -204,7 +204,7 @@ namespace FtpCtrlUI.Explorer.Models
                             }
 
                             _ID = value;
-                            ((INotify)this).OnPropertyChanged(nameof(ID));
+                            OnPropertyChanged(nameof(ID));
 
                             // This read of Cache fetches the client for the new _ID, because
                             // _cache was cleared above.
@@ -257,7 +257,7 @@ namespace FtpCtrlUI.Explorer.Models
                 if (_connector != value)
                 {
                     _connector = value;
-                    ((INotify)this).OnPropertyChanged(nameof(Connector));
+                    OnPropertyChanged(nameof(Connector));
                 }
             }
         }
@@ -273,7 +273,7 @@ namespace FtpCtrlUI.Explorer.Models
                 if (_logView != value)
                 {
                     _logView = value;
-                    ((INotify)this).OnPropertyChanged(nameof(LogView));
+                    OnPropertyChanged(nameof(LogView));
                 }
             }
         }
@@ -477,7 +477,7 @@ namespace FtpCtrlUI.Explorer.Models
                 if (_iClose != value)
                 {
                     _iClose = value;
-                    ((INotify)this).OnPropertyChanged(nameof(IClose));
+                    OnPropertyChanged(nameof(IClose));
                 }
             }
         }
@@ -603,7 +603,7 @@ namespace FtpCtrlUI.Explorer.Models
                     // The ID is written directly instead of through the setter, because the setter
                     // ignores changes while following the selection and an ID is already set.
                     _ID = e.ID;
-                    ((INotify)this).OnPropertyChanged(nameof(ID));
+                    OnPropertyChanged(nameof(ID));
                 }
 
                 // Reads Cache again so that the client for the new ID is fetched and hooked.
@@ -636,7 +636,7 @@ namespace FtpCtrlUI.Explorer.Models
                     // The ID is cleared before the cache is dropped, so the Cache read below
                     // cannot refetch the removed client.
                     _ID = null!;
-                    ((INotify)this).OnPropertyChanged(nameof(ID));
+                    OnPropertyChanged(nameof(ID));
                 }
 
                 if (Cache is not null)
