@@ -34,7 +34,7 @@ namespace AndroidCtrlUI.Internal
 		/// </summary>
 		public static string CheckFreeLocalPath(string localPath)
 		{
-			int num;
+			int copyNum;
 			string name;
 			if (File.Exists(localPath))
 			{
@@ -46,12 +46,12 @@ namespace AndroidCtrlUI.Internal
 
 				Tuple<string, int> tuple = GetCopyNum(name);
 				name = tuple.Item1;
-				num = tuple.Item2;
+				copyNum = tuple.Item2;
 
 				while (File.Exists(localPath))
 				{
-					localPath = Path.Combine(info.DirectoryName, $"{name} ({num}){ext}");
-					num++;
+					localPath = Path.Combine(info.DirectoryName, $"{name} ({copyNum}){ext}");
+					copyNum++;
 				}
 			}
 			else if (Directory.Exists(localPath))
@@ -59,12 +59,12 @@ namespace AndroidCtrlUI.Internal
 				DirectoryInfo info = new DirectoryInfo(localPath);
 				Tuple<string, int> tuple = GetCopyNum(info.Name);
 				name = tuple.Item1;
-				num = tuple.Item2;
+				copyNum = tuple.Item2;
 
 				while (Directory.Exists(localPath))
 				{
-					localPath = Path.Combine(info.Parent.FullName, $"{name} ({num})");
-					num++;
+					localPath = Path.Combine(info.Parent.FullName, $"{name} ({copyNum})");
+					copyNum++;
 				}
 			}
 
@@ -77,7 +77,7 @@ namespace AndroidCtrlUI.Internal
 		/// </summary>
 		public static string CheckFreeRemotePath(IADBClient adb, string remotePath)
 		{
-			int num;
+			int copyNum;
 			string name;
 			if (adb.Device.IO.FileInfo(remotePath) is AFileInfo fileInfo && fileInfo.Exists)
 			{
@@ -86,26 +86,26 @@ namespace AndroidCtrlUI.Internal
 
 				Tuple<string, int> tuple = GetCopyNum(name);
 				name = tuple.Item1;
-				num = tuple.Item2;
+				copyNum = tuple.Item2;
 
 				// Each candidate name is checked on the device, so every try queries the device
 				// again.
 				while (adb.Device.IO.FileInfo(remotePath).Exists)
 				{
-					remotePath = UPath.Combine(fileInfo.DirectoryName, $"{name} ({num}){ext}");
-					num++;
+					remotePath = UPath.Combine(fileInfo.DirectoryName, $"{name} ({copyNum}){ext}");
+					copyNum++;
 				}
 			}
 			else if (adb.Device.IO.DirectoryInfo(remotePath) is ADirectoryInfo directoryInfo && directoryInfo.Exists)
 			{
 				Tuple<string, int> tuple = GetCopyNum(directoryInfo.Name);
 				name = tuple.Item1;
-				num = tuple.Item2;
+				copyNum = tuple.Item2;
 
 				while (adb.Device.IO.DirectoryInfo(remotePath).Exists)
 				{
-					remotePath = UPath.Combine(directoryInfo.Parent.FullName, $"{name} ({num})");
-					num++;
+					remotePath = UPath.Combine(directoryInfo.Parent.FullName, $"{name} ({copyNum})");
+					copyNum++;
 				}
 			}
 
