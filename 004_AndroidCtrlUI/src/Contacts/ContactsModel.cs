@@ -296,7 +296,7 @@ namespace AndroidCtrlUI.Contacts
 
             var list = this.Contacts!.ToList();
             // The comparison runs on a copy, so bound views never see the collection half sorted.
-            list.Sort((e1, e2) => SortComparsion(e1, e2, this.SortType));
+            list.Sort((first, second) => SortComparsion(first, second, this.SortType));
 
             // Descending is the ascending result reversed, so contacts that compare equal also
             // swap order.
@@ -343,11 +343,11 @@ namespace AndroidCtrlUI.Contacts
         /// Sorts the specified contacts.
         /// </summary>
         ///
-        /// <param name="e1">
+        /// <param name="first">
         /// The first contact.
         /// </param>
         ///
-        /// <param name="e2">
+        /// <param name="second">
         /// The second contact.
         /// </param>
         ///
@@ -358,24 +358,24 @@ namespace AndroidCtrlUI.Contacts
         /// <returns>
         /// The value indicating whether the first specified contact is before or after the second specified contact.
         /// </returns>
-        private static Int32 SortComparsion(Contact? e1, Contact? e2, SortType type)
+        private static Int32 SortComparsion(Contact? first, Contact? second, SortType type)
         {
             // Contacts that lack a Name compare as equal to every other contact, so they keep no
             // fixed place in the sort.
-            if (e1?.Name is not null && e2?.Name is not null)
+            if (first?.Name is not null && second?.Name is not null)
             {
                 return type switch
                 {
-                    SortType.DisplayName => String.Compare(e1.Name.DisplayName, e2.Name.DisplayName, StringComparison.Ordinal),
-                    SortType.FamilyName => String.Compare(e1.Name.FamilyName, e2.Name.FamilyName, StringComparison.Ordinal),
-                    SortType.GivenName => String.Compare(e1.Name.GivenName, e2.Name.GivenName, StringComparison.Ordinal),
-                    SortType.MiddleName => String.Compare(e1.Name.MiddleName, e2.Name.MiddleName, StringComparison.Ordinal),
-                    SortType.Nickname => ((e1.Nickname is not null) && (e2.Nickname is not null) ? String.Compare(e1.Nickname.Nickname, e2.Nickname.Nickname, StringComparison.Ordinal) : 0),
-                    SortType.PhoneticFamilyName => String.Compare(e1.Name.PhoneticFamilyName, e2.Name.PhoneticFamilyName, StringComparison.Ordinal),
-                    SortType.PhoneticGivenName => String.Compare(e1.Name.PhoneticGivenName, e2.Name.PhoneticGivenName, StringComparison.Ordinal),
-                    SortType.PhoneticMiddleName => String.Compare(e1.Name.PhoneticMiddleName, e2.Name.PhoneticMiddleName, StringComparison.Ordinal),
-                    SortType.Prefix => String.Compare(e1.Name.Prefix, e2.Name.Prefix, StringComparison.Ordinal),
-                    SortType.Suffix => String.Compare(e1.Name.Suffix, e2.Name.Suffix, StringComparison.Ordinal),
+                    SortType.DisplayName => String.Compare(first.Name.DisplayName, second.Name.DisplayName, StringComparison.Ordinal),
+                    SortType.FamilyName => String.Compare(first.Name.FamilyName, second.Name.FamilyName, StringComparison.Ordinal),
+                    SortType.GivenName => String.Compare(first.Name.GivenName, second.Name.GivenName, StringComparison.Ordinal),
+                    SortType.MiddleName => String.Compare(first.Name.MiddleName, second.Name.MiddleName, StringComparison.Ordinal),
+                    SortType.Nickname => ((first.Nickname is not null) && (second.Nickname is not null) ? String.Compare(first.Nickname.Nickname, second.Nickname.Nickname, StringComparison.Ordinal) : 0),
+                    SortType.PhoneticFamilyName => String.Compare(first.Name.PhoneticFamilyName, second.Name.PhoneticFamilyName, StringComparison.Ordinal),
+                    SortType.PhoneticGivenName => String.Compare(first.Name.PhoneticGivenName, second.Name.PhoneticGivenName, StringComparison.Ordinal),
+                    SortType.PhoneticMiddleName => String.Compare(first.Name.PhoneticMiddleName, second.Name.PhoneticMiddleName, StringComparison.Ordinal),
+                    SortType.Prefix => String.Compare(first.Name.Prefix, second.Name.Prefix, StringComparison.Ordinal),
+                    SortType.Suffix => String.Compare(first.Name.Suffix, second.Name.Suffix, StringComparison.Ordinal),
                     _ => 0,
                 };
             }
