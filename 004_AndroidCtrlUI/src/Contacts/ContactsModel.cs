@@ -296,7 +296,7 @@ namespace AndroidCtrlUI.Contacts
 
             var list = this.Contacts!.ToList();
             // The comparison runs on a copy, so bound views never see the collection half sorted.
-            list.Sort((first, second) => SortComparsion(first, second, this.SortType));
+            list.Sort((first, second) => SortComparison(first, second, this.SortType));
 
             // Descending is the ascending result reversed, so contacts that compare equal also
             // swap order.
@@ -358,7 +358,7 @@ namespace AndroidCtrlUI.Contacts
         /// <returns>
         /// The value indicating whether the first specified contact is before or after the second specified contact.
         /// </returns>
-        private static Int32 SortComparsion(Contact? first, Contact? second, SortType type)
+        private static Int32 SortComparison(Contact? first, Contact? second, SortType type)
         {
             // Contacts that lack a Name compare as equal to every other contact, so they keep no
             // fixed place in the sort.
