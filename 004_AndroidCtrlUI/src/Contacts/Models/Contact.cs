@@ -49,18 +49,18 @@ public sealed class Contact : INotify
         Note = cache.Device.Provider.Contacts.GetNote(id);
 
         // contact data
-        var pN = cache.Device.Provider.Contacts.GetPhoneNumbers(id);
+        var phoneNumbers = cache.Device.Provider.Contacts.GetPhoneNumbers(id);
         // A null list from the provider keeps the empty collection from the initializer, so
         // bindings never see null; the same rule holds for every list below.
-        if (pN != null)
+        if (phoneNumbers != null)
         {
-            PhoneNumbers = new(pN);
+            PhoneNumbers = new(phoneNumbers);
         }
 
-        var sipA = cache.Device.Provider.Contacts.GetSipAddresses(id);
-        if (sipA != null)
+        var sipAddresses = cache.Device.Provider.Contacts.GetSipAddresses(id);
+        if (sipAddresses != null)
         {
-            SipAddresses = new(sipA);
+            SipAddresses = new(sipAddresses);
         }
 
         var emails = cache.Device.Provider.Contacts.GetEmails(id);
@@ -69,10 +69,10 @@ public sealed class Contact : INotify
             Emails = new(emails);
         }
 
-        var iMs = cache.Device.Provider.Contacts.GetIMs(id);
-        if (iMs != null)
+        var ims = cache.Device.Provider.Contacts.GetIMs(id);
+        if (ims != null)
         {
-            IMs = new(iMs);
+            IMs = new(ims);
         }
 
         var websites = cache.Device.Provider.Contacts.GetWebsites(id);
@@ -81,10 +81,10 @@ public sealed class Contact : INotify
             Websites = new(websites);
         }
 
-        var pAs = cache.Device.Provider.Contacts.GetAddresses(id);
-        if (pAs != null)
+        var postalAddresses = cache.Device.Provider.Contacts.GetAddresses(id);
+        if (postalAddresses != null)
         {
-            PostalAddresses = new(pAs);
+            PostalAddresses = new(postalAddresses);
         }
 
         var events = cache.Device.Provider.Contacts.GetEvents(id);
@@ -93,10 +93,10 @@ public sealed class Contact : INotify
             Events = new(events);
         }
 
-        var rels = cache.Device.Provider.Contacts.GetRelations(id);
-        if (rels != null)
+        var relations = cache.Device.Provider.Contacts.GetRelations(id);
+        if (relations != null)
         {
-            Relations = new(rels);
+            Relations = new(relations);
         }
     }
 
