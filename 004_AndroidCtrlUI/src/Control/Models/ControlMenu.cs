@@ -89,7 +89,7 @@ namespace AndroidCtrlUI.Control.Models
         }
         _menuADB?.Dispose();
         _menuADB2?.Dispose();
-        _menuADBShell?.Dispose();
+        _menuShell?.Dispose();
         _menuFastboot?.Dispose();
         _bridge?.Dispose();
         // Dropping the cached client makes Cache return null after disposal, since _device is
@@ -271,12 +271,12 @@ namespace AndroidCtrlUI.Control.Models
 
     public ControlMenuShell MenuShell
     {
-      get { return _menuADBShell; }
+      get { return _menuShell; }
       set
       {
-        if (_menuADBShell != value)
+        if (_menuShell != value)
         {
-          _menuADBShell = value;
+          _menuShell = value;
           OnPropertyChanged("MenuShell");
         }
       }
@@ -403,7 +403,7 @@ namespace AndroidCtrlUI.Control.Models
 
     private ControlMenuADB _menuADB;
     private ControlMenuADB _menuADB2;
-    private ControlMenuShell _menuADBShell;
+    private ControlMenuShell _menuShell;
     private ControlMenuFastboot _menuFastboot;
     private IADBClient _cache;
     private IDeviceInfo _device;
