@@ -329,7 +329,7 @@ namespace AndroidCtrlUI.Control.Models
     {
       get
       {
-        return _IDeploy ?? (_IDeploy = new UICommandSemiAsync(async p =>
+        return _iDeploy ?? (_iDeploy = new UICommandSemiAsync(async p =>
         {
           // Work runs off the UI thread; ConfigureAwait(true) resumes on it so follow-up UI
           // updates stay on the dispatcher.
@@ -406,7 +406,7 @@ namespace AndroidCtrlUI.Control.Models
       }
     }
 
-    private ICommand _IDeploy;
+    private ICommand _iDeploy;
     private ICommand _iForceScan;
     private ICommand _iStartADB;
     private ICommand _iStartMonitor;
