@@ -491,14 +491,14 @@ namespace AndroidCtrlUI.Control.Models
           {
             // Reboot is offered in every ADB-reachable state listed here; a Bootloader device uses
             // IFastbootReboot instead.
-            System.Collections.Generic.List<DeviceState> x = new System.Collections.Generic.List<DeviceState>
+            List<DeviceState> rebootStates = new List<DeviceState>
             {
               DeviceState.Online,
               DeviceState.Recovery,
               DeviceState.Sideload,
               DeviceState.Unauthorized
             };
-            return x.Contains(Device.State);
+            return rebootStates.Contains(Device.State);
           }
           return false;
         }));
