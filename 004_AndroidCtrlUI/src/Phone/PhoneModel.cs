@@ -343,7 +343,7 @@ namespace AndroidCtrlUI.Phone
 				{
 					// Only the twelve dialpad symbols are appended; any other command parameter is
 					// ignored.
-					if (KEYSL.Contains(p))
+					if (DIAL_SYMBOLS.Contains(p))
 					{
 						Number += p;
 					}
@@ -351,7 +351,7 @@ namespace AndroidCtrlUI.Phone
 			}
 		}
 
-		private static readonly string[] KEYSL = new string[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "*", "#" };
+		private static readonly string[] DIAL_SYMBOLS = new string[] { "0", "1", "2", "3", "4", "5", "6", "7", "8", "9", "*", "#" };
 
 		private ICommand _iDial;
 
