@@ -377,9 +377,9 @@ namespace AndroidCtrlUI.Phone
 		{
 			get
 			{
-				return _iOnKeyDown ?? (_iOnKeyDown = new UICommand<System.Windows.Input.KeyEventArgs>((p) =>
+				return _iOnKeyDown ?? (_iOnKeyDown = new UICommand<KeyEventArgs>((p) =>
 				{
-					System.Windows.Input.ModifierKeys modifiers = p.KeyboardDevice.Modifiers;
+					ModifierKeys modifiers = p.KeyboardDevice.Modifiers;
 
 					if (((p.Key == Key.Left || p.Key == Key.Right || p.Key == Key.OemPlus) && modifiers.HasFlag(ModifierKeys.Shift)) ||
 						(KEYS.Contains(p.Key) && !modifiers.HasFlag(ModifierKeys.Shift)))
