@@ -101,7 +101,7 @@ namespace AndroidCtrlUI.XTools.Converter
 		/// Each entry is {start, length} in the digit string. For example, tac takes digits 0-5 and
 		/// sn takes digits 8-13.
 		/// </summary>
-		private static readonly Dictionary<String, Int32[]> V1 = new Dictionary<String, Int32[]>()
+		private static readonly Dictionary<String, Int32[]> LayoutV1 = new Dictionary<String, Int32[]>()
 		{
 			{ "tac", new Int32[] { 0, 6 } },
 			{ "fac", new Int32[] { 6, 2 } },
@@ -109,7 +109,7 @@ namespace AndroidCtrlUI.XTools.Converter
 			{ "cd", new Int32[] { 14, 1 } },
 			{ "svn", new Int32[] { 14, 2 } }
 		};
-		private static readonly Dictionary<String, Int32[]> V2 = new Dictionary<String, Int32[]>()
+		private static readonly Dictionary<String, Int32[]> LayoutV2 = new Dictionary<String, Int32[]>()
 		{
 			{ "rbi", new Int32[] { 0, 2 } },
 			{ "tac", new Int32[] { 2, 6 } },
@@ -129,7 +129,7 @@ namespace AndroidCtrlUI.XTools.Converter
 				{
 					// The part must exist in the table of the chosen layout ("v1" or "v2").
 					// Anything else yields null.
-					if ((type == "v1" && V1.ContainsKey(part)) || (type == "v2" && V2.ContainsKey(part)))
+					if ((type == "v1" && LayoutV1.ContainsKey(part)) || (type == "v2" && LayoutV2.ContainsKey(part)))
 					{
 						// svn needs exactly 17 characters; every other part needs at least 15.
 						if ((part != "svn" && nr.Length >= 15)
@@ -139,11 +139,11 @@ namespace AndroidCtrlUI.XTools.Converter
 							// instead of 14.
 							if (nr.Length == 17 && part == "cd")
 								return type == "v1"
-									? nr.Substring(V1[part][0] + 2, V1[part][1])
-									: nr.Substring(V2[part][0] + 2, V2[part][1]);
+									? nr.Substring(LayoutV1[part][0] + 2, LayoutV1[part][1])
+									: nr.Substring(LayoutV2[part][0] + 2, LayoutV2[part][1]);
 							return type == "v1"
-								? nr.Substring(V1[part][0], V1[part][1])
-								: nr.Substring(V2[part][0], V2[part][1]);
+								? nr.Substring(LayoutV1[part][0], LayoutV1[part][1])
+								: nr.Substring(LayoutV2[part][0], LayoutV2[part][1]);
 						}
 					}
 				}
