@@ -27,7 +27,6 @@ namespace AndroidCtrlUI.Internal
 			{
 				byte b;
 
-				byte[] data = pixelData;
 				PixelFormat pixelFormat = PixelFormat.DontCare;
 
 				switch (info.ColorFormat)
@@ -37,12 +36,12 @@ namespace AndroidCtrlUI.Internal
 						pixelFormat = PixelFormat.Format32bppArgb;
 						// The bytes at offsets 0 and 2 of each pixel are swapped, so RGBA becomes
 						// BGRA, which is the memory order of Format32bppArgb.
-						for (int i = 0; i < data.Length; i += 4)
+						for (int i = 0; i < pixelData.Length; i += 4)
 						{
-							b = data[i + 2];
+							b = pixelData[i + 2];
 
-							data[i + 2] = data[i];
-							data[i] = b;
+							pixelData[i + 2] = pixelData[i];
+							pixelData[i] = b;
 						}
 					}
 					break;
@@ -56,14 +55,14 @@ namespace AndroidCtrlUI.Internal
 					case ColorFormat.RGBX_8888:
 					{
 						pixelFormat = PixelFormat.Format32bppRgb;
-						for (int i = 0; i < data.Length; i += 4)
+						for (int i = 0; i < pixelData.Length; i += 4)
 						{
-							b = data[i + 2];
+							b = pixelData[i + 2];
 
 							// The unused X byte is set to opaque 255 before the red and blue swap.
-							data[i + 3] = 255;
-							data[i + 2] = data[i];
-							data[i] = b;
+							pixelData[i + 3] = 255;
+							pixelData[i + 2] = pixelData[i];
+							pixelData[i] = b;
 						}
 					}
 					break;
@@ -88,7 +87,7 @@ namespace AndroidCtrlUI.Internal
 						BitmapData bd = bmp.LockBits(new Rectangle(0, 0, bmp.Width, bmp.Height), ImageLockMode.WriteOnly, pixelFormat);
 						// The whole buffer is copied without regard to stride, so it must be at
 						// least stride times height bytes.
-						Marshal.Copy(data, 0, bd.Scan0, data.Length);
+						Marshal.Copy(pixelData, 0, bd.Scan0, pixelData.Length);
 						bmp.UnlockBits(bd);
 
 						MemoryStream stream = new MemoryStream();
