@@ -12,13 +12,13 @@ namespace AndroidCtrlUI.Internal
 		/// <summary>
 		/// SEE_MASK_INVOKEIDLIST is set so the named verb is passed to the shell.
 		/// </summary>
-		public static bool Execute(string Filename, NativeMethods.SHEXInfoVerb verb, NativeMethods.AW_State state = NativeMethods.AW_State.SHOW)
+		public static bool Execute(string fileName, NativeMethods.SHEXInfoVerb verb, NativeMethods.AW_State state = NativeMethods.AW_State.SHOW)
 		{
 			NativeMethods.SHELLEXECUTEINFO info = new NativeMethods.SHELLEXECUTEINFO
 			{
 				cbSize = Marshal.SizeOf(typeof(NativeMethods.SHELLEXECUTEINFO)),
 				lpVerb = verb.ToString(),
-				lpFile = Filename,
+				lpFile = fileName,
 				nShow = state,
 				fMask = (uint)NativeMethods.ShellExecuteInfoFlags.SEE_MASK_INVOKEIDLIST
 			};
