@@ -261,32 +261,32 @@ namespace AndroidCtrlUI.Explorer.Models
 		}
 
 		/// <summary>Handles the data object of a drag & drop event.</summary>
-		/// <param name="obj">a <see cref="System.Windows.IDataObject"/> representing the data to process.</param>
+		/// <param name="dataObject">a <see cref="System.Windows.IDataObject"/> representing the data to process.</param>
 		/// <param name="dest">Destination path.</param>
 		/// <param name="effects">A <see cref="System.Windows.DragDropEffects"/> object that describe the drag drop event effect.</param>
-		public override void HandleDataObject(System.Windows.IDataObject obj, string dest, DragDropEffects effects)
+		public override void HandleDataObject(System.Windows.IDataObject dataObject, string dest, DragDropEffects effects)
 		{
-			if (!string.IsNullOrEmpty(dest) && (obj != null) && obj.GetDataPresent(System.Windows.DataFormats.FileDrop))
+			if (!string.IsNullOrEmpty(dest) && (dataObject != null) && dataObject.GetDataPresent(System.Windows.DataFormats.FileDrop))
 			{
-				string[] dropList = (string[])obj.GetData(System.Windows.DataFormats.FileDrop);
+				string[] dropList = (string[])dataObject.GetData(System.Windows.DataFormats.FileDrop);
 				if ((dropList?.Length > 0))
 				{
 					// When the destination does not end with a separator, the last segment is
 					// taken as a file name and the containing directory is used; "/sdcard/a.txt"
 					// becomes its directory, while "/sdcard/" is kept.
-					string[] boom = dest.Split(UPath.DirectorySeparatorChar);
-					if (!string.IsNullOrEmpty(boom[boom.Length - 1])) dest = UPath.GetDirectory(dest);
+					string[] segments = dest.Split(UPath.DirectorySeparatorChar);
+					if (!string.IsNullOrEmpty(segments[segments.Length - 1])) dest = UPath.GetDirectory(dest);
 
 					// The Text format carries the sender id of the drag source; drops from other
 					// applications have none and fall back to the "local" handler.
-					string id = (string)obj.GetData(System.Windows.DataFormats.Text) ?? string.Empty;
+					string id = (string)dataObject.GetData(System.Windows.DataFormats.Text) ?? string.Empty;
 					for (int i = 0; i < CopyHandler.Count; i++)
 					{
 						// A handler matches when it is "local" and the id is empty or "local", or
 						// when the id equals its sender and its data type is present; only the
 						// first match runs.
 						if (((CopyHandler[i].Sender == "local") && (string.IsNullOrEmpty(id) || (id == CopyHandler[i].Sender))) ||
-							((id == CopyHandler[i].Sender) && obj.GetDataPresent(CopyHandler[i].DataType)))
+							((id == CopyHandler[i].Sender) && dataObject.GetDataPresent(CopyHandler[i].DataType)))
 						{
 							bool moveElements = false;
 							// Copy wins when both effects are set; if neither is set, the elements
@@ -294,7 +294,7 @@ namespace AndroidCtrlUI.Explorer.Models
 							if ((effects & DragDropEffects.Copy) == DragDropEffects.Copy) moveElements = false;
 							else if ((effects & DragDropEffects.Move) == DragDropEffects.Move) moveElements = true;
 
-							CopyHandler[i].Action(this, obj.GetData(CopyHandler[i].DataType), id, "android", dest, dropList, moveElements);
+							CopyHandler[i].Action(this, dataObject.GetData(CopyHandler[i].DataType), id, "android", dest, dropList, moveElements);
 							return;
 						}
 					}
