@@ -173,12 +173,12 @@ namespace AndroidCtrlUI.Explorer.Models
       if (directoryInfo == null)
         return;
       // Matches by the old path or the new full name, so a renamed item is found under either.
-      ListViewItem[] array = ((IEnumerable<ListViewItem>) this.Elements).Where<ListViewItem>((Func<ListViewItem, bool>) (e => e.Path == oldPath || e.Path == directoryInfo.FullName)).ToArray<ListViewItem>();
+      ListViewItem[] matches = ((IEnumerable<ListViewItem>) this.Elements).Where<ListViewItem>((Func<ListViewItem, bool>) (e => e.Path == oldPath || e.Path == directoryInfo.FullName)).ToArray<ListViewItem>();
       // The item is only updated when exactly one item matches. No match, or an ambiguous match,
       // leaves the list untouched.
-      if ((array != null ? (array.Length == 1 ? 1 : 0) : 0) == 0)
+      if (matches.Length != 1)
         return;
-      array[0].UpdateCache(directoryInfo);
+      matches[0].UpdateCache(directoryInfo);
       this.Sort();
     }
 
@@ -235,14 +235,14 @@ namespace AndroidCtrlUI.Explorer.Models
 
     public ICommand IInstall => this._iInstall ?? (this._iInstall = (ICommand) new UICommandSemiAsync((Func<object, Task>) (async p =>
     {
-      // flag means "show the error". With no selection it stays false and nothing is shown. A
-      // non-apk selection sets it. For an apk it is set when InstallAsync returns false.
-      bool flag = this.SelectedItem != (ListViewItem) null;
-      if (flag && !(flag = !this.SelectedItem.Name.EndsWith(".apk", StringComparison.OrdinalIgnoreCase)))
-        flag = !await this.BaseModel.Cache.Device.Manager.PackageManager.InstallAsync(this.SelectedItem.Path, PackageInstallArgs.KeepData).ConfigureAwait(false);
-      if (!flag)
+      // With no selection showError stays false and nothing is shown. A non-apk selection sets
+      // it. For an apk it is set when InstallAsync returns false.
+      bool showError = this.SelectedItem != (ListViewItem) null;
+      if (showError && !(showError = !this.SelectedItem.Name.EndsWith(".apk", StringComparison.OrdinalIgnoreCase)))
+        showError = !await this.BaseModel.Cache.Device.Manager.PackageManager.InstallAsync(this.SelectedItem.Path, PackageInstallArgs.KeepData).ConfigureAwait(false);
+      if (!showError)
         return;
-      int num = (int) MessageBox.Show(Helper.GetString("error_apkinstaller_install"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Hand);
+      MessageBox.Show(Helper.GetString("error_apkinstaller_install"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Hand);
     }), (Predicate<object>) (p => this.SelectedItem?.Name.EndsWith(".apk", StringComparison.OrdinalIgnoreCase) ?? false)));
 
     public override ICommand IOnDrop => this._iOnDrop ?? (this._iOnDrop = (ICommand) new UICommand<DragEventArgs>((Action<DragEventArgs>) (p =>
@@ -355,7 +355,7 @@ namespace AndroidCtrlUI.Explorer.Models
     /// </summary>
     private void CreateItem(CreationMode p)
     {
-      bool b = false;
+      bool created = false;
       string path = string.Empty;
       try
       {
@@ -363,7 +363,7 @@ namespace AndroidCtrlUI.Explorer.Models
         {
           case CreationMode.Folder:
             ADirectoryInfo aDirectoryInfo = this.BaseModel.Cache.Device.IO.DirectoryInfo(Helper.CheckFreeRemotePath(this.BaseModel.Cache, UPath.Combine(this.BaseModel.CurrentPath, Helper.GetString("explorer_pre_def_new_folder"))));
-            b = aDirectoryInfo.Create();
+            created = aDirectoryInfo.Create();
             path = aDirectoryInfo.FullName;
             break;
           // Plain file creation does nothing and shows no message.
@@ -377,7 +377,7 @@ namespace AndroidCtrlUI.Explorer.Models
             {
             }
             aFileInfo.Refresh();
-            b = aFileInfo.Exists;
+            created = aFileInfo.Exists;
             path = aFileInfo.FullName;
             break;
           default:
@@ -390,7 +390,7 @@ namespace AndroidCtrlUI.Explorer.Models
       catch (IOException ex)
       {
       }
-      if (b)
+      if (created)
         this.Refresh(this.BaseModel.CurrentPath, (Action<CancellationToken>) (c =>
         {
           foreach (ListViewItem element in this.Elements)
