@@ -58,14 +58,14 @@ namespace AndroidCtrlUI.Explorer.Models
           if (!(this._cts?.IsCancellationRequested ?? true))
             this._cts?.Cancel();
         }
-        catch (ObjectDisposedException ex)
+        catch (ObjectDisposedException)
         {
         }
       }
-      GC.SuppressFinalize((object) this);
+      GC.SuppressFinalize(this);
     }
 
-    public override void Refresh() => this.Refresh(this.BaseModel.CurrentPath, (Action<CancellationToken>) null);
+    public override void Refresh() => this.Refresh(this.BaseModel.CurrentPath, null);
 
     /// <summary>
     /// Refreshes are serialised by syncReader: a newer call cancels the running one, then its task
@@ -79,7 +79,7 @@ namespace AndroidCtrlUI.Explorer.Models
       // gets the lock, so the cancel reaches the previous listing.
       if (this.IsBusy)
         this._cts?.Cancel();
-      Task.Factory.StartNew((Action) (() =>
+      Task.Factory.StartNew(() =>
       {
         lock (this.syncReader)
         {
@@ -90,11 +90,11 @@ namespace AndroidCtrlUI.Explorer.Models
             this.Elements.Clear();
           // Selection is bound to the UI, so it is reset synchronously on the UI thread before new
           // items arrive.
-          this.SynchronizationContext.Send((SendOrPostCallback) (x =>
+          this.SynchronizationContext.Send(x =>
           {
-            this.SelectedItem = (ListViewItem) null;
+            this.SelectedItem = null;
             this.SelectedItems.Clear();
-          }), (object) null);
+          }, null);
           CancellationTokenSource ct;
           this._cts = ct = new CancellationTokenSource();
           try
@@ -143,7 +143,7 @@ namespace AndroidCtrlUI.Explorer.Models
             if (!this._cts.IsCancellationRequested)
             {
               this.Sort(this._cts.Token);
-              this.SynchronizationContext.Send((SendOrPostCallback) (x => this.BaseModel.InfoBar?.UpdateLocation(this.BaseModel.CurrentPath)), (object) null);
+              this.SynchronizationContext.Send(x => this.BaseModel.InfoBar?.UpdateLocation(this.BaseModel.CurrentPath), null);
               // The callback runs on this worker thread, under syncReader, after sorting, so it
               // sees the final list. UI changes inside it must be marshalled.
               callback?.Invoke(this._cts.Token);
@@ -155,7 +155,7 @@ namespace AndroidCtrlUI.Explorer.Models
             // The field is cleared here, also when the listing throws, so a later Refresh never
             // cancels a disposed source; a listing that throws clears the busy state too, while a
             // cancelled one leaves it to the newer refresh.
-            this._cts = (CancellationTokenSource) null;
+            this._cts = null;
             if (!ct.IsCancellationRequested)
               this.IsBusy = false;
             // The local reference is disposed rather than the field, so this refresh never
@@ -163,7 +163,7 @@ namespace AndroidCtrlUI.Explorer.Models
             ct?.Dispose();
           }
         }
-      }), CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
+      }, CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default);
     }
 
     internal Explorer BaseModel { get; private set; }
@@ -173,7 +173,7 @@ namespace AndroidCtrlUI.Explorer.Models
       if (directoryInfo == null)
         return;
       // Matches by the old path or the new full name, so a renamed item is found under either.
-      ListViewItem[] matches = ((IEnumerable<ListViewItem>) this.Elements).Where<ListViewItem>((Func<ListViewItem, bool>) (e => e.Path == oldPath || e.Path == directoryInfo.FullName)).ToArray<ListViewItem>();
+      ListViewItem[] matches = this.Elements.Where(e => e.Path == oldPath || e.Path == directoryInfo.FullName).ToArray();
       // The item is only updated when exactly one item matches. No match, or an ambiguous match,
       // leaves the list untouched.
       if (matches.Length != 1)
@@ -182,70 +182,70 @@ namespace AndroidCtrlUI.Explorer.Models
       this.Sort();
     }
 
-    public override ICommand ICopy => this._iCopy ?? (this._iCopy = (ICommand) new UICommand((Action<object>) (p =>
+    public override ICommand ICopy => this._iCopy ?? (this._iCopy = new UICommand(p =>
     {
       // The "android" text marker and the DeviceInfo tell a paste or drop target that the paths
       // are remote device paths. The stored DragDropEffects value separates copy from cut.
       DataObject dataObject = new DataObject();
-      dataObject.SetData((object) DragDropEffects.Copy);
-      dataObject.SetData(DataFormats.Text, (object) "android");
-      dataObject.SetData((object) (DeviceInfo) this.BaseModel.Device);
-      dataObject.SetData(DataFormats.FileDrop, (object) this.SelectedItems.Select<ListViewItem, string>((Func<ListViewItem, string>) (e => e.Path)).ToArray<string>());
+      dataObject.SetData(DragDropEffects.Copy);
+      dataObject.SetData(DataFormats.Text, "android");
+      dataObject.SetData((DeviceInfo) this.BaseModel.Device);
+      dataObject.SetData(DataFormats.FileDrop, this.SelectedItems.Select(e => e.Path).ToArray());
       Clipboard.Clear();
-      Clipboard.SetDataObject((object) dataObject);
-    })));
+      Clipboard.SetDataObject(dataObject);
+    }));
 
-    public override ICommand ICreate => this._iCreate ?? (this._iCreate = (ICommand) new UICommand<CreationMode>(new Action<CreationMode>(this.CreateItem)));
+    public override ICommand ICreate => this._iCreate ?? (this._iCreate = new UICommand<CreationMode>(this.CreateItem));
 
-    public override ICommand ICut => this._iCut ?? (this._iCut = (ICommand) new UICommand((Action<object>) (p =>
+    public override ICommand ICut => this._iCut ?? (this._iCut = new UICommand(p =>
     {
       // Same payload as ICopy except for DragDropEffects.Move, which marks the paste as a move.
       DataObject dataObject = new DataObject();
-      dataObject.SetData((object) DragDropEffects.Move);
-      dataObject.SetData(DataFormats.Text, (object) "android");
-      dataObject.SetData((object) (DeviceInfo) this.BaseModel.Device);
-      dataObject.SetData(DataFormats.FileDrop, (object) this.SelectedItems.Select<ListViewItem, string>((Func<ListViewItem, string>) (e => e.Path)).ToArray<string>());
+      dataObject.SetData(DragDropEffects.Move);
+      dataObject.SetData(DataFormats.Text, "android");
+      dataObject.SetData((DeviceInfo) this.BaseModel.Device);
+      dataObject.SetData(DataFormats.FileDrop, this.SelectedItems.Select(e => e.Path).ToArray());
       Clipboard.Clear();
-      Clipboard.SetDataObject((object) dataObject);
-    })));
+      Clipboard.SetDataObject(dataObject);
+    }));
 
-    public override ICommand IDelete => this._iDelete ?? (this._iDelete = (ICommand) new UICommand((Action<object>) (p =>
+    public override ICommand IDelete => this._iDelete ?? (this._iDelete = new UICommand(p =>
     {
       IList<ListViewItem> selectedItems = this.SelectedItems;
       // Nothing happens with an empty selection, or unless the user confirms with Yes. The count
       // fills the placeholder in the message.
-      if (selectedItems.Count <= 0 || MessageBox.Show(string.Format((IFormatProvider) CultureInfo.InvariantCulture, Helper.GetString("explorer_delete_info"), (object) selectedItems.Count), Helper.GetString("general_delete"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.Yes) != MessageBoxResult.Yes)
+      if (selectedItems.Count <= 0 || MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("explorer_delete_info"), selectedItems.Count), Helper.GetString("general_delete"), MessageBoxButton.YesNo, MessageBoxImage.Exclamation, MessageBoxResult.Yes) != MessageBoxResult.Yes)
         return;
-      this.BaseModel.WindowDelete(this.BaseModel, this.BaseModel.Device, selectedItems.Select<ListViewItem, string>((Func<ListViewItem, string>) (e => e.Path)).ToList<string>(), this.BaseModel.UseMediaScanner, this.BaseModel.CurrentPath);
-    })));
+      this.BaseModel.WindowDelete(this.BaseModel, this.BaseModel.Device, selectedItems.Select(e => e.Path).ToList(), this.BaseModel.UseMediaScanner, this.BaseModel.CurrentPath);
+    }));
 
-    public ICommand IEdit => this._iEdit ?? (this._iEdit = (ICommand) new UICommand<AFileInfo>((Action<AFileInfo>) (p =>
+    public ICommand IEdit => this._iEdit ?? (this._iEdit = new UICommand<AFileInfo>(p =>
     {
-      if (p == (AFileInfo) null)
+      if (p == null)
         return;
       this.BaseModel.WindowEdit(this.BaseModel, p, false);
-    })));
+    }));
 
-    public ICommand IEditAs => this._iEditAs ?? (this._iEditAs = (ICommand) new UICommand<AFileInfo>((Action<AFileInfo>) (p =>
+    public ICommand IEditAs => this._iEditAs ?? (this._iEditAs = new UICommand<AFileInfo>(p =>
     {
-      if (p == (AFileInfo) null)
+      if (p == null)
         return;
       this.BaseModel.WindowEdit(this.BaseModel, p, true);
-    })));
+    }));
 
-    public ICommand IInstall => this._iInstall ?? (this._iInstall = (ICommand) new UICommandSemiAsync((Func<object, Task>) (async p =>
+    public ICommand IInstall => this._iInstall ?? (this._iInstall = new UICommandSemiAsync(async p =>
     {
       // With no selection showError stays false and nothing is shown. A non-apk selection sets
       // it. For an apk it is set when InstallAsync returns false.
-      bool showError = this.SelectedItem != (ListViewItem) null;
+      bool showError = this.SelectedItem != null;
       if (showError && !(showError = !this.SelectedItem.Name.EndsWith(".apk", StringComparison.OrdinalIgnoreCase)))
         showError = !await this.BaseModel.Cache.Device.Manager.PackageManager.InstallAsync(this.SelectedItem.Path, PackageInstallArgs.KeepData).ConfigureAwait(false);
       if (!showError)
         return;
       MessageBox.Show(Helper.GetString("error_apkinstaller_install"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Hand);
-    }), (Predicate<object>) (p => this.SelectedItem?.Name.EndsWith(".apk", StringComparison.OrdinalIgnoreCase) ?? false)));
+    }, p => this.SelectedItem?.Name.EndsWith(".apk", StringComparison.OrdinalIgnoreCase) ?? false));
 
-    public override ICommand IOnDrop => this._iOnDrop ?? (this._iOnDrop = (ICommand) new UICommand<DragEventArgs>((Action<DragEventArgs>) (p =>
+    public override ICommand IOnDrop => this._iOnDrop ?? (this._iOnDrop = new UICommand<DragEventArgs>(p =>
     {
       if (!(p?.Data is DataObject dataObject))
         return;
@@ -258,17 +258,17 @@ namespace AndroidCtrlUI.Explorer.Models
       else
         p.Effects = DragDropEffects.None;
       // The drop target is the selected item's path if there is one, otherwise the current folder.
-      this.BaseModel.HandleDataObject((IDataObject) dataObject, this.SelectedItem == (ListViewItem) null ? this.BaseModel.CurrentPath : this.SelectedItem.Path, p.Effects);
+      this.BaseModel.HandleDataObject(dataObject, this.SelectedItem == null ? this.BaseModel.CurrentPath : this.SelectedItem.Path, p.Effects);
       p.Handled = true;
-    })));
+    }));
 
-    public override ICommand IOnKeyDown => this._iOnKeyDown ?? (this._iOnKeyDown = (ICommand) new UICommand<KeyEventArgs>(new Action<KeyEventArgs>(this.HandleKeyDown)));
+    public override ICommand IOnKeyDown => this._iOnKeyDown ?? (this._iOnKeyDown = new UICommand<KeyEventArgs>(this.HandleKeyDown));
 
-    public override ICommand IOnMouseDown => this._iOnMouseDown ?? (this._iOnMouseDown = (ICommand) new UICommand<MouseButtonEventArgs>((Action<MouseButtonEventArgs>) (p =>
+    public override ICommand IOnMouseDown => this._iOnMouseDown ?? (this._iOnMouseDown = new UICommand<MouseButtonEventArgs>(p =>
     {
       // The base handling runs first. Mouse XButton1 then goes back and XButton2 goes forward in
       // the address bar history.
-      base.IOnMouseDown.Execute((object) p);
+      base.IOnMouseDown.Execute(p);
       if (p.XButton1 == MouseButtonState.Pressed)
       {
         this.BaseModel.AddressBar.Navigate(NavigationDirection.Back);
@@ -279,12 +279,12 @@ namespace AndroidCtrlUI.Explorer.Models
         this.BaseModel.AddressBar.Navigate(NavigationDirection.Forward);
         p.Handled = true;
       }
-    })));
+    }));
 
-    public override ICommand IOpen => this._iOpen ?? (this._iOpen = (ICommand) new UICommand((Action<object>) (p =>
+    public override ICommand IOpen => this._iOpen ?? (this._iOpen = new UICommand(p =>
     {
       // Nothing opens while an item is being renamed, so a confirming Enter does not navigate.
-      if (this.SelectedItem == (ListViewItem) null || this.SelectedItem.IsRename)
+      if (this.SelectedItem == null || this.SelectedItem.IsRename)
         return;
       // Only folder-like entries navigate, including links and broken links. Plain files are
       // ignored here.
@@ -300,20 +300,20 @@ namespace AndroidCtrlUI.Explorer.Models
           this.BaseModel.NavigateTo(this.SelectedItem.Path);
           break;
       }
-    })));
+    }));
 
     /// <summary>
     /// Enabled only while the clipboard holds a file drop list. A null parameter pastes into the
     /// current folder.
     /// </summary>
-    public override ICommand IPaste => this._iPaste ?? (this._iPaste = (ICommand) new UICommand<string>((Action<string>) (p => this.BaseModel.HandleClipboard(p ?? this.BaseModel.CurrentPath)), (Predicate<string>) (p => Clipboard.ContainsFileDropList())));
+    public override ICommand IPaste => this._iPaste ?? (this._iPaste = new UICommand<string>(p => this.BaseModel.HandleClipboard(p ?? this.BaseModel.CurrentPath), p => Clipboard.ContainsFileDropList()));
 
     /// <summary>
     /// Without a parameter, the properties shown are those of the current folder.
     /// </summary>
-    public override ICommand IProperties => this._iProperties ?? (this._iProperties = (ICommand) new UICommand<object>((Action<object>) (p => this.BaseModel.WindowProperties(this.BaseModel, p ?? this.BaseModel.Cache.Device.IO.DirectoryInfo(this.BaseModel.CurrentPath), this.BaseModel.CurrentPath))));
+    public override ICommand IProperties => this._iProperties ?? (this._iProperties = new UICommand<object>(p => this.BaseModel.WindowProperties(this.BaseModel, p ?? this.BaseModel.Cache.Device.IO.DirectoryInfo(this.BaseModel.CurrentPath), this.BaseModel.CurrentPath)));
 
-    public ICommand ITarCreate => this._iTarCreate ?? (this._iTarCreate = (ICommand) new UICommand<CompressionTar>((Action<CompressionTar>) (p =>
+    public ICommand ITarCreate => this._iTarCreate ?? (this._iTarCreate = new UICommand<CompressionTar>(p =>
     {
       IList<ListViewItem> selectedItems = this.SelectedItems;
       List<TarItem> tarItemList = new List<TarItem>();
@@ -327,17 +327,17 @@ namespace AndroidCtrlUI.Explorer.Models
       {
         if (selectedItems.Count <= 1)
           return;
-        tarItemList.Add(new TarItem(ElementType.Folder, this.BaseModel.CurrentPath, p, selectedItems.Select<ListViewItem, string>((Func<ListViewItem, string>) (e => e.Name)).ToList<string>()));
+        tarItemList.Add(new TarItem(ElementType.Folder, this.BaseModel.CurrentPath, p, selectedItems.Select(e => e.Name).ToList()));
       }
       if (tarItemList.Count <= 0)
         return;
       this.BaseModel.WindowTar(this.BaseModel, this.BaseModel.Device, tarItemList, true, this.BaseModel.UseMediaScanner, this.BaseModel.CurrentPath);
-    }), (Predicate<CompressionTar>) (p => this.BaseModel.Cache?.UseBusyBox ?? false)));
+    }, p => this.BaseModel.Cache?.UseBusyBox ?? false));
 
-    public ICommand ITarExtract => this._iTarExtract ?? (this._iTarExtract = (ICommand) new UICommand((Action<object>) (p =>
+    public ICommand ITarExtract => this._iTarExtract ?? (this._iTarExtract = new UICommand(p =>
     {
       List<TarItem> tarItemList = new List<TarItem>();
-      foreach (ListViewItem selectedItem in (IEnumerable<ListViewItem>) this.SelectedItems)
+      foreach (ListViewItem selectedItem in this.SelectedItems)
       {
         // The pattern is unanchored, so ".tar", ".tar.gz", ".tar.bz2" and so on match anywhere in
         // the full path.
@@ -347,7 +347,7 @@ namespace AndroidCtrlUI.Explorer.Models
       if (tarItemList.Count <= 0)
         return;
       this.BaseModel.WindowTar(this.BaseModel, this.BaseModel.Device, tarItemList, false, this.BaseModel.UseMediaScanner, this.BaseModel.CurrentPath);
-    }), (Predicate<object>) (p => this.BaseModel.Cache?.UseBusyBox ?? false)));
+    }, p => this.BaseModel.Cache?.UseBusyBox ?? false));
 
     /// <summary>
     /// Creates an item under a default localized name, which CheckFreeRemotePath turns into an
@@ -384,14 +384,14 @@ namespace AndroidCtrlUI.Explorer.Models
             return;
         }
       }
-      catch (ArgumentNullException ex)
+      catch (ArgumentNullException)
       {
       }
-      catch (IOException ex)
+      catch (IOException)
       {
       }
       if (created)
-        this.Refresh(this.BaseModel.CurrentPath, (Action<CancellationToken>) (c =>
+        this.Refresh(this.BaseModel.CurrentPath, c =>
         {
           foreach (ListViewItem element in this.Elements)
           {
@@ -401,15 +401,15 @@ namespace AndroidCtrlUI.Explorer.Models
             {
               // The callback runs off the UI thread, so the selection and rename flags are set
               // through the SynchronizationContext.
-              this.SynchronizationContext.Send((SendOrPostCallback) (x =>
+              this.SynchronizationContext.Send(x =>
               {
                 element.IsSelected = true;
                 element.IsRename = true;
-              }), (object) null);
+              }, null);
               break;
             }
           }
-        }));
+        });
       else
         MessageBox.Show(Helper.GetString("error_create_fail"), Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Hand);
     }
@@ -418,7 +418,7 @@ namespace AndroidCtrlUI.Explorer.Models
     {
       // The base handler gets the key first. Anything it handled, or any key press while an item
       // is being renamed, ends handling here; with nothing selected the keys below still work.
-      base.IOnKeyDown.Execute((object) p);
+      base.IOnKeyDown.Execute(p);
       if (p.Handled || (this.SelectedItem?.IsRename ?? false))
         return;
       switch (p.Key)
@@ -428,7 +428,7 @@ namespace AndroidCtrlUI.Explorer.Models
           p.Handled = true;
           return;
         case Key.Return:
-          this.IOpen.Execute((object) null);
+          this.IOpen.Execute(null);
           p.Handled = true;
           return;
         default:
@@ -447,7 +447,7 @@ namespace AndroidCtrlUI.Explorer.Models
               p.Handled = true;
               return;
             case Key.C:
-              this.ICopy.Execute((object) null);
+              this.ICopy.Execute(null);
               p.Handled = true;
               return;
             case Key.V:
@@ -457,7 +457,7 @@ namespace AndroidCtrlUI.Explorer.Models
               p.Handled = true;
               return;
             case Key.X:
-              this.ICut.Execute((object) null);
+              this.ICut.Execute(null);
               p.Handled = true;
               return;
             default:
