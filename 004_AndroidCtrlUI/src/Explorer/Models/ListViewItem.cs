@@ -48,7 +48,7 @@ namespace AndroidCtrlUI.Explorer.Models
         public ListViewItem(ADirectoryInfo directoryInfo, ListView rootmodel) : base(rootmodel)
         {
             _di = directoryInfo ?? throw ExFactory.ArgumentNull(nameof(directoryInfo), typeof(ADirectoryInfo));
-            ID = (ElementType)(int)_di.GetCache().ID;
+            ID = (ElementType)_di.GetCache().ID;
         }
 
         /// <summary>
@@ -60,7 +60,7 @@ namespace AndroidCtrlUI.Explorer.Models
         public ListViewItem(AFileInfo fileInfo, ListView rootmodel) : base(rootmodel)
         {
             _fi = fileInfo ?? throw ExFactory.ArgumentNull(nameof(fileInfo), typeof(AFileInfo));
-            ID = (ElementType)(int)_fi.GetCache().ID;
+            ID = (ElementType)_fi.GetCache().ID;
         }
 
         /// <summary>

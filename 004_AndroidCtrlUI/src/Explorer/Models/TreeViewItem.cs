@@ -57,7 +57,7 @@ namespace AndroidCtrlUI.Explorer.Models
             // The cache ID of the directory decides the element type and so which context menu
             // entries and rename rules apply.
             _di = directoryInfo ?? throw AndroidCtrl.Internal.ExFactory.ArgumentNull(nameof(directoryInfo), typeof(ADirectoryInfo));
-            ID = (ElementType)(int)_di.GetCache().ID;
+            ID = (ElementType)_di.GetCache().ID;
         }
         /// <summary>
         /// When called, sets <see cref="TreeViewItem"/> as <see cref="ElementType.ADBRoot"/>.

@@ -702,7 +702,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
             AndroidCtrl.ADB.Device.IO.IFileSystemCache? cache = _di.GetCache();
             // A cached entry supplies the element type by casting its numeric ID; without a cache
             // the plain directory type is used.
-            ID = cache == null ? ElementType.DIRECTORY : (ElementType)(int)cache.ID;
+            ID = cache == null ? ElementType.DIRECTORY : (ElementType)cache.ID;
             _onClose = onClose;
             // Loads name, permission and details right away; the command is asynchronous, so these
             // values may still be empty when the constructor returns.
@@ -714,7 +714,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
             _fi = fileInfo ?? throw AndroidCtrl.Internal.ExFactory.ArgumentNull(nameof(fileInfo), typeof(AFileInfo));
             AndroidCtrl.ADB.Device.IO.IFileSystemCache? cache = _fi.GetCache();
             // Same as for directories, falling back to the plain file type.
-            ID = cache == null ? ElementType.FILE : (ElementType)(int)cache.ID;
+            ID = cache == null ? ElementType.FILE : (ElementType)cache.ID;
             _onClose = onClose;
             IRefresh.Execute(null);
         }
