@@ -95,7 +95,7 @@ namespace AndroidCtrlUI.Explorer.Models
             {
                 // Counts the entries added to the open/install/edit group so a separator follows
                 // only when that group is not empty.
-                var _ = 0;
+                var openGroupCount = 0;
                 const int h = 16;
                 const int w = h;
 
@@ -106,7 +106,7 @@ namespace AndroidCtrlUI.Explorer.Models
                         Command = RootModel.IOpen,
                         Header = Helper.GetString("explorer_contextitem_open")
                     };
-                    _++;
+                    openGroupCount++;
                 }
 
                 if (ID is ElementType.File or ElementType.FileError)
@@ -120,7 +120,7 @@ namespace AndroidCtrlUI.Explorer.Models
                             Command = RootModel.IInstall,
                             Header = Helper.GetString("explorer_contextitem_install_apk")
                         };
-                        _++;
+                        openGroupCount++;
                     }
                     yield return new MenuItem
                     {
@@ -128,17 +128,17 @@ namespace AndroidCtrlUI.Explorer.Models
                         CommandParameter = CacheObject,
                         Header = Helper.GetString("general_edit")
                     };
-                    _++;
+                    openGroupCount++;
                     yield return new MenuItem
                     {
                         Command = RootModel.IEditAs,
                         CommandParameter = CacheObject,
                         Header = Helper.GetString("explorer_contextitem_editas")
                     };
-                    _++;
+                    openGroupCount++;
                 }
 
-                if (_ > 0)
+                if (openGroupCount > 0)
                 {
                     yield return new Separator();
                 }
