@@ -97,8 +97,8 @@ namespace AndroidCtrlUI.Explorer.Models
                 int width = 16;
 
                 // Refresh is offered for folder, item, root and sub-folder elements.
-                if (ID == ElementType.TreeViewFolder | ID == ElementType.TreeViewItem
-                    | ID == ElementType.ADBRoot | ID == ElementType.SubTreeViewFolder)
+                if (ID == ElementType.TreeViewFolder || ID == ElementType.TreeViewItem
+                    || ID == ElementType.ADBRoot || ID == ElementType.SubTreeViewFolder)
                 {
                     yield return new System.Windows.Controls.MenuItem
                     {
@@ -114,7 +114,7 @@ namespace AndroidCtrlUI.Explorer.Models
                     yield return new System.Windows.Controls.Separator();
                 }
 
-                if (ID == ElementType.TreeViewFolder | ID == ElementType.TreeViewItem)
+                if (ID == ElementType.TreeViewFolder || ID == ElementType.TreeViewItem)
                 {
                     yield return new System.Windows.Controls.MenuItem
                     {
@@ -161,7 +161,7 @@ namespace AndroidCtrlUI.Explorer.Models
                 // only for folder and item elements.
                 if (RootModel.BaseModel.Cache?.UseBusyBox == true)
                 {
-                    if (ID == ElementType.TreeViewFolder | ID == ElementType.TreeViewItem)
+                    if (ID == ElementType.TreeViewFolder || ID == ElementType.TreeViewItem)
                     {
                         var tarMenu = new System.Windows.Controls.MenuItem
                         {
@@ -205,7 +205,7 @@ namespace AndroidCtrlUI.Explorer.Models
                     };
                 }
 
-                if (ID == ElementType.TreeViewFolder | ID == ElementType.TreeViewItem)
+                if (ID == ElementType.TreeViewFolder || ID == ElementType.TreeViewItem)
                 {
                     yield return new System.Windows.Controls.MenuItem
                     {
@@ -232,7 +232,7 @@ namespace AndroidCtrlUI.Explorer.Models
                     };
                 }
 
-                if (ID == ElementType.TreeViewFolder | ID == ElementType.TreeViewItem | ID == ElementType.ADBRoot | ID == ElementType.SubTreeViewFolder)
+                if (ID == ElementType.TreeViewFolder || ID == ElementType.TreeViewItem || ID == ElementType.ADBRoot || ID == ElementType.SubTreeViewFolder)
                 {
                     yield return new System.Windows.Controls.Separator();
 
@@ -289,13 +289,13 @@ namespace AndroidCtrlUI.Explorer.Models
             {
                 // Only folder and item elements can enter or leave rename mode; the setter does
                 // nothing for root and sub-folder elements.
-                if (ID == ElementType.TreeViewFolder | ID == ElementType.TreeViewItem)
+                if (ID == ElementType.TreeViewFolder || ID == ElementType.TreeViewItem)
                 {
                     if (_isRename != value)
                     {
                         // Entering rename mode seeds the edit buffer with the displayed name;
                         // leaving it clears the buffer so Name falls back to the directory name.
-                        _editName = value == true ? Name : String.Empty;
+                        _editName = value ? Name : String.Empty;
                         _isRename = value;
                         OnPropertyChanged(nameof(IsRename));
                     }
@@ -311,7 +311,7 @@ namespace AndroidCtrlUI.Explorer.Models
             {
                 // While renaming, Name returns the edit buffer so the inline text box binds to the
                 // pending value instead of the directory name.
-                return IsRename == true ? _editName : ID == ElementType.ADBRoot ? "/ (Root)" : _di.Name;
+                return IsRename ? _editName : ID == ElementType.ADBRoot ? "/ (Root)" : _di.Name;
             }
             set
             {
@@ -389,11 +389,11 @@ namespace AndroidCtrlUI.Explorer.Models
 
                 // Only folder and item elements compare the edited name against the current one;
                 // for other types isMatch stays false and the rename path is taken.
-                if (ID == ElementType.TreeViewFolder | ID == ElementType.TreeViewItem)
+                if (ID == ElementType.TreeViewFolder || ID == ElementType.TreeViewItem)
                     isMatch = _di.Name == _editName;
 
                 // An unchanged name counts as a successful save without calling the device.
-                if (isMatch == true)
+                if (isMatch)
                 {
                     IsRename = false;
                     return true;
