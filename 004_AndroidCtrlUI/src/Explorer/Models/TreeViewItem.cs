@@ -68,7 +68,7 @@ namespace AndroidCtrlUI.Explorer.Models
 
             // With no device cache the directory stays null and ID is not set to root, so the
             // element is neither selected nor expanded.
-            _di = _di = RootModel.BaseModel.Cache?.Device.IO.DirectoryInfo(UPath.DirectorySeparator);
+            _di = RootModel.BaseModel.Cache?.Device.IO.DirectoryInfo(UPath.DirectorySeparator);
 
             if (_di != null)
             {
@@ -84,7 +84,7 @@ namespace AndroidCtrlUI.Explorer.Models
         /// <summary>
         /// Gets <see cref="DirectoryInfo"/> class cache object.
         /// </summary>
-        public object CacheObject { get { return _di ?? null; } }
+        public object CacheObject { get { return _di; } }
 
         /// <summary>
         /// List of elements dictating which are available to the context menu.
@@ -407,9 +407,8 @@ namespace AndroidCtrlUI.Explorer.Models
                     {
                         // The old full path is captured before the rename so the list view cache
                         // entry stored under it can be matched and updated afterwards.
-                        var tmpPath = _di.FullName;
-                        var work = _di.Rename(_editName);
-                        if (work == true)
+                        var oldPath = _di.FullName;
+                        if (_di.Rename(_editName))
                         {
                             // The cached directory is refreshed before leaving rename mode, so
                             // that Name and Path read the renamed values when NotifyUI raises
@@ -427,7 +426,7 @@ namespace AndroidCtrlUI.Explorer.Models
                             if (IsExpanded || Children.Count > 0 && Children[0] != null)
                                 Refresh(CancellationToken.None);
 
-                            RootModel.BaseModel.ListView.SyncItemCache(tmpPath, _di);
+                            RootModel.BaseModel.ListView.SyncItemCache(oldPath, _di);
 
                             return true;
                         }
@@ -480,11 +479,11 @@ namespace AndroidCtrlUI.Explorer.Models
                                     // The drag payload carries a text marker, the device object
                                     // and the device path as a file drop list; the path is a
                                     // device path, not a local file.
-                                    var d = new DataObject();
-                                    d.SetData(DataFormats.Text, "android");
-                                    d.SetData(RootModel.BaseModel.Device);
-                                    d.SetData(DataFormats.FileDrop, new string[] { Path });
-                                    DragDrop.DoDragDrop((DependencyObject)p.Source, d, DragDropEffects.Copy | DragDropEffects.Move);
+                                    var data = new DataObject();
+                                    data.SetData(DataFormats.Text, "android");
+                                    data.SetData(RootModel.BaseModel.Device);
+                                    data.SetData(DataFormats.FileDrop, new string[] { Path });
+                                    DragDrop.DoDragDrop((DependencyObject)p.Source, data, DragDropEffects.Copy | DragDropEffects.Move);
                                 }
                             }
                         }
