@@ -147,17 +147,17 @@ namespace AndroidCtrlUI.Explorer.Models
             {
                 if (SelectedItem != null)
                 {
-                    var sc = new DataObject();
-                    sc.SetData(DragDropEffects.Copy);
+                    var dataObject = new DataObject();
+                    dataObject.SetData(DragDropEffects.Copy);
                     // The text entry "android" is stored next to the device and path, so a paste
                     // or drop target can tell this clipboard content apart from local file drops.
-                    sc.SetData(DataFormats.Text, "android");
-                    sc.SetData(BaseModel.Device);
-                    sc.SetData(DataFormats.FileDrop, new string[] { SelectedItem.Path });
+                    dataObject.SetData(DataFormats.Text, "android");
+                    dataObject.SetData(BaseModel.Device);
+                    dataObject.SetData(DataFormats.FileDrop, new string[] { SelectedItem.Path });
                     // The clipboard is cleared first so no data from an earlier copy stays
                     // alongside the new object.
                     Clipboard.Clear();
-                    Clipboard.SetDataObject(sc);
+                    Clipboard.SetDataObject(dataObject);
                 }
             }));
         }
@@ -178,15 +178,15 @@ namespace AndroidCtrlUI.Explorer.Models
             {
                 if (SelectedItem != null)
                 {
-                    var sc = new DataObject();
+                    var dataObject = new DataObject();
                     // Cut differs from copy only in the Move effect stored here; the target
                     // performs the move on paste.
-                    sc.SetData(DragDropEffects.Move);
-                    sc.SetData(DataFormats.Text, "android");
-                    sc.SetData(BaseModel.Device);
-                    sc.SetData(DataFormats.FileDrop, new string[] { SelectedItem.Path });
+                    dataObject.SetData(DragDropEffects.Move);
+                    dataObject.SetData(DataFormats.Text, "android");
+                    dataObject.SetData(BaseModel.Device);
+                    dataObject.SetData(DataFormats.FileDrop, new string[] { SelectedItem.Path });
                     Clipboard.Clear();
-                    Clipboard.SetDataObject(sc);
+                    Clipboard.SetDataObject(dataObject);
                 }
             }));
         }
@@ -217,7 +217,7 @@ namespace AndroidCtrlUI.Explorer.Models
         {
             if (SelectedItem != null)
             {
-                if ((p?.Data as DataObject) is DataObject dataObject)
+                if (p?.Data is DataObject dataObject)
                 {
                     // Copy needs Ctrl held and Move needs Shift held, each only if the source
                     // allows it; otherwise Effects is None and that value is still passed on to
