@@ -332,9 +332,9 @@ namespace AndroidCtrlUI.Explorer
                 SelectedDevice = null;
                 lock (Devices)
                 {
-                    foreach (Models.Explorer explorerSVM in Devices)
+                    foreach (Models.Explorer explorer in Devices)
                     {
-                        explorerSVM?.Dispose();
+                        explorer?.Dispose();
                     }
                     Devices.Clear();
                 }
@@ -379,15 +379,15 @@ namespace AndroidCtrlUI.Explorer
             {
                 lock (Devices)
                 {
-                    foreach (Models.Explorer explorerSVM in Devices)
+                    foreach (Models.Explorer existing in Devices)
                     {
-                        if (device.Serial == explorerSVM.Device.Serial)
+                        if (device.Serial == existing.Device.Serial)
                         {
                             return false;
                         }
                     }
 
-                    Models.Explorer fsvm = new Models.Explorer(false, UseMediaScanner, device)
+                    Models.Explorer explorer = new Models.Explorer(false, UseMediaScanner, device)
                     {
                         ControlMenu = new ControlMenu(false, device)
                         {
@@ -406,45 +406,45 @@ namespace AndroidCtrlUI.Explorer
                         SyncTreeView = SyncTreeView
                     };
                     // The menu needs a back reference to its own tab; this cannot be set inside
-                    // the initializer because fsvm is not assigned yet.
-                    fsvm.ControlMenu.ExplorerRemote = fsvm;
+                    // the initializer because explorer is not assigned yet.
+                    explorer.ControlMenu.ExplorerRemote = explorer;
                     // Closing a tab removes it by serial, which goes through the same path as any
                     // other unregister.
-                    fsvm.IClose = new UICommand<object>(p => UnregisterDevice(fsvm.Device));
+                    explorer.IClose = new UICommand<object>(p => UnregisterDevice(explorer.Device));
 
                     // Only handlers registered before this point reach the tab; later
                     // registrations are not pushed to existing tabs.
                     for (int i = 0; i < _copyHandler.Count; i++)
                     {
-                        fsvm.RegisterCopyHandler(_copyHandler[i].Sender, _copyHandler[i].DataType, _copyHandler[i].Action);
+                        explorer.RegisterCopyHandler(_copyHandler[i].Sender, _copyHandler[i].DataType, _copyHandler[i].Action);
                     }
                     if (WindowDelete != null)
                     {
-                        fsvm.WindowDelete = WindowDelete;
+                        explorer.WindowDelete = WindowDelete;
                     }
                     if (WindowEdit != null)
                     {
-                        fsvm.WindowEdit = WindowEdit;
+                        explorer.WindowEdit = WindowEdit;
                     }
                     if (WindowProperties != null)
                     {
-                        fsvm.WindowProperties = WindowProperties;
+                        explorer.WindowProperties = WindowProperties;
                     }
                     if (WindowTar != null)
                     {
-                        fsvm.WindowTar = WindowTar;
+                        explorer.WindowTar = WindowTar;
                     }
 
                     if (Integrations.RemoteDesktop && Integrations.RemoteDesktopWindow is not null)
                     {
-                        fsvm.ControlMenu.WindowRemoteDesktop = Integrations.RemoteDesktopWindow;
+                        explorer.ControlMenu.WindowRemoteDesktop = Integrations.RemoteDesktopWindow;
                     }
                     if (Integrations.Shell && Integrations.ShellWindow is not null)
                     {
-                        fsvm.ControlMenu.WindowShell = Integrations.ShellWindow;
+                        explorer.ControlMenu.WindowShell = Integrations.ShellWindow;
                     }
 
-                    Devices.Add(fsvm);
+                    Devices.Add(explorer);
 
                     if (SelectedDevice == null && Devices.Count > 0)
                     {
