@@ -523,8 +523,8 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
                             else
                             {
                                 // On failure the edited name is reset to the real one; that setter
-                                // marks the dialog unsaved again until line 550 sets the final
-                                // state.
+                                // marks the dialog unsaved again until the end of this command sets
+                                // the final state.
                                 Name = _di.Name;
                                 MessageBox.Show(Internal.Helper.GetString("error_rename_fail"), Internal.Helper.GetString("error"), MessageBoxButton.OK, MessageBoxImage.Error);
                                 noerr = false;
