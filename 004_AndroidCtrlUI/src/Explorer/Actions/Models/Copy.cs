@@ -117,28 +117,28 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
 
       // The bridge is disposed at the end of this block, but the client it produced is kept for
       // the whole job.
-      using (var s = ADBridge.CreateFrom(srcDevice))
+      using (var srcBridge = ADBridge.CreateFrom(srcDevice))
 
       {
-        if (s is null)
+        if (srcBridge is null)
         {
           throw ExFactory.NullReference($"The provided {typeof(IDeviceInfo)} ({nameof(srcDevice)}) is from Fastboot and not valid for any ADB process.");
         }
 
-        _sCache = s.Instance(srcDevice) ?? throw ExFactory.NullReferenceADBridgeNoClient();
+        _sCache = srcBridge.Instance(srcDevice) ?? throw ExFactory.NullReferenceADBridgeNoClient();
       }
 
       // Without a destination device, android-to-android jobs stay on the source device and run as
       // local copies or moves there.
       if (destDevice is not null)
       {
-        using var d = ADBridge.CreateFrom(destDevice);
-        if (d is null)
+        using var destBridge = ADBridge.CreateFrom(destDevice);
+        if (destBridge is null)
         {
           throw ExFactory.NullReference($"The provided {typeof(IDeviceInfo)} ({nameof(destDevice)}) is from Fastboot and not valid for any ADB process.");
         }
 
-        _dCache = d.Instance(destDevice) ?? throw ExFactory.NullReferenceADBridgeNoClient();
+        _dCache = destBridge.Instance(destDevice) ?? throw ExFactory.NullReferenceADBridgeNoClient();
       }
 
       _closed = false;
@@ -471,20 +471,20 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
           // transfer started, the scan is skipped.
           if ((_toScanDest.Count > 0 || _toScanSrc.Count > 0) && CurrentElement is not null)
           {
-            TransferMessage m = new(CurrentElement.Mode, null, Helper.GetString("explorer_mediascanner_run"), null, TransferState.OperationStart, -1, 0);
-            CurrentElement = m;
+            TransferMessage scanMessage = new(CurrentElement.Mode, null, Helper.GetString("explorer_mediascanner_run"), null, TransferState.OperationStart, -1, 0);
+            CurrentElement = scanMessage;
             if (_dCache is not null && _toScanDest.Count > 0)
             {
               // Scan progress is shown in two halves: 50 after the destination device scan, then the
               // end state after the source scan.
               await _dCache.Device.IO.MediaScanner.ScanFileAsync(_toScanDest, MediaScanMode.MediaStoreOnly, _cts.Token).ConfigureAwait(false);
             }
-            m.SetProgress(50);
+            scanMessage.SetProgress(50);
             if (_toScanSrc.Count > 0)
             {
               await _sCache.Device.IO.MediaScanner.ScanFileAsync(_toScanSrc, MediaScanMode.MediaStoreOnly, _cts.Token).ConfigureAwait(false);
             }
-            m.UpdateState(TransferState.OperationEnd);
+            scanMessage.UpdateState(TransferState.OperationEnd);
           }
         }
       }

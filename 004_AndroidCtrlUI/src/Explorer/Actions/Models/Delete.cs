@@ -62,14 +62,14 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
 
       // The bridge is released after this block; only the client obtained from it is kept for the
       // job.
-      using (var d = ADBridge.CreateFrom(device))
+      using (var bridge = ADBridge.CreateFrom(device))
       {
-        if (d is null)
+        if (bridge is null)
         {
           throw ExFactory.NullReference($"The provided {typeof(IDeviceInfo)} ({nameof(device)}) is from Fastboot and not valid for any ADB process.");
         }
 
-        _cache = d.Instance(device) ?? throw ExFactory.NullReferenceADBridgeNoClient();
+        _cache = bridge.Instance(device) ?? throw ExFactory.NullReferenceADBridgeNoClient();
       }
 
       _closed = false;
