@@ -44,10 +44,10 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
         /// </summary>
         /// <param name="device">The device to use</param>
         /// <param name="elements">The elements to tar/untar</param>
-        /// <param name="tar">Create or extract?</param>
+        /// <param name="create">Create or extract?</param>
         /// <param name="scanMedia">If true then every actions is done with media scanner</param>
         /// <param name="onClose">The event handler for the close event</param>
-        public Tar(IDeviceInfo device, IList<TarItem> elements, bool tar, bool scanMedia, EventHandler? onClose = null)
+        public Tar(IDeviceInfo device, IList<TarItem> elements, bool create, bool scanMedia, EventHandler? onClose = null)
         {
             // A null device is rejected before any bridge lookup, and an empty element list is
             // rejected too, so the worker always has at least one item to report.
@@ -70,7 +70,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
             // Use the media scanner
             _useMediaScanner = scanMedia;
             // Extract or create tar?
-            if (tar)
+            if (create)
             {
                 // The work starts at once inside the constructor, so every field the worker reads
                 // must already be set above this point.

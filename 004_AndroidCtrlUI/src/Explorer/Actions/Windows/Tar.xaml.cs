@@ -16,10 +16,10 @@ namespace AndroidCtrlUI.Explorer.Actions.Windows
         /// <summary>The constructor.</summary>
         /// <param name="device">The device of the source (and destination).</param>
         /// <param name="elements">The directories to tar or untar files to.</param>
-        /// <param name="tar">True, if the files should be tared, elsewhere the will be untared</param>
+        /// <param name="create">True, if the files should be tared, elsewhere the will be untared</param>
         /// <param name="scanMedia">True, if all destination files should be scanned by the media scanner so that they are usable by Android media applications.</param>
         /// <param name="onClose">A method to invoke when the control was closed.</param>
-        public Tar(IDeviceInfo device, IList<TarItem> elements, Boolean tar, Boolean scanMedia, EventHandler onClose)
+        public Tar(IDeviceInfo device, IList<TarItem> elements, Boolean create, Boolean scanMedia, EventHandler onClose)
         {
             if (device == null) throw ExFactory.ArgumentNull(nameof(device), typeof(IDeviceInfo));
             if (elements == null) throw ExFactory.ArgumentNull(nameof(elements), typeof(IList<TarItem>));
@@ -30,9 +30,9 @@ namespace AndroidCtrlUI.Explorer.Actions.Windows
             InitializeComponent();
             // This replaces any XAML title and must follow InitializeComponent, which would
             // otherwise overwrite it. The next line appends the serial.
-            Title = Helper.GetString(tar ? "explorer_tar_title" : "explorer_untar_title");
+            Title = Helper.GetString(create ? "explorer_tar_title" : "explorer_untar_title");
             Title += " - (" + device.Serial + ")";
-            Models.Tar vm = new Models.Tar(device, elements, tar, scanMedia, onClose);
+            Models.Tar vm = new Models.Tar(device, elements, create, scanMedia, onClose);
             // The view model is disposed whenever the window closes, including a close before tar
             // or untar finishes.
             Closed += (s, e) => { vm?.Dispose(); };
