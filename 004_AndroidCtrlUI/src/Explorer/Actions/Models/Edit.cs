@@ -25,9 +25,9 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
         private bool _isOpen;
         private bool _disposed;
         private double _progress;
-        private DateTime? _t;
-        private TransferMode _m;
-        private TransferState _s;
+        private DateTime? _timestamp;
+        private TransferMode _mode;
+        private TransferState _state;
         private ITransferMessage _msg;
         private CancellationTokenSource _cts;
         private FileSystemWatcher _fsw;
@@ -39,7 +39,7 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
         /// </summary>
         private readonly ManualResetEvent _wPush = new(true);
         private readonly AFileInfo _rfi;
-        private readonly string TMP = Path.Combine(Path.GetTempPath(), "ADB-File-Exchange");
+        private readonly string _tempFolder = Path.Combine(Path.GetTempPath(), "ADB-File-Exchange");
 
         public TaskbarItemInfo TaskbarInfo { get; }
             = new()
@@ -53,12 +53,12 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
             _rfi = fileInfo ?? throw ExFactory.ArgumentNull(nameof(fileInfo), typeof(AFileInfo));
             _openAs = openAs;
 
-            if (!Directory.Exists(TMP))
+            if (!Directory.Exists(_tempFolder))
             {
-                Directory.CreateDirectory(TMP);
+                Directory.CreateDirectory(_tempFolder);
             }
 
-            _lfi = new(Path.Combine(TMP, _rfi.Name));
+            _lfi = new(Path.Combine(_tempFolder, _rfi.Name));
 
             // The first pull starts right away. Its completion opens the file and arms the
             // watcher.
@@ -97,12 +97,12 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
 
         public TransferMode Mode
         {
-            get => _m;
+            get => _mode;
             private set
             {
-                if (_m != value)
+                if (_mode != value)
                 {
-                    _m = value;
+                    _mode = value;
                     OnPropertyChanged(nameof(Mode));
                 }
             }
@@ -123,12 +123,12 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
 
         public TransferState State
         {
-            get => _s;
+            get => _state;
             private set
             {
-                if (_s != value)
+                if (_state != value)
                 {
-                    _s = value;
+                    _state = value;
                     OnPropertyChanged(nameof(State));
                 }
             }
@@ -136,12 +136,12 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
 
         public DateTime? Timestamp
         {
-            get => _t;
+            get => _timestamp;
             private set
             {
-                if (_t != value)
+                if (_timestamp != value)
                 {
-                    _t = value;
+                    _timestamp = value;
                     OnPropertyChanged(nameof(Timestamp));
                 }
             }
@@ -258,21 +258,21 @@ namespace AndroidCtrlUI.Explorer.Actions.Models
             // events per save, and the push must not trigger itself again.
             _fsw.Changed -= AutoUpload;
 
-            int c = 5;
-            bool u = true;
+            int checksLeft = 5;
+            bool inUse = true;
 
             // Waits 2 s, then checks up to 5 times with 2.5 s gaps. That is at most 2 + 5 × 2.5 =
             // 14.5 s before giving up.
             await Task.Delay(2000).ConfigureAwait(true);
 
-            while (c-- > 0 && (u = _lfi.IsInUse()))
+            while (checksLeft-- > 0 && (inUse = _lfi.IsInUse()))
             {
                 await Task.Delay(2500).ConfigureAwait(true);
             }
 
-            // u is still true only if the file stayed locked through every check. In that case
+            // inUse is still true only if the file stayed locked through every check. In that case
             // this save is not uploaded.
-            if (!u)
+            if (!inUse)
             {
                 await ((UICommandSemiAsync)IPush).ExecuteAsync(null).ConfigureAwait(true);
             }
