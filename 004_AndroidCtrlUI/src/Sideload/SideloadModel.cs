@@ -4,14 +4,13 @@ using AndroidCtrl.ADB.Device.IO;
 using AndroidCtrl.Internal;
 using AndroidCtrl.Tools;
 using Microsoft.Win32;
+using SharedUI.XTools;
 using System;
 using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
-using DCommand = SharedUI.XTools.UICommand;
-using SUICommand = SharedUI.XTools.UICommandSemiAsync;
 
 namespace AndroidCtrlUI.Sideload
 {
@@ -365,7 +364,7 @@ namespace AndroidCtrlUI.Sideload
 		{
 			get
 			{
-				return _iCalculateChecksum ?? (_iCalculateChecksum = new SUICommand(
+				return _iCalculateChecksum ?? (_iCalculateChecksum = new UICommandSemiAsync(
 						new Func<Object, Task>(async p =>
 						{
 							// Hashing runs on a long-running pool thread, so the UI stays
@@ -386,7 +385,7 @@ namespace AndroidCtrlUI.Sideload
 		{
 			get
 			{
-				return _iCancel ?? (_iCancel = new DCommand(
+				return _iCancel ?? (_iCancel = new UICommand(
 						new Action<Object>(p =>
 						{
 							if (MessageBox.Show(
@@ -406,7 +405,7 @@ namespace AndroidCtrlUI.Sideload
 		{
 			get
 			{
-				return _iOpenFile ?? (_iOpenFile = new DCommand(
+				return _iOpenFile ?? (_iOpenFile = new UICommand(
 						new Action<Object>(p =>
 						{
 							var dialog = new OpenFileDialog
@@ -429,7 +428,7 @@ namespace AndroidCtrlUI.Sideload
 		{
 			get
 			{
-				return _iSideload ?? (_iSideload = new SUICommand(
+				return _iSideload ?? (_iSideload = new UICommandSemiAsync(
 						new Func<Object, Task>(async p =>
 						{
 							// Re-checked because state may change between CanExecute and
