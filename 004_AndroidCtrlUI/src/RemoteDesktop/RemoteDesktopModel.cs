@@ -25,28 +25,28 @@ namespace AndroidCtrlUI.RemoteDesktop
     public sealed class RemoteDesktopModel : INotify, IDisposable
     {
         /// <summary>
-        /// _st holds the right-button press timestamp used as the swipe duration, and _z is the
-        /// zoom percent, which starts at 100 so the first frame shows at real size.
+        /// _swipeStart holds the right-button press timestamp used as the swipe duration, and _zoom is
+        /// the zoom percent, which starts at 100 so the first frame shows at real size.
         /// </summary>
-        private int _st, _z = 100;
+        private int _swipeStart, _zoom = 100;
         /// <summary>
-        /// _sWF and _sHF are device pixels per view pixel. For example, a 1080 wide screen at zoom
-        /// 50 gives Width 540 and _sWF 2, so a click at x 100 taps x 200.
+        /// _scaleX and _scaleY are device pixels per view pixel. For example, a 1080 wide screen at
+        /// zoom 50 gives Width 540 and _scaleX 2, so a click at x 100 taps x 200.
         /// </summary>
-        private double _w, _h, _sWF, _sHF;
+        private double _width, _height, _scaleX, _scaleY;
         private bool _cc32Bit, _disposed;
         private string _lang;
         /// <summary>
         /// Holds the last pointer position, which is the tap point or the swipe start point.
         /// </summary>
-        private Point _cpos;
+        private Point _pointerPosition;
         /// <summary>
         /// Holds the device screen size from the last frame. It stays zero until the first update,
         /// so the scale factors are not meaningful before then.
         /// </summary>
         private Int32Rect _metrics;
-        private WriteableBitmap _desk;
-        private ImageFormat _sFormat;
+        private WriteableBitmap _desktop;
+        private ImageFormat _screenshotFormat;
         /// <summary>
         /// syncDesktop guards the bitmap, syncDevice guards the device, bridge and cache trio,
         /// syncDraw serialises frame updates, and syncZoom guards the zoom value.
@@ -221,8 +221,8 @@ namespace AndroidCtrlUI.RemoteDesktop
 
         public WriteableBitmap Desktop
         {
-            get { lock (syncDesktop) { return _desk; } }
-            private set { lock (syncDesktop) { _desk = value; OnPropertyChanged(); } }
+            get { lock (syncDesktop) { return _desktop; } }
+            private set { lock (syncDesktop) { _desktop = value; OnPropertyChanged(); } }
         }
 
         public int FPS => _fb?.FPS ?? 0;
@@ -233,12 +233,12 @@ namespace AndroidCtrlUI.RemoteDesktop
 
         public double Height
         {
-            get => _h;
+            get => _height;
             private set
             {
-                _h = value;
+                _height = value;
                 // Recomputes the vertical tap scale whenever the displayed height changes.
-                _sHF = _metrics.Height / _h;
+                _scaleY = _metrics.Height / _height;
                 OnPropertyChanged();
             }
         }
@@ -249,10 +249,10 @@ namespace AndroidCtrlUI.RemoteDesktop
 
         public ImageFormat ScreenshotFormat
         {
-            get => _sFormat;
+            get => _screenshotFormat;
             set
             {
-                if (_sFormat != value) { _sFormat = value; OnPropertyChanged(); }
+                if (_screenshotFormat != value) { _screenshotFormat = value; OnPropertyChanged(); }
             }
         }
 
@@ -261,11 +261,11 @@ namespace AndroidCtrlUI.RemoteDesktop
 
         public double Width
         {
-            get => _w;
+            get => _width;
             private set
             {
-                _w = value;
-                _sWF = _metrics.Width / _w;
+                _width = value;
+                _scaleX = _metrics.Width / _width;
                 OnPropertyChanged();
             }
         }
@@ -276,19 +276,19 @@ namespace AndroidCtrlUI.RemoteDesktop
         /// </summary>
         public int Zoom
         {
-            get { lock (syncZoom) { return _z; } }
+            get { lock (syncZoom) { return _zoom; } }
             set
             {
                 if (value >= 25 && value <= 150)
                 {
                     lock (syncZoom)
                     {
-                        if (_z != value)
+                        if (_zoom != value)
                         {
-                            _z = value;
+                            _zoom = value;
 
                             OnPropertyChanged();
-                            Width = _metrics.Width / 100d * _z;
+                            Width = _metrics.Width / 100d * _zoom;
                             Height = (Width * _metrics.Height) / _metrics.Width;
                         }
                     }
@@ -321,41 +321,41 @@ namespace AndroidCtrlUI.RemoteDesktop
                         localPath = Path.Combine(localPath, "Screenshot." + DateTime.Now.ToString("yyyy-MM-dd_HHmmss", CultureInfo.InvariantCulture));
                     }
 
-                    BitmapEncoder BE;
+                    BitmapEncoder encoder;
 
                     switch (format)
                     {
                         case ImageFormat.Bmp:
-                            BE = new BmpBitmapEncoder();
+                            encoder = new BmpBitmapEncoder();
                             localPath += ".bmp";
                             break;
                         case ImageFormat.Gif:
                             // GIF needs a palette, so frames are reduced to the web palette.
-                            BE = new GifBitmapEncoder { Palette = BitmapPalettes.WebPalette };
+                            encoder = new GifBitmapEncoder { Palette = BitmapPalettes.WebPalette };
                             localPath += ".gif";
                             break;
                         case ImageFormat.Jpeg:
-                            BE = new JpegBitmapEncoder { QualityLevel = 100 };      // -- Note: 7.0.8u version change (set to the max quality)
+                            encoder = new JpegBitmapEncoder { QualityLevel = 100 };      // -- Note: 7.0.8u version change (set to the max quality)
                             localPath += ".jpg";
                             break;
                         case ImageFormat.Tiff:
-                            BE = new TiffBitmapEncoder { Compression = TiffCompressOption.None };
+                            encoder = new TiffBitmapEncoder { Compression = TiffCompressOption.None };
                             localPath += ".tiff";
                             break;
                         case ImageFormat.Wmp:
                             // For WMP, Lossless makes the encoder ignore the quality level.
-                            BE = new WmpBitmapEncoder { Lossless = true, QualityLevel = 1 }; // -- Note: 7.0.8u version change (set to the highest quality and lossless)
+                            encoder = new WmpBitmapEncoder { Lossless = true, QualityLevel = 1 }; // -- Note: 7.0.8u version change (set to the highest quality and lossless)
                             localPath += ".wmp";
                             break;
                         default:
-                            BE = new PngBitmapEncoder();
+                            encoder = new PngBitmapEncoder();
                             localPath += ".png";
                             break;
                     }
 
-                    using FileStream FS = new(localPath, FileMode.Create, FileAccess.Write);
-                    BE.Frames.Add(BitmapFrame.Create(Desktop));
-                    BE.Save(FS);
+                    using FileStream stream = new(localPath, FileMode.Create, FileAccess.Write);
+                    encoder.Frames.Add(BitmapFrame.Create(Desktop));
+                    encoder.Save(stream);
                 }
             }
         }
@@ -382,11 +382,11 @@ namespace AndroidCtrlUI.RemoteDesktop
         {
             if ((_fb?.IsPaused ?? true)== false)
             {
-                ModifierKeys MK = p.KeyboardDevice.Modifiers;
+                ModifierKeys modifiers = p.KeyboardDevice.Modifiers;
 
                 if (_sh != null)
                 {
-                    await _sh.SendMappedKeyEventAsync((int)p.Key, KeyMap.VirtualToObject, _lang, (MK & ModifierKeys.Alt) == ModifierKeys.Alt, (MK & ModifierKeys.Shift) == ModifierKeys.Shift).ConfigureAwait(true);
+                    await _sh.SendMappedKeyEventAsync((int)p.Key, KeyMap.VirtualToObject, _lang, (modifiers & ModifierKeys.Alt) == ModifierKeys.Alt, (modifiers & ModifierKeys.Shift) == ModifierKeys.Shift).ConfigureAwait(true);
                 }
 
                 p.Handled = true;
@@ -394,17 +394,17 @@ namespace AndroidCtrlUI.RemoteDesktop
         }));
         public ICommand IOnMouseLeftButtonDown => _iOnMouseLeftButtonDown ?? (_iOnMouseLeftButtonDown = new UICommandSemiAsync<MouseButtonEventArgs>(async (p) =>
         {
-            if ((p?.OriginalSource as UIElement) is UIElement UIE)
+            if ((p?.OriginalSource as UIElement) is UIElement element)
             {
                 if ((_fb?.IsPaused ?? true) == false)
                 {
-                    _cpos = p.GetPosition(UIE);
+                    _pointerPosition = p.GetPosition(element);
 
                     if (_sh != null)
                     {
                         // Scales view coordinates to device pixels. Zoom changes only affect the
                         // scale factors, never the device coordinates.
-                        await _sh.SendTapAsync((int)(_cpos.X * _sWF), (int)(_cpos.Y * _sHF)).ConfigureAwait(true);
+                        await _sh.SendTapAsync((int)(_pointerPosition.X * _scaleX), (int)(_pointerPosition.Y * _scaleY)).ConfigureAwait(true);
                     }
 
                     p.Handled = true;
@@ -416,26 +416,26 @@ namespace AndroidCtrlUI.RemoteDesktop
         /// </summary>
         public ICommand IOnMouseRightButtonDown => _iOnMouseRightButtonDown ?? (_iOnMouseRightButtonDown = new UICommand<MouseButtonEventArgs>((p) =>
         {
-            if ((p?.OriginalSource as UIElement) is UIElement UIE)
+            if ((p?.OriginalSource as UIElement) is UIElement element)
             {
-                _st = p.Timestamp;
-                _cpos = p.GetPosition(UIE);
+                _swipeStart = p.Timestamp;
+                _pointerPosition = p.GetPosition(element);
                 p.Handled = true;
             }
         }));
         public ICommand IOnMouseRightButtonUp => _iOnMouseRightButtonUp ?? (_iOnMouseRightButtonUp = new UICommandSemiAsync<MouseButtonEventArgs>(async (p) =>
         {
-            if ((p?.OriginalSource as UIElement) is UIElement UIE)
+            if ((p?.OriginalSource as UIElement) is UIElement element)
             {
                 if ((_fb?.IsPaused ?? true) == false)
                 {
-                    Point P = p.GetPosition(UIE);
+                    Point releasePoint = p.GetPosition(element);
 
                     if (_sh != null)
                     {
                         // The swipe duration is the release timestamp minus the press timestamp,
                         // in milliseconds from the WPF event timestamps.
-                        await _sh.SendSwipeAsync((int)(_cpos.X * _sWF), (int)(_cpos.Y * _sHF), (int)(P.X * _sWF), (int)(P.Y * _sHF), p.Timestamp - _st).ConfigureAwait(true);
+                        await _sh.SendSwipeAsync((int)(_pointerPosition.X * _scaleX), (int)(_pointerPosition.Y * _scaleY), (int)(releasePoint.X * _scaleX), (int)(releasePoint.Y * _scaleY), p.Timestamp - _swipeStart).ConfigureAwait(true);
                     }
 
                     p.Handled = true;
@@ -454,9 +454,9 @@ namespace AndroidCtrlUI.RemoteDesktop
         public ICommand ISetFocus => _iSetFocus ?? (_iSetFocus = new UICommand<MouseEventArgs>((p) =>
         {
             // -- Note: 7.0.6b version change (fix - the compare is different than expected - before 7.0.6b the Focus was never used.)
-            if ((p?.OriginalSource as UIElement) is UIElement UIE && !UIE.IsFocused)
+            if ((p?.OriginalSource as UIElement) is UIElement element && !element.IsFocused)
             {
-                UIE.Focus();
+                element.Focus();
             }
         }));
         /// <summary>
@@ -560,43 +560,43 @@ namespace AndroidCtrlUI.RemoteDesktop
         /// </summary>
         private unsafe void OnUpdated(object sender, EventArgs e)
         {
-            if (sender is IFramebuffer IFB && IFB.ID == Device?.Serial)
+            if (sender is IFramebuffer framebuffer && framebuffer.ID == Device?.Serial)
             {
                 lock (syncDraw)
                 {
-                    bool ccs = false;
+                    bool colorCorrection = false;
 
-                    _info = IFB.BufferInfo;
+                    _info = framebuffer.BufferInfo;
 
-                    PixelFormat PF = PixelFormats.Default;
+                    PixelFormat pixelFormat = PixelFormats.Default;
 
                     // The flag passed to CopyPixelBuffer depends on both the format and
                     // ColorCorrection32Bit. For BGRA it is the inverse of the setting. Unknown
-                    // formats leave PF at Default, and the frame is skipped.
+                    // formats leave pixelFormat at Default, and the frame is skipped.
                     switch (_info.ColorFormat)
                     {
                         case ColorFormat.BGRA_8888:
-                            PF = PixelFormats.Bgra32;
-                            ccs = !ColorCorrection32Bit;
+                            pixelFormat = PixelFormats.Bgra32;
+                            colorCorrection = !ColorCorrection32Bit;
                             break;
                         case ColorFormat.BGRA_8888V:
-                            PF = PixelFormats.Bgra32;
-                            ccs = !ColorCorrection32Bit;
+                            pixelFormat = PixelFormats.Bgra32;
+                            colorCorrection = !ColorCorrection32Bit;
                             break;
                         case ColorFormat.RGB_888:
-                            PF = PixelFormats.Rgb24;
-                            ccs = ColorCorrection32Bit;
+                            pixelFormat = PixelFormats.Rgb24;
+                            colorCorrection = ColorCorrection32Bit;
                             break;
                         case ColorFormat.RGB_565:
-                            PF = PixelFormats.Bgr565;
+                            pixelFormat = PixelFormats.Bgr565;
                             break;
                         case ColorFormat.RGBX_8888:
-                            PF = PixelFormats.Bgra32;
-                            ccs = ColorCorrection32Bit;
+                            pixelFormat = PixelFormats.Bgra32;
+                            colorCorrection = ColorCorrection32Bit;
                             break;
                     }
 
-                    if (PF != PixelFormats.Default)
+                    if (pixelFormat != PixelFormats.Default)
                     {
                         // The bitmap, metrics and zoomed size are rebuilt only when the device
                         // resolution changes, for example on the first frame or after rotation.
@@ -607,7 +607,7 @@ namespace AndroidCtrlUI.RemoteDesktop
                                 _metrics = new Int32Rect(0, 0, (int)_info.Width, (int)_info.Height);
                                 Width = _metrics.Width / 100d * Zoom;
                                 Height = (Width * _metrics.Height) / _metrics.Width;
-                                Desktop = new WriteableBitmap(_metrics.Width, _metrics.Height, 96d, 96d, PF, null);
+                                Desktop = new WriteableBitmap(_metrics.Width, _metrics.Height, 96d, 96d, pixelFormat, null);
 
                                 OnPropertyChanged(nameof(RealHeight));
                                 OnPropertyChanged(nameof(RealWidth));
@@ -621,8 +621,8 @@ namespace AndroidCtrlUI.RemoteDesktop
                             // The span covers the whole frame size reported by the device, so the
                             // bitmap must already match that size and format. The rebuild above
                             // ensures this.
-                            Span<byte> DI = new(Desktop.BackBuffer.ToPointer(), (int)_info.Size);
-                            IFB.CopyPixelBuffer(DI, ccs);
+                            Span<byte> backBuffer = new(Desktop.BackBuffer.ToPointer(), (int)_info.Size);
+                            framebuffer.CopyPixelBuffer(backBuffer, colorCorrection);
                             Desktop.AddDirtyRect(_metrics);
 
                             Desktop.Unlock();
