@@ -21,15 +21,15 @@ namespace AndroidCtrlUI.RemoteDesktop.Windows
             InitializeComponent();
             Title += " - " + device.Serial;
 
-            RemoteDesktopModel VM = new(device);
+            RemoteDesktopModel vm = new(device);
 
             // The model is disposed when the window closes, which releases the framebuffer, shell
             // and bridge.
-            Closing += (s, e) => VM?.Dispose();
+            Closing += (s, e) => vm?.Dispose();
 
-            DataContext = VM;
+            DataContext = vm;
             // Mirroring starts right away, once the bindings are in place.
-            VM.Start();
+            vm.Start();
         }
     }
 }
