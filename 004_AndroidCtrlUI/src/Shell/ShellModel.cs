@@ -34,12 +34,12 @@ public sealed class ShellModel :
     /// Upper limit on paragraphs kept in Console; above it the oldest block is dropped for each new
     /// one.
     /// </summary>
-    private const int MAX_B = 1500;
+    private const int MAX_BLOCKS = 1500;
 
     /// <summary>
     /// Returned by StartTime and ExitTime while no shell exists.
     /// </summary>
-    private static readonly DateTime ET = new(1970, 1, 1, 0, 0, 0);
+    private static readonly DateTime EPOCH = new(1970, 1, 1, 0, 0, 0);
 
     private int _count;
     private int _interval = 5;
@@ -48,7 +48,7 @@ public sealed class ShellModel :
     private bool _disposed;
 
     private string _input;
-    private readonly string _empty = Helper.GetString("shell_input_default");
+    private readonly string _placeholder = Helper.GetString("shell_input_default");
 
     private IShell _sh;
 
@@ -73,7 +73,7 @@ public sealed class ShellModel :
     [SuppressMessage("Interoperability", "CA1416:This call site is reachable on all platforms.", Justification = "<Pending>")]
     public ShellModel(BridgeMode bridge, IDeviceInfo device)
     {
-        _input = _empty;
+        _input = _placeholder;
 
         if (bridge == BridgeMode.None)
         {
@@ -187,7 +187,7 @@ public sealed class ShellModel :
     }
 
     public int ExitCode => _sh?.ExitCode ?? -1;
-    public DateTime ExitTime => _sh?.ExitTime ?? ET;
+    public DateTime ExitTime => _sh?.ExitTime ?? EPOCH;
     public bool HasExited => _sh?.HasExited ?? true;
 
     public int ID => _sh?.ID ?? -1;
@@ -206,7 +206,7 @@ public sealed class ShellModel :
         }
     }
 
-    public DateTime StartTime => _sh?.StartTime ?? ET;
+    public DateTime StartTime => _sh?.StartTime ?? EPOCH;
     public ShellVersion Version => _sh?.Version ?? ShellVersion.V1;
 
     public ICommand IClear => _iClear ??= new UICommand(ClearConsole);
@@ -221,7 +221,7 @@ public sealed class ShellModel :
         {
             if (p != null)
             {
-                ModifierKeys c = p.KeyboardDevice.Modifiers;
+                ModifierKeys modifiers = p.KeyboardDevice.Modifiers;
 
                 if (p.Key == Key.Enter)
                 {
@@ -231,7 +231,7 @@ public sealed class ShellModel :
                     p.Handled = true;
                 }
 
-                else if ((c & ModifierKeys.Control) == ModifierKeys.Control && (c & ModifierKeys.Alt) != ModifierKeys.Alt && p.Key is >= Key.A and <= Key.Z)
+                else if ((modifiers & ModifierKeys.Control) == ModifierKeys.Control && (modifiers & ModifierKeys.Alt) != ModifierKeys.Alt && p.Key is >= Key.A and <= Key.Z)
                 {
                     // Key.A is 44 in the WPF Key enum, so subtracting 43 maps Ctrl+A..Ctrl+Z to
                     // control bytes 1..26, e.g. Ctrl+C gives 46-43 = 3.
@@ -244,12 +244,12 @@ public sealed class ShellModel :
     });
 
     /// <summary>
-    /// _empty is a placeholder text shown in the input box; it is cleared on focus so it is never
+    /// _placeholder is a text shown in the input box; it is cleared on focus so it is never
     /// sent, and restored on blur when the box is empty.
     /// </summary>
     public ICommand IOnGotFocusInput => _iOnGotFocusInput ??= new UICommand<RoutedEventArgs>(p =>
     {
-        if (Input == _empty)
+        if (Input == _placeholder)
         {
             Input = string.Empty;
         }
@@ -259,7 +259,7 @@ public sealed class ShellModel :
     {
         if (string.IsNullOrEmpty(Input))
         {
-            Input = _empty;
+            Input = _placeholder;
         }
     });
 
@@ -307,7 +307,7 @@ public sealed class ShellModel :
         // dispatcher, and Send priority runs the call before pending UI work.
         Console.Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
         {
-            if (_count > MAX_B)
+            if (_count > MAX_BLOCKS)
             {
                 _ = Console.Blocks.Remove(Console.Blocks.FirstBlock);
                 _count--;
@@ -334,7 +334,7 @@ public sealed class ShellModel :
     {
         Console.Dispatcher.Invoke(DispatcherPriority.Send, new Action(() =>
         {
-            if (_count > MAX_B)
+            if (_count > MAX_BLOCKS)
             {
                 _ = Console.Blocks.Remove(Console.Blocks.FirstBlock);
                 _count--;
