@@ -74,13 +74,13 @@ public sealed class SdkUpdaterModel : SdkPlatformTools, IDisposable
         if (!IsDownloading)
         {
             Exception ex = null;
-            string f = Path.Combine(SdkDirectory, Filename);
+            string filePath = Path.Combine(SdkDirectory, Filename);
 
             // An existing file is deleted first so the download starts clean; a failure to delete
             // is shown instead of downloading.
-            if (File.Exists(f))
+            if (File.Exists(filePath))
             {
-                try { File.Delete(f); }
+                try { File.Delete(filePath); }
                 catch (DirectoryNotFoundException exception) { ex = exception; }
                 catch (UnauthorizedAccessException exception) { ex = exception; }
                 catch (IOException exception) { ex = exception; }
@@ -109,7 +109,7 @@ public sealed class SdkUpdaterModel : SdkPlatformTools, IDisposable
                     // taskbar updates go through the dispatcher.
                     if (await DownloadAsync(SdkDirectory, _cts.Token).ConfigureAwait(false))
                     {
-                        _ = MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("sdk_update_success"), Filename, f), Helper.GetString("sdk_update"), MessageBoxButton.OK, MessageBoxImage.Information);
+                        _ = MessageBox.Show(string.Format(CultureInfo.InvariantCulture, Helper.GetString("sdk_update_success"), Filename, filePath), Helper.GetString("sdk_update"), MessageBoxButton.OK, MessageBoxImage.Information);
 
                         try
                         {
