@@ -394,7 +394,7 @@ namespace AndroidCtrlUI.RemoteDesktop
         }));
         public ICommand IOnMouseLeftButtonDown => _iOnMouseLeftButtonDown ?? (_iOnMouseLeftButtonDown = new UICommandSemiAsync<MouseButtonEventArgs>(async (p) =>
         {
-            if ((p?.OriginalSource as UIElement) is UIElement element)
+            if (p?.OriginalSource is UIElement element)
             {
                 if ((_fb?.IsPaused ?? true) == false)
                 {
@@ -416,7 +416,7 @@ namespace AndroidCtrlUI.RemoteDesktop
         /// </summary>
         public ICommand IOnMouseRightButtonDown => _iOnMouseRightButtonDown ?? (_iOnMouseRightButtonDown = new UICommand<MouseButtonEventArgs>((p) =>
         {
-            if ((p?.OriginalSource as UIElement) is UIElement element)
+            if (p?.OriginalSource is UIElement element)
             {
                 _swipeStart = p.Timestamp;
                 _pointerPosition = p.GetPosition(element);
@@ -425,7 +425,7 @@ namespace AndroidCtrlUI.RemoteDesktop
         }));
         public ICommand IOnMouseRightButtonUp => _iOnMouseRightButtonUp ?? (_iOnMouseRightButtonUp = new UICommandSemiAsync<MouseButtonEventArgs>(async (p) =>
         {
-            if ((p?.OriginalSource as UIElement) is UIElement element)
+            if (p?.OriginalSource is UIElement element)
             {
                 if ((_fb?.IsPaused ?? true) == false)
                 {
@@ -454,7 +454,7 @@ namespace AndroidCtrlUI.RemoteDesktop
         public ICommand ISetFocus => _iSetFocus ?? (_iSetFocus = new UICommand<MouseEventArgs>((p) =>
         {
             // -- Note: 7.0.6b version change (fix - the compare is different than expected - before 7.0.6b the Focus was never used.)
-            if ((p?.OriginalSource as UIElement) is UIElement element && !element.IsFocused)
+            if (p?.OriginalSource is UIElement element && !element.IsFocused)
             {
                 element.Focus();
             }
@@ -604,7 +604,7 @@ namespace AndroidCtrlUI.RemoteDesktop
                         {
                             SynchronizationContext.Send(new SendOrPostCallback((object x) =>
                             {
-                                _metrics = new Int32Rect(0, 0, (int)_info.Width, (int)_info.Height);
+                                _metrics = new Int32Rect(0, 0, _info.Width, _info.Height);
                                 Width = _metrics.Width / 100d * Zoom;
                                 Height = (Width * _metrics.Height) / _metrics.Width;
                                 Desktop = new WriteableBitmap(_metrics.Width, _metrics.Height, 96d, 96d, pixelFormat, null);
