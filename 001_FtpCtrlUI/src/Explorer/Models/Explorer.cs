@@ -355,17 +355,17 @@ namespace FtpCtrlUI.Explorer.Models
         /// <summary>
         /// Handles the DataObject.
         /// </summary>
-        /// <param name="obj"> <see cref="IDataObject"/>.</param>
+        /// <param name="dataObject"> <see cref="IDataObject"/>.</param>
         /// <param name="dest"> <see cref="String"/>.</param>
         /// <param name="effects"> <see cref="DragDropEffects"/>.</param>
         public override void HandleDataObject
-            (IDataObject obj, string dest, DragDropEffects effects)
+            (IDataObject dataObject, string dest, DragDropEffects effects)
         {
             if (!String.IsNullOrEmpty(dest))
-                if (obj is not null)
-                    if (obj.GetDataPresent(DataFormats.FileDrop))
+                if (dataObject is not null)
+                    if (dataObject.GetDataPresent(DataFormats.FileDrop))
                     {                        
-                        var dropList = (string[])obj.GetData(DataFormats.FileDrop);
+                        var dropList = (string[])dataObject.GetData(DataFormats.FileDrop);
                         if (dropList?.Length > 0)
                         {                            
                             // A destination whose last segment is non-empty is treated as a file,
@@ -379,7 +379,7 @@ namespace FtpCtrlUI.Explorer.Models
 
                             // The Text payload names the explorer the drag came from. It is empty
                             // when the drop comes from outside, for example from the shell.
-                            string sender = obj.GetData(DataFormats.Text) as string 
+                            string sender = dataObject.GetData(DataFormats.Text) as string 
                                 ?? String.Empty;
 
                             for (int i = 0; i < CopyHandler.Count; i++)
@@ -390,7 +390,7 @@ namespace FtpCtrlUI.Explorer.Models
                                 if (CopyHandler[i].Sender == "local" &&
                                     (String.IsNullOrEmpty(sender) || sender == CopyHandler[i].Sender) ||
                                     sender == CopyHandler[i].Sender &&
-                                    obj.GetDataPresent(CopyHandler[i].DataType))
+                                    dataObject.GetDataPresent(CopyHandler[i].DataType))
                                 {
                                     bool moveElements = false;
 
@@ -403,7 +403,7 @@ namespace FtpCtrlUI.Explorer.Models
                                     // "ftp" as the destination kind.
                                     CopyHandler[i].Action.Invoke(
                                          this
-                                        ,obj.GetData(CopyHandler[i].DataType)
+                                        ,dataObject.GetData(CopyHandler[i].DataType)
                                         ,sender!
                                         ,"ftp"
                                         ,dest!

@@ -175,7 +175,7 @@ namespace SharedUI.Explorer.Base
         /// <summary>
         /// Copies or moves the items a data object carries into the destination.
         /// </summary>
-        public abstract void HandleDataObject(IDataObject obj, string dest, DragDropEffects effects);
+        public abstract void HandleDataObject(IDataObject dataObject, string dest, DragDropEffects effects);
 
         /// <summary>
         /// Opens the path.
