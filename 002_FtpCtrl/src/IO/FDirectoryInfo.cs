@@ -179,10 +179,10 @@ namespace FtpCtrl.IO
             foreach (string line in GetItemsRaw(Mode, cancellationToken)) {
                 if (Mode == FtpCmd.LIST) {
                     // check for the first char being the types d, l-d
-                    if (Regex.IsMatch(line, @"^(\s{0,}[0-9]{1,}\s{1,})?(d|l){1}(-|r|s|t|w|x){9}.*", RegexOptions.IgnoreCase)) {
+                    if (Regex.IsMatch(line, RegEx.Match.LIST_directory, RegexOptions.IgnoreCase)) {
                         // The named groups split one Unix-style LIST line. Only TYPE, SUBTYPE and
                         // SYMLINK are used here, and the full parse is left to TryParseLine.
-                        var g = Regex.Match(line, @"^\s{0,}((?<INODE>[0-9]{1,})\s{1,})?(?<TYPE>(-|b|c|d|l|s|p){1})(?<PERM>((-|r|s|t|w|x){9}|[0-9]{4}))(\s{1,}(?<INCLUDES>[0-9]{1,}))?\s{1,}(?<OWNER>.*?)\s{1,}(?<GROUP>.*?)(\s{1,}(?<ID>[0-9]{1,},))?\s{1,}(?<SIZE>[0-9]{1,})?\s{1,}(?<DATE>.*?)\s{1,}(?<TIME>[0-9:\.]{4,13})\s{1,}(\e\[([0-9]{1,};)?[0-9]{1,}m)?(?<NAME>.*?)(\e\[([0-9]{1,};)?[0-9]{1,}m)?(\s{1,}->\s{1,}(\e\[([0-9]{1,};)?[0-9]{1,}m)?(?<SYMLINK>.*?)(\e\[([0-9]{1,};)?[0-9]{1,}m)?)?(?<SUBTYPE>(\*|\/){1})?$", RegexOptions.ExplicitCapture).Groups;
+                        var g = Regex.Match(line, RegEx.Group.LIST, RegexOptions.ExplicitCapture).Groups;
                         if (g["TYPE"].Value == "l") {
                             // A trailing "/" marks a link to a folder, and a trailing "*" marks a
                             // link whose target kind is unknown. Those "*" links are listed by
@@ -220,7 +220,7 @@ namespace FtpCtrl.IO
                     // In MLSD mode, type dir, cdir and pdir count as folders, and so does a unix
                     // link fact. The link target is captured so it can be checked against the
                     // parsed type.
-                    var g = Regex.Match(line, @"^\s{0,}.*type=((c|p)?dir|OS.unix=(s|h)link:(?<SYMLINK>.*?));.*", RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
+                    var g = Regex.Match(line, RegEx.MatchGroup.MLSx_directory, RegexOptions.IgnoreCase | RegexOptions.ExplicitCapture);
                     if (g.Success) {
                         var m = g.Groups;
                         if (!String.IsNullOrEmpty(m["SYMLINK"].Value)) {
@@ -247,8 +247,8 @@ namespace FtpCtrl.IO
             foreach (string line in GetItemsRaw(Mode, cancellationToken)) {
                 if (Mode == FtpCmd.LIST) {
                     // check for the first char being the types -, b, c, l, s, p
-                    if (Regex.IsMatch(line, @"^(\s{0,}[0-9]{1,}\s{1,})?(-|b|c|l|s|p){1}(-|r|s|t|w|x){9}.*", RegexOptions.IgnoreCase)) {
-                        var g = Regex.Match(line, @"^\s{0,}((?<INODE>[0-9]{1,})\s{1,})?(?<TYPE>(-|b|c|d|l|s|p){1})(?<PERM>((-|r|s|t|w|x){9}|[0-9]{4}))(\s{1,}(?<INCLUDES>[0-9]{1,}))?\s{1,}(?<OWNER>.*?)\s{1,}(?<GROUP>.*?)(\s{1,}(?<ID>[0-9]{1,},))?\s{1,}(?<SIZE>[0-9]{1,})?\s{1,}(?<DATE>.*?)\s{1,}(?<TIME>[0-9:\.]{4,13})\s{1,}(\e\[([0-9]{1,};)?[0-9]{1,}m)?(?<NAME>.*?)(\e\[([0-9]{1,};)?[0-9]{1,}m)?(\s{1,}->\s{1,}(\e\[([0-9]{1,};)?[0-9]{1,}m)?(?<SYMLINK>.*?)(\e\[([0-9]{1,};)?[0-9]{1,}m)?)?(?<SUBTYPE>(\*|\/){1})?$", RegexOptions.ExplicitCapture).Groups;
+                    if (Regex.IsMatch(line, RegEx.Match.LIST_file, RegexOptions.IgnoreCase)) {
+                        var g = Regex.Match(line, RegEx.Group.LIST, RegexOptions.ExplicitCapture).Groups;
                         if (g["TYPE"].Value == "l") {
                             // Folder links are left to GetDirectories, so each entry is listed by
                             // only one of the two methods.
@@ -283,7 +283,7 @@ namespace FtpCtrl.IO
                         }
                     }
                 } else if (Mode == FtpCmd.MLSD) {
-                    var g = Regex.Match(line, @"^\s{0,}.*type=(file|OS.unix=(s|h)link:(?<SYMLINK>.*?));.*", RegexOptions.IgnoreCase);
+                    var g = Regex.Match(line, RegEx.MatchGroup.MLSx_file, RegexOptions.IgnoreCase);
                     if (g.Success) {
                         var m = g.Groups;
                         if (!String.IsNullOrEmpty(m["SYMLINK"].Value)) {

@@ -320,8 +320,8 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                     // The first check is a cheap filter for lines that begin with a type and nine
                     // permission characters. The full pattern then extracts the name so it can be
                     // compared with Name ordinally.
-                    if (Regex.IsMatch(list[i], @"^(\s{0,}[0-9]{1,}\s{1,})?(-|b|c|d|l|s|p){1}(-|r|s|t|w|x){9}.*")
-                        && Regex.Match(list[i], @"^\s{0,}((?<INODE>[0-9]{1,})\s{1,})?(?<TYPE>(-|b|c|d|l|s|p){1})(?<PERM>((-|r|s|t|w|x){9}|[0-9]{4}))(\s{1,}(?<INCLUDES>[0-9]{1,}))?\s{1,}(?<OWNER>.*?)\s{1,}(?<GROUP>.*?)(\s{1,}(?<ID>[0-9]{1,},))?\s{1,}(?<SIZE>[0-9]{1,})?\s{1,}(?<DATE>.*?)\s{1,}(?<TIME>[0-9:\.]{4,13})\s{1,}(\e\[([0-9]{1,};)?[0-9]{1,}m)?(?<NAME>.*?)(\e\[([0-9]{1,};)?[0-9]{1,}m)?(\s{1,}->\s{1,}(\e\[([0-9]{1,};)?[0-9]{1,}m)?(?<SYMLINK>.*?)(\e\[([0-9]{1,};)?[0-9]{1,}m)?)?(?<SUBTYPE>(\*|\/){1})?$").Groups["NAME"].Value == Name)
+                    if (Regex.IsMatch(list[i], RegEx.Match.LIST_item)
+                        && Regex.Match(list[i], RegEx.Group.LIST).Groups["NAME"].Value == Name)
                     {
                         if ((tuple = TryParseLine(dirName, list[i], FtpCmd.LIST)).Item1)
                         {
@@ -451,7 +451,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
         // ExplicitCapture keeps only the named groups. The optional \e[...m groups drop terminal
         // colour codes around the name and the link target. A trailing "*" or "/" is taken as
         // SUBTYPE, and inode, link count, device ID and size are all optional.
-        GroupCollection res = Regex.Match(rawItem, @"^\s{0,}((?<INODE>[0-9]{1,})\s{1,})?(?<TYPE>(-|b|c|d|l|s|p){1})(?<PERM>((-|r|s|t|w|x){9}|[0-9]{4}))(\s{1,}(?<INCLUDES>[0-9]{1,}))?\s{1,}(?<OWNER>.*?)\s{1,}(?<GROUP>.*?)(\s{1,}(?<ID>[0-9]{1,},))?\s{1,}(?<SIZE>[0-9]{1,})?\s{1,}(?<DATE>.*?)\s{1,}(?<TIME>[0-9:\.]{4,13})\s{1,}(\e\[([0-9]{1,};)?[0-9]{1,}m)?(?<NAME>.*?)(\e\[([0-9]{1,};)?[0-9]{1,}m)?(\s{1,}->\s{1,}(\e\[([0-9]{1,};)?[0-9]{1,}m)?(?<SYMLINK>.*?)(\e\[([0-9]{1,};)?[0-9]{1,}m)?)?(?<SUBTYPE>(\*|\/){1})?$", RegexOptions.ExplicitCapture).Groups;
+        GroupCollection res = Regex.Match(rawItem, RegEx.Group.LIST, RegexOptions.ExplicitCapture).Groups;
         // Slot order matters below: 0 type, 1 name, 2 link target, 3 inode, 4 permissions, 5
         // owner, 6 group, 7 device ID, 8 size, 9 "date time", 10 suffix.
         string[] itms = new string[] { 
@@ -584,7 +584,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                             }
                         case "CREATE":
                             {
-                                mtc = Regex.Match(kvp[1], @"^(?<YEAR>[0-9]{4})(?<MONTH>[0-9]{2})(?<DAY>[0-9]{2})(?<HOUR>[0-9]{2})(?<MIN>[0-9]{2})(?<SEC>[0-9]{2})(\.(?<MSEC>[0-9]{1,3}))?$").Groups;
+                                mtc = Regex.Match(kvp[1], RegEx.Group.MLSD_date).Groups;
                                 // Fractional seconds are matched but dropped. A value that does
                                 // not match the 14-digit form becomes the epoch.
                                 if (!DateTime.TryParseExact($"{mtc["YEAR"].Value}-{mtc["MONTH"].Value}-{mtc["DAY"].Value} {mtc["HOUR"].Value}:{mtc["MIN"].Value}:{mtc["SEC"].Value}", "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out stampC))
@@ -605,7 +605,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                             }
                         case "MODIFY":
                             {
-                                mtc = Regex.Match(kvp[1], @"^(?<YEAR>[0-9]{4})(?<MONTH>[0-9]{2})(?<DAY>[0-9]{2})(?<HOUR>[0-9]{2})(?<MIN>[0-9]{2})(?<SEC>[0-9]{2})(\.(?<MSEC>[0-9]{1,3}))?$").Groups;
+                                mtc = Regex.Match(kvp[1], RegEx.Group.MLSD_date).Groups;
                                 if (!DateTime.TryParseExact($"{mtc["YEAR"].Value}-{mtc["MONTH"].Value}-{mtc["DAY"].Value} {mtc["HOUR"].Value}:{mtc["MIN"].Value}:{mtc["SEC"].Value}", "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out stampM))
                                 {
                                     stampM = DT;

@@ -297,9 +297,7 @@ namespace FtpCtrl.Sockets
             // ---
             if (!string.IsNullOrEmpty(host))
             {
-                _host = Regex.Replace(host,
-                    "^((http|ftp)(s)?\\:\\/\\/|\\\\\\\\)?(?<HOST>(([0-9]{1,3}\\.){3}[0-9]{1,3}|([a-f0-9]{0,4}\\:){4,7}[a-f0-9]{0,4}|(www([0-9]{1,})?\\.)?[\\w_-]{1,255}(\\.[\\w_-]{1,255}){1,}))(\\/.*?)?$",
-                    "${HOST}", RegexOptions.IgnoreCase);
+                _host = Regex.Replace(host, RegEx.Replace.HOST_s, RegEx.Replace.HOST_r, RegexOptions.IgnoreCase);
             }
         }
 
@@ -584,9 +582,7 @@ namespace FtpCtrl.Sockets
                 {
                     // Uses the same normalization as the constructor, so a URL-like value keeps
                     // only its host part.
-                    _host = Regex.Replace(value,
-                        "^((http|ftp)(s)?\\:\\/\\/|\\\\\\\\)?(?<HOST>(([0-9]{1,3}\\.){3}[0-9]{1,3}|([a-f0-9]{0,4}\\:){4,7}[a-f0-9]{0,4}|(www([0-9]{1,})?\\.)?[\\w_-]{1,255}(\\.[\\w_-]{1,255}){1,}))(\\/.*?)?$",
-                        "${HOST}", RegexOptions.IgnoreCase);
+                    _host = Regex.Replace(value, RegEx.Replace.HOST_s, RegEx.Replace.HOST_r, RegexOptions.IgnoreCase);
                 }
             }
         }
@@ -1800,7 +1796,7 @@ namespace FtpCtrl.Sockets
             {
                 // A reply line starts with a 3 to 5 digit code followed by a space (final line) or
                 // a dash (more lines follow); a line without that shape yields NO_RPL.
-                mth = Regex.Match(str, "^(?<SCODE>[0-9]{3,5})(?<TYPE>(\\s{1}|-))");
+                mth = Regex.Match(str, RegEx.Group.SCODE);
                 if (mth.Success && int.TryParse(mth.Groups["SCODE"].Value, out var code))
                 {
                     if (mth.Groups["TYPE"].Value != "-")
@@ -1821,7 +1817,7 @@ namespace FtpCtrl.Sockets
                         }
                         else
                         {
-                            mth = Regex.Match(str, "^(?<SCODE>[0-9]{3,5})(?<TYPE>(\\s{1}|-))");
+                            mth = Regex.Match(str, RegEx.Group.SCODE);
                             // Continuation lines must carry the same code as the first line; a
                             // different code ends the reply and that line is dropped, and only a
                             // code followed by a space closes the block.
@@ -1928,11 +1924,10 @@ namespace FtpCtrl.Sockets
             var rpl = Send(FtpCmd.EPSV);
             // An EPSV reply has the form "229 ... (|||port|)", so the port follows the third '|'
             // and the connection goes to the control host.
-            if (rpl.Equals(ReplyID.R229) && Regex.IsMatch(rpl.Message, "^229.*?(.*?\\|){3}[0-9]{1,5}\\|.*$"))
+            if (rpl.Equals(ReplyID.R229) && Regex.IsMatch(rpl.Message, RegEx.Match.EPSV))
             {
                 // ---
-                GroupCollection grc = Regex.Match(rpl.Message,
-                    "^229.*?(.*?\\|){3}(?<P1>[0-9]{1,5})\\|.*$").Groups;
+                GroupCollection grc = Regex.Match(rpl.Message, RegEx.Group.EPSV).Groups;
 
                 // ---
                 return CreateStream(null as string, int.Parse(grc["P1"].Value, CultureInfo.InvariantCulture));
@@ -1962,14 +1957,12 @@ namespace FtpCtrl.Sockets
             var rpl = Send(FtpCmd.LPSV);
             // An LPSV reply lists address family, address length, address parts, port length and
             // port parts, all separated by commas.
-            if (rpl.Equals(ReplyID.R228) && Regex.IsMatch(rpl.Message,
-                "^228.*?[0-9]{1,2},[0-9]{1}(,[a-f0-9]{0,4}){4,8},[0-9]{1}(,[0-9]{1,5}){1,2}.*$"))
+            if (rpl.Equals(ReplyID.R228) && Regex.IsMatch(rpl.Message, RegEx.Match.LPSV))
             {
                 var ip = string.Empty;
 
                 // ---
-                GroupCollection grc = Regex.Match(rpl.Message,
-                    "^228.*?(?<AF>[0-9]{1,2}),(?<HAL>[0-9]{1}),(?<H1>[a-f0-9]{0,4}),(?<H2>[a-f0-9]{0,4}),(?<H3>[a-f0-9]{0,4}),(?<H4>[a-f0-9]{0,4})(,(?<H5>[a-f0-9]{0,4}))?(,(?<H6>[a-f0-9]{0,4}))?(,(?<H7>[a-f0-9]{0,4}))?(,(?<H8>[a-f0-9]{0,4}))?,(?<PAL>[0-9]{1}),(?<P1>[0-9]{1,5})(,(?<P2>[0-9]{1,5}))?.*$").Groups;
+                GroupCollection grc = Regex.Match(rpl.Message, RegEx.Group.LPSV).Groups;
 
                 // ---
                 var hal = int.Parse(grc["HAL"].Value, CultureInfo.InvariantCulture);
@@ -2041,12 +2034,10 @@ namespace FtpCtrl.Sockets
         {
             // ---
             var rpl = Send(FtpCmd.PASV);
-            if (rpl.Equals(ReplyID.R227) && Regex.IsMatch(rpl.Message,
-                "^227.*?[0-9]{1,3}(,[0-9]{1,3}){3}(,[0-9]{1,5}){2}.*$"))
+            if (rpl.Equals(ReplyID.R227) && Regex.IsMatch(rpl.Message, RegEx.Match.PASV))
             {
                 // ---
-                GroupCollection grc = Regex.Match( rpl.Message,
-                    "^227.*?(?<H1>[0-9]{1,3}),(?<H2>[0-9]{1,3}),(?<H3>[0-9]{1,3}),(?<H4>[0-9]{1,3}),(?<P1>[0-9]{1,5}),(?<P2>[0-9]{1,5}).*$").Groups;
+                GroupCollection grc = Regex.Match(rpl.Message, RegEx.Group.PASV).Groups;
 
                 // ---
                 var ip = $"{grc["H1"].Value}.{grc["H2"].Value}.{grc["H3"].Value}.{grc["H4"].Value}";
@@ -2093,8 +2084,7 @@ namespace FtpCtrl.Sockets
         {
             // ---
             var rpl = Send(FtpCmd.SPSV);
-            if (rpl.Equals(ReplyID.R227) && Regex.IsMatch(rpl.Message,
-                "^227.*?\\(.{1,32}\\)$"))
+            if (rpl.Equals(ReplyID.R227) && Regex.IsMatch(rpl.Message, RegEx.Match.SPSV))
             {
                 // ---
                 var stm = SslMode == SslMode.Implicit
@@ -2106,7 +2096,7 @@ namespace FtpCtrl.Sockets
                     if (ReadReply(stm).Equals(ReplyID.R220))
                     {
                         // ---
-                        GroupCollection grc = Regex.Match(rpl.Message, "^227.*?\\((?<ID>.{1,32})\\)$").Groups;
+                        GroupCollection grc = Regex.Match(rpl.Message, RegEx.Group.SPSV).Groups;
 
                         // ---
                         stm.Write(InputEncoding.GetBytes($"{FtpCmd.SPDT} {grc["ID"].Value}\r\n").AsSpan());
