@@ -66,17 +66,17 @@ public abstract class ConfigItem : INotify, IComparable<ConfigItem>, IEquatable<
     }
     #endregion
     #region Equals
-    public bool Equals(ConfigItem? obj)
+    public bool Equals(ConfigItem? other)
     {
-        if (obj is null)
+        if (other is null)
         {
             return false;
         }
         return (
-            obj.Group == Group &&
-            obj.ID == ID &&
-            obj.Name == Name &&
-            obj.Type == Type
+            other.Group == Group &&
+            other.ID == ID &&
+            other.Name == Name &&
+            other.Type == Type
         );
     }
     public override bool Equals(object? obj)

@@ -24,12 +24,12 @@ namespace FtpCtrl.Config
     /// Equality adds the expanded flag to the base comparison, so toggling a tree node makes two
     /// otherwise equal groups unequal.
     /// </summary>
-    public bool Equals(GroupConfig obj)
+    public bool Equals(GroupConfig other)
     {
-      if (obj == null)
+      if (other == null)
         return false;
 
-      return base.Equals(obj) && obj.Expanded == Expanded;
+      return base.Equals(other) && other.Expanded == Expanded;
     }
 
     public override bool Equals(object obj)

@@ -118,35 +118,35 @@ namespace FtpCtrl.Config
     public SslMode Ssl { get; set; }
     public string Username { get; set; }
 
-    public bool Equals(ServerConfig obj)
+    public bool Equals(ServerConfig other)
     {
-      if (obj == null)
+      if (other == null)
         return false;
 
       // The SecureString fields are compared by reference, so two configs holding different
       // instances with the same password are unequal.
-      return base.Equals(obj)
-          && obj.Account == Account
-          && obj.ActiveIP == ActiveIP
-          && obj.ActivePortEnd == ActivePortEnd
-          && obj.ActivePortStart == ActivePortStart
-          && obj.Expanded == Expanded
-          && obj.Group == Group
-          && obj.ID == ID
-          && obj.Host == Host
-          && obj.KeepAlive == KeepAlive
-          && obj.Name == Name
-          && obj.Passive == Passive
-          && obj.Password == Password
-          && obj.Port == Port
-          && obj.ProxyIP == ProxyIP
-          && obj.ProxyMode == ProxyMode
-          && obj.ProxyPassword == ProxyPassword
-          && obj.ProxyPort == ProxyPort
-          && obj.ProxyUsername == ProxyUsername
-          && obj.Ssl == Ssl
-          && obj.Type == Type
-          && obj.Username == Username;
+      return base.Equals(other)
+          && other.Account == Account
+          && other.ActiveIP == ActiveIP
+          && other.ActivePortEnd == ActivePortEnd
+          && other.ActivePortStart == ActivePortStart
+          && other.Expanded == Expanded
+          && other.Group == Group
+          && other.ID == ID
+          && other.Host == Host
+          && other.KeepAlive == KeepAlive
+          && other.Name == Name
+          && other.Passive == Passive
+          && other.Password == Password
+          && other.Port == Port
+          && other.ProxyIP == ProxyIP
+          && other.ProxyMode == ProxyMode
+          && other.ProxyPassword == ProxyPassword
+          && other.ProxyPort == ProxyPort
+          && other.ProxyUsername == ProxyUsername
+          && other.Ssl == Ssl
+          && other.Type == Type
+          && other.Username == Username;
     }
 
     public override bool Equals(object obj)

@@ -728,17 +728,17 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
     #region Equality members
 
     /// <inheritdoc/>
-    public bool Equals(FFileSystemInfo? obj)
+    public bool Equals(FFileSystemInfo? other)
     {
-        if (obj is null)
+        if (other is null)
         {
             return false;
         }
         // Equality depends on the same cache object and the same client object, not on their
         // content. Two instances for one path differ when their caches differ, and a Refresh
         // changes the result.
-        return ReferenceEquals(CacheObj, obj.CacheObj) && ReferenceEquals(Client, obj.Client)
-            && FullName == obj.FullName && Mode == obj.Mode;
+        return ReferenceEquals(CacheObj, other.CacheObj) && ReferenceEquals(Client, other.Client)
+            && FullName == other.FullName && Mode == other.Mode;
     }
 
     /// <inheritdoc/>
