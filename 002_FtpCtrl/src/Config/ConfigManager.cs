@@ -360,7 +360,7 @@ namespace FtpCtrl.Config
         // Passive defaults to true and is false only for a value that parses as false; keep-alive
         // defaults to false.
         bool passive = !(bool.TryParse(xServer.SelectSingleNode("passive")?.InnerText ?? string.Empty, out bool b) && !b);
-        bool keepalive = bool.TryParse(xServer.SelectSingleNode("keep-alive")?.InnerText ?? string.Empty, out bool i) && i;
+        bool keepalive = bool.TryParse(xServer.SelectSingleNode("keep-alive")?.InnerText ?? string.Empty, out bool on) && on;
         if ((xChild = xServer.SelectSingleNode("ssl")) != null)
         {
           // Enum names are matched case-insensitively against the trimmed text; unknown text
@@ -374,7 +374,7 @@ namespace FtpCtrl.Config
         string proxy = xServer.SelectSingleNode("proxy-host")?.InnerText ?? string.Empty;
         string puser = xServer.SelectSingleNode("proxy-username")?.InnerText ?? string.Empty;
         string ppw = xServer.SelectSingleNode("proxy-password")?.InnerText ?? string.Empty;
-        int pport = int.TryParse(xServer.SelectSingleNode("proxy-port")?.InnerText ?? string.Empty, out int iPhost) ? iPhost : 0;
+        int pport = int.TryParse(xServer.SelectSingleNode("proxy-port")?.InnerText ?? string.Empty, out int ipport) ? ipport : 0;
         if ((xChild = xServer.SelectSingleNode("proxy-mode")) != null)
         {
           foreach (ProxyType type in Enum.GetValues(typeof(ProxyType)))
@@ -555,18 +555,18 @@ namespace FtpCtrl.Config
     /// </remarks>
     public bool Update(ConfigItem item)
     {
-      XmlNode business = null;
-      Dictionary<string, string> reference = null;
+      XmlNode xItem = null;
+      Dictionary<string, string> values = null;
 
       if (item != null && item.ID > 0)
       {
         // GroupConfig
         if (item.Type == CfgType.Group)
         {
-          if ((business = _xdoc.SelectSingleNode(FormattableString.Invariant($"config/groups/group[@id='{item.ID}']"))) != null)
+          if ((xItem = _xdoc.SelectSingleNode(FormattableString.Invariant($"config/groups/group[@id='{item.ID}']"))) != null)
           {
             if (item is GroupConfig cfg)
-              reference = new()
+              values = new()
               {
                 { "parent", cfg.Group.ToString(NumberFormatInfo.InvariantInfo) },
                 { "name", cfg.Name },
@@ -577,10 +577,10 @@ namespace FtpCtrl.Config
         // ServerConfig
         if (item.Type == CfgType.Server)
         {
-          if ((business = _xdoc.SelectSingleNode(FormattableString.Invariant($"config/servers/server[@id='{item.ID}']"))) != null)
+          if ((xItem = _xdoc.SelectSingleNode(FormattableString.Invariant($"config/servers/server[@id='{item.ID}']"))) != null)
           {
             if (item is ServerConfig cfg)
-              reference = new()
+              values = new()
               {
                 { "group", cfg.Group.ToString(NumberFormatInfo.InvariantInfo) },
                 { "name", cfg.Name },
@@ -605,18 +605,18 @@ namespace FtpCtrl.Config
           }
         }
 
-        if (business != null)
+        if (xItem != null)
         {
           // A matching element with an item of the wrong class gives no values, so nothing is
           // written and false is returned.
-          if ((reference?.Count ?? 0) > 0)
+          if ((values?.Count ?? 0) > 0)
           {
             XmlNode node;
-            foreach (var pair in reference!)
+            foreach (var pair in values!)
             {
               // Existing children are overwritten, missing ones appended; children not in the list
               // are left as they are.
-              if ((node = business.SelectSingleNode(pair.Key)) != null)
+              if ((node = xItem.SelectSingleNode(pair.Key)) != null)
               {
                 node.InnerText = pair.Value;
               }
@@ -624,7 +624,7 @@ namespace FtpCtrl.Config
               {
                 XmlElement element = _xdoc.CreateElement(pair.Key);
                 element.InnerText = pair.Value;
-                business.AppendChild(element);
+                xItem.AppendChild(element);
               }
             }
             return true;
@@ -710,7 +710,7 @@ namespace FtpCtrl.Config
       return new SecureString();
     }
 
-    private static SecureString DPv2(string pw)
+    private static SecureString DecryptPasswordV2(string pw)
     {
       if (!string.IsNullOrEmpty(pw))
       {
@@ -728,7 +728,7 @@ namespace FtpCtrl.Config
       return new SecureString();
     }
 
-    private static SecureString DPv1(string text)
+    private static SecureString DecryptPasswordV1(string text)
     {
       if (!string.IsNullOrEmpty(text))
       {
@@ -753,7 +753,7 @@ namespace FtpCtrl.Config
     /// Unlike the other decoders, an empty or null input is not checked and reaches
     /// Convert.FromBase64String.
     /// </summary>
-    private static SecureString DPv0(string text)
+    private static SecureString DecryptPasswordV0(string text)
     {
       SecureString ss = new();
       text = Helper.UTF8.GetString(Convert.FromBase64String(text));
@@ -801,12 +801,12 @@ namespace FtpCtrl.Config
         // the same hex string.
         byte[] cryptedData = aes.EncryptCbc(Helper.UTF8.GetBytes(ToolBox.SecureStringConverter(pw)),
           aes.IV, PaddingMode.PKCS7);
-        byte[] array = new byte[HLEN + cryptedData.Length];
+        byte[] signedData = new byte[HLEN + cryptedData.Length];
 
-        sha256.ComputeHash(cryptedData).CopyTo(array, 0); // integrity
-        cryptedData.CopyTo(array, HLEN);
+        sha256.ComputeHash(cryptedData).CopyTo(signedData, 0); // integrity
+        cryptedData.CopyTo(signedData, HLEN);
 
-        return Hex.FromBytes(array);
+        return Hex.FromBytes(signedData);
       }
       return string.Empty;
     }
@@ -824,9 +824,9 @@ namespace FtpCtrl.Config
       V = hash.ComputeHash(Helper.UTF8.GetBytes(ToolBox.SecureStringConverter(iv)));
 
       // T = K^10*V*K
-      BigInteger big1 = new(K);
-      BigInteger big2 = new(V);
-      BigInteger res = BigInteger.Multiply(BigInteger.Multiply(BigInteger.Pow(big1, 10), big2), big1);
+      BigInteger bigK = new(K);
+      BigInteger bigV = new(V);
+      BigInteger res = BigInteger.Multiply(BigInteger.Multiply(BigInteger.Pow(bigK, 10), bigV), bigK);
 
       // Return token stream
       return res.ToByteArray();
@@ -957,7 +957,7 @@ namespace FtpCtrl.Config
                 if (!string.IsNullOrEmpty(enc)) // Cautious: Encryption V0
                 {
                   instance.Password?.Dispose();
-                  instance.Password = DPv0(enc);
+                  instance.Password = DecryptPasswordV0(enc);
                 }
                 instance.Ssl = (Enum.TryParse(server.SelectSingleNode("Ssl")?.InnerText, true, out SslMode enumSSL) ? enumSSL : SslMode.None);
                 instance.Passive = server.SelectSingleNode("Passive")?.InnerText?.StartsWith("true", StringComparison.OrdinalIgnoreCase) ?? true;
@@ -973,7 +973,7 @@ namespace FtpCtrl.Config
                 if (!string.IsNullOrEmpty(enc)) // Cautious: Encryption V0
                 {
                   instance.ProxyPassword?.Dispose();
-                  instance.ProxyPassword = DPv0(enc);
+                  instance.ProxyPassword = DecryptPasswordV0(enc);
                 }
                 mgr.Update(instance);
                 mgr.ChangeID(CfgType.Server, instance.ID, lID);
@@ -1004,13 +1004,13 @@ namespace FtpCtrl.Config
               // formats; a missing one throws.
               if (!string.IsNullOrEmpty(password.InnerText))
               {
-                using SecureString ss = DPv1(password.InnerText);
+                using SecureString ss = DecryptPasswordV1(password.InnerText);
                 password.InnerText = EncryptPassword(ss);
               }
               proxypw = server.SelectSingleNode("proxy-password");
               if (!string.IsNullOrEmpty(proxypw.InnerText))
               {
-                using SecureString ss = DPv1(proxypw.InnerText);
+                using SecureString ss = DecryptPasswordV1(proxypw.InnerText);
                 proxypw.InnerText = EncryptPassword(ss);
               }
             }
@@ -1037,13 +1037,13 @@ namespace FtpCtrl.Config
               XmlNode proxypw;
               if (!string.IsNullOrEmpty(password.InnerText))
               {
-                using SecureString ss = DPv2(password.InnerText);
+                using SecureString ss = DecryptPasswordV2(password.InnerText);
                 password.InnerText = EncryptPassword(ss);
               }
               proxypw = server.SelectSingleNode("proxy-password");
               if (!string.IsNullOrEmpty(proxypw.InnerText))
               {
-                using SecureString ss = DPv2(proxypw.InnerText);
+                using SecureString ss = DecryptPasswordV2(proxypw.InnerText);
                 proxypw.InnerText = EncryptPassword(ss);
               }
             }
