@@ -963,8 +963,8 @@ namespace FtpCtrl.Config
                 instance.Passive = server.SelectSingleNode("Passive")?.InnerText?.StartsWith("true", StringComparison.OrdinalIgnoreCase) ?? true;
                 instance.KeepAlive = server.SelectSingleNode("KeepAlive")?.InnerText?.StartsWith("true", StringComparison.OrdinalIgnoreCase) ?? false;
                 instance.ActiveIP = server.SelectSingleNode("ActiveIP")?.InnerText ?? "0.0.0.0";
-                instance.ActivePortStart = int.TryParse(server.SelectSingleNode("ActivePortStart")?.InnerText, out port) ? port : 1050;
-                instance.ActivePortEnd = int.TryParse(server.SelectSingleNode("ActivePortEnd")?.InnerText, out port) ? port : 6550;
+                instance.ActivePortStart = int.TryParse(server.SelectSingleNode("ActivePortStart")?.InnerText, out port) ? port : ServerConfig.DefaultPortRangeStart;
+                instance.ActivePortEnd = int.TryParse(server.SelectSingleNode("ActivePortEnd")?.InnerText, out port) ? port : ServerConfig.DefaultPortRangeEnd;
                 instance.ProxyIP = server.SelectSingleNode("ProxyIP")?.InnerText ?? "0.0.0.0";
                 instance.ProxyPort = int.TryParse(server.SelectSingleNode("ProxyPort")?.InnerText, out port) ? port : 2121;
                 instance.ProxyMode = (Enum.TryParse(server.SelectSingleNode("ProxyMode")?.InnerText, true, out ProxyType _proxyMode) ? _proxyMode : ProxyType.None);
