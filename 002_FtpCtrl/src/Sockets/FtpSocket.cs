@@ -818,8 +818,8 @@ namespace FtpCtrl.Sockets
             if (rpl.Equals(ReplyID.R211) && !string.IsNullOrEmpty(rpl.Message))
             {
                 // ---
-                string k;
-                string[] a, arr;
+                string feature;
+                string[] parameters, arr;
                 var lines = rpl.Message.Split(Helper.SPLIT_CRLF, StringSplitOptions.RemoveEmptyEntries);
 
                 // ---
@@ -835,35 +835,35 @@ namespace FtpCtrl.Sockets
                     if (arr.Length > 0 && !string.IsNullOrEmpty(arr[0]))
                     {
                         // ---
-                        k = arr[0].ToUpperInvariant();
+                        feature = arr[0].ToUpperInvariant();
 
                         // ---
                         if (arr.Length > 1)
                         {
                             // ---
-                            a = arr[1].Split(SPLIT_FEAT, StringSplitOptions.RemoveEmptyEntries);
+                            parameters = arr[1].Split(SPLIT_FEAT, StringSplitOptions.RemoveEmptyEntries);
 
                             // ---
-                            if (Features.ContainsKey(k))
+                            if (Features.ContainsKey(feature))
                             {
                                 // ---
-                                arr = new string[Features[k].Length + a.Length];
+                                arr = new string[Features[feature].Length + parameters.Length];
 
                                 // ---
-                                Features[k].CopyTo(arr, 0);
-                                a.CopyTo(arr, Features[k].Length);
-                                Features[k] = arr;
+                                Features[feature].CopyTo(arr, 0);
+                                parameters.CopyTo(arr, Features[feature].Length);
+                                Features[feature] = arr;
                             }
                             else
                             {
-                                Features.Add(k, a);
+                                Features.Add(feature, parameters);
                             }
                         }
                         else
                         {
                             // A parameterless feature is added with no duplicate check, so a
                             // repeated parameterless line throws ArgumentException here.
-                            Features.Add(k, Array.Empty<string>());
+                            Features.Add(feature, Array.Empty<string>());
                         }
                     }
                 }
@@ -2005,24 +2005,24 @@ namespace FtpCtrl.Sockets
         private bool LPRT(IPAddress ip, int port)
         {
             // ---
-            var arr = ip.GetAddressBytes();
+            var addressBytes = ip.GetAddressBytes();
 
             // ---
             switch (ip.AddressFamily)
             {
                 case AddressFamily.InterNetwork:
-                    var br4 = new byte[2];
+                    var portBytes = new byte[2];
                     // The port is written big-endian into two bytes, so port 5001 becomes 19,137.
-                    br4.SetInt16BE(0, (short)port);
+                    portBytes.SetInt16BE(0, (short)port);
 
                     // ---
                     return Send(
                         FtpCmd.LPRT,
-                        FormattableString.Invariant($"4,4,{arr[0]},{arr[1]},{arr[2]},{arr[3]},2,{br4[0]},{br4[1]}")).Equals(ReplyID.R200);
+                        FormattableString.Invariant($"4,4,{addressBytes[0]},{addressBytes[1]},{addressBytes[2]},{addressBytes[3]},2,{portBytes[0]},{portBytes[1]}")).Equals(ReplyID.R200);
                 case AddressFamily.InterNetworkV6:
                     return Send(
                         FtpCmd.LPRT,
-                        FormattableString.Invariant($"4,{arr.Length},{string.Join(',', arr)},1,{port}")).Equals(ReplyID.R200);
+                        FormattableString.Invariant($"4,{addressBytes.Length},{string.Join(',', addressBytes)},1,{port}")).Equals(ReplyID.R200);
                 default:
                     return false;
             }
@@ -2066,12 +2066,12 @@ namespace FtpCtrl.Sockets
             if (ip.AddressFamily == AddressFamily.InterNetwork)
             {
                 // ---
-                var crr = ip.GetAddressBytes();
-                var prt = new byte[2];
-                prt.SetInt16BE(0, (short)port);
+                var addressBytes = ip.GetAddressBytes();
+                var portBytes = new byte[2];
+                portBytes.SetInt16BE(0, (short)port);
 
                 // ---
-                return Send(FtpCmd.PORT, FormattableString.Invariant($"{crr[0]},{crr[1]},{crr[2]},{crr[3]},{prt[0]},{prt[1]}")).Equals(ReplyID.R200);
+                return Send(FtpCmd.PORT, FormattableString.Invariant($"{addressBytes[0]},{addressBytes[1]},{addressBytes[2]},{addressBytes[3]},{portBytes[0]},{portBytes[1]}")).Equals(ReplyID.R200);
             }
 
             // ---
@@ -2335,8 +2335,8 @@ namespace FtpCtrl.Sockets
                 if (chk)
                 {
                     // ---
-                    Socket t = null;
-                    Stream s = null;
+                    Socket accepted = null;
+                    Stream stream = null;
 
                     // ---
                     Reply rpl = cmdAction();
@@ -2347,23 +2347,23 @@ namespace FtpCtrl.Sockets
                         // ---
                         try
                         {
-                            t = soc.Accept();
-                            if (t?.Connected ?? false)
+                            accepted = soc.Accept();
+                            if (accepted?.Connected ?? false)
                             {
                                 // ---
-                                var rem = (IPEndPoint)t.RemoteEndPoint;
+                                var rem = (IPEndPoint)accepted.RemoteEndPoint;
                                 // Only a peer with the control connection's address is accepted;
                                 // any other caller is dropped and the transfer is aborted.
                                 if (rem.Address.Equals(_hostIP))
                                 {
-                                    t.SendTimeout = WriteTimeout;
-                                    t.ReceiveTimeout = ReadTimeout;
-                                    s = CreateStream(t);
+                                    accepted.SendTimeout = WriteTimeout;
+                                    accepted.ReceiveTimeout = ReadTimeout;
+                                    stream = CreateStream(accepted);
                                 }
                                 else
                                 {
                                     Cancel();
-                                    t?.Dispose();
+                                    accepted?.Dispose();
 
                                     RaiseLogHandler(port, $"Incomming connection from \"{rem.Address}\" doesn't match control connection.", LogType.ERROR);
                                 }
@@ -2371,15 +2371,15 @@ namespace FtpCtrl.Sockets
                         }
                         catch (Exception)
                         {
-                            t?.Dispose();
+                            accepted?.Dispose();
                         }
                     }, CancellationToken.None, TaskCreationOptions.DenyChildAttach, TaskScheduler.Default).Wait(ReadTimeout);
 
                     // ---
-                    if (s is not null)
+                    if (stream is not null)
                     {
                         cmdResult = rpl;
-                        return s;
+                        return stream;
                     }
                 }
             }
@@ -2576,11 +2576,11 @@ namespace FtpCtrl.Sockets
         private static int GetPort(string p1, string p2)
         {
             // ---
-            var b1 = byte.Parse(p1, CultureInfo.InvariantCulture);
-            var b2 = byte.Parse(p2, CultureInfo.InvariantCulture);
+            var high = byte.Parse(p1, CultureInfo.InvariantCulture);
+            var low = byte.Parse(p2, CultureInfo.InvariantCulture);
 
             // ---
-            return b1 << 8 | b2;
+            return high << 8 | low;
         }
 
         /// <summary>
