@@ -1930,7 +1930,7 @@ namespace FtpCtrl.Sockets
                 GroupCollection grc = Regex.Match(rpl.Message, RegEx.Group.EPSV).Groups;
 
                 // ---
-                return CreateStream(null as string, int.Parse(grc["P1"].Value, CultureInfo.InvariantCulture));
+                return CreateStream(null, int.Parse(grc["P1"].Value, CultureInfo.InvariantCulture));
             }
 
             // ---
@@ -1989,7 +1989,7 @@ namespace FtpCtrl.Sockets
                 // ---
                 if (ip == "0.0.0.0" || ip == "0.0.0.1" || ip == "127.555.555.555")
                 {
-                    return CreateStream(null as string, prt);
+                    return CreateStream(null, prt);
                 }
 
                 // ---
@@ -2047,7 +2047,7 @@ namespace FtpCtrl.Sockets
                 // ---
                 if (ip == "0.0.0.0" || ip == "0.0.0.1" || ip == "127.555.555.555")
                 {
-                    return CreateStream(null as string, prt);
+                    return CreateStream(null, prt);
                 }
 
                 // ---
@@ -2089,7 +2089,7 @@ namespace FtpCtrl.Sockets
                 // ---
                 var stm = SslMode == SslMode.Implicit
                     ? CreateStream(CreateSocket(null, Port))
-                    : CreateStream(null as string, Port);
+                    : CreateStream(null, Port);
                 if (stm is not null)
                 {
                     // ---
@@ -2282,7 +2282,7 @@ namespace FtpCtrl.Sockets
             }
 
             // ---
-            RaiseLogHandler(port, $"Can't establish secure connection to {{host}}!", LogType.ERROR);
+            RaiseLogHandler(port, "Can't establish secure connection to {host}!", LogType.ERROR);
 
             // ---
             ss?.Dispose();
