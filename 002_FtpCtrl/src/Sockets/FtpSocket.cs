@@ -1053,13 +1053,11 @@ namespace FtpCtrl.Sockets
             // ---
             if (Features.ContainsKey("CSID"))
             {
-                if (Send(FtpCmd.CSID, $"Name={ClientName}; Version={ClientVersion};").C1 == 2)
-                {
-                }
+                Send(FtpCmd.CSID, $"Name={ClientName}; Version={ClientVersion};");
             }
             else if (Features.ContainsKey("CLNT"))
             {
-                _ = Send(FtpCmd.CLNT, ClientName + ".v." + ClientVersion).C1;
+                Send(FtpCmd.CLNT, ClientName + ".v." + ClientVersion);
             }
 
             // ---
