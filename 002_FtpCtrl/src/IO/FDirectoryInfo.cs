@@ -339,14 +339,14 @@ namespace FtpCtrl.IO
                     // After the listing starts, the control channel is blocked so that no other
                     // command is sent while the data stream is read. It is unblocked again once
                     // the final reply has been read.
-                    int r1;
-                    Span<byte> b = new byte[4096];
+                    int read;
+                    Span<byte> buffer = new byte[4096];
                     using var ms = new MemoryStream();
-                    while ((r1 = st.Read(b)) > 0) {
+                    while ((read = st.Read(buffer)) > 0) {
                         // A cancel stops reading and tells the client to abort the transfer. Any
                         // bytes already buffered are then dropped at the next check.
                         if (cancellationToken.IsCancellationRequested) { Client.Cancel(); break; }
-                        ms.Write(b[..r1]);
+                        ms.Write(buffer[..read]);
                     }
                     if (!cancellationToken.IsCancellationRequested && ms.Length > 0L) {
                         // Lines are split on CRLF and blank entries are removed, so a trailing
@@ -587,11 +587,11 @@ namespace FtpCtrl.IO
                 return false;
             }
 
-            var tar = new FDirectoryInfo(Client, UPath.Combine(UPath.GetDirectory(FullName), newName));
+            var target = new FDirectoryInfo(Client, UPath.Combine(UPath.GetDirectory(FullName), newName));
             // An existing target is refused up front rather than leaving it to the server's RNTO
             // reply.
-            if (tar.Exists) { return false; }
-            return MoveTo(tar.FullName);
+            if (target.Exists) { return false; }
+            return MoveTo(target.FullName);
         }
 
         public bool SetAsWorkingDirectory() => Client.ChangeWorkingDirectory(FullName);

@@ -871,10 +871,10 @@ namespace FtpCtrl.IO
             }
 
             // ok, the given input seems to be a filename
-            FFileInfo ninfo = new(Client, UPath.Combine(DirectoryName!, newName));
+            FFileInfo target = new(Client, UPath.Combine(DirectoryName!, newName));
 
             // newName should be free
-            return !ninfo.Exists && MoveTo(ninfo.FullName);
+            return !target.Exists && MoveTo(target.FullName);
         }
 
         /// <summary>

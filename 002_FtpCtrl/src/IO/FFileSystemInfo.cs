@@ -14,7 +14,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
     /// Unix epoch, used wherever a time is missing or cannot be parsed. Callers can compare against
     /// it to tell "unknown" apart from a real timestamp.
     /// </summary>
-    private static readonly DateTime DT = new(1970, 1, 1, 0, 0, 0);
+    private static readonly DateTime Epoch = new(1970, 1, 1, 0, 0, 0);
 
     #endregion
 
@@ -32,7 +32,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
     /// This reads the cached Time, which both parsers fill from the listing's modify time. Before
     /// any lookup, or when the entry was not found, it falls back to the epoch.
     /// </summary>
-    public DateTime CreationTime => CacheObj?.Time ?? DT;
+    public DateTime CreationTime => CacheObj?.Time ?? Epoch;
     public virtual bool Exists => CacheObj is not null;
     public string FullName { get; protected set; }
     public string? Group => CacheObj?.Group;
@@ -481,7 +481,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
         }
         if (!DateTime.TryParseExact(itms[9], format, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime stamp))
         {
-            stamp = DT;
+            stamp = Epoch;
         }
 
         // is not recognized [./..] it must be [/.] in linux and [/..] in windows
@@ -562,8 +562,8 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
         {
             long size = -1;
             GroupCollection mtc;
-            DateTime stampC = DT;
-            DateTime stampM = DT;
+            DateTime stampC = Epoch;
+            DateTime stampM = Epoch;
 
             string[] itms = new string[] { string.Empty, parts[^1], string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty, string.Empty };
 
@@ -589,7 +589,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                                 // not match the 14-digit form becomes the epoch.
                                 if (!DateTime.TryParseExact($"{mtc["YEAR"].Value}-{mtc["MONTH"].Value}-{mtc["DAY"].Value} {mtc["HOUR"].Value}:{mtc["MIN"].Value}:{mtc["SEC"].Value}", "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out stampC))
                                 {
-                                    stampC = DT;
+                                    stampC = Epoch;
                                 }
                                 break;
                             }
@@ -608,7 +608,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                                 mtc = Regex.Match(kvp[1], RegEx.Group.MLSD_date).Groups;
                                 if (!DateTime.TryParseExact($"{mtc["YEAR"].Value}-{mtc["MONTH"].Value}-{mtc["DAY"].Value} {mtc["HOUR"].Value}:{mtc["MIN"].Value}:{mtc["SEC"].Value}", "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out stampM))
                                 {
-                                    stampM = DT;
+                                    stampM = Epoch;
                                 }
                                 break;
                             }
