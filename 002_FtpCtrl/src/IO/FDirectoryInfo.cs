@@ -46,7 +46,7 @@ namespace FtpCtrl.IO
                     // The folder is only probed with CWD when the cached state says it does not
                     // exist and the socket is free. A 250 reply means the folder is there, and the
                     // second CWD returns the server to the client's working directory.
-                    if (Client.Send(FtpCmd.CWD, FullName).Equals(new[] { ReplyID.R250 })) {
+                    if (Client.Send(FtpCmd.CWD, FullName).Equals(ReplyID.R250)) {
                         _ = Client.Send(FtpCmd.CWD, Client.WorkingDirectory);
                         return true;
                     }
@@ -62,7 +62,7 @@ namespace FtpCtrl.IO
                 // The parent folder becomes the working directory so that AVBL can take the bare
                 // Name. The text after the 4-character reply code is the decimal byte count, so
                 // "213 17" gives 17. Any failure gives -1.
-                return Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName)) && Client.Send(FtpCmd.AVBL, Name) is { } r && r.Equals(new[] { ReplyID.R213 }) ? Convert.ToInt64(r.Message[4..], 10) : -1L;
+                return Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName)) && Client.Send(FtpCmd.AVBL, Name) is { } r && r.Equals(ReplyID.R213) ? Convert.ToInt64(r.Message[4..], 10) : -1L;
             }
         }
 
@@ -81,7 +81,7 @@ namespace FtpCtrl.IO
             {
                 // The server is only asked with DSIZ when the cache holds no size, which is -1.
                 // The reply is read from offset 4 as a decimal number, the same way as FreeSpace.
-                if (base.Size == -1L && Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName)) && Client.Send(FtpCmd.DSIZ, Name) is { } r && r.Equals(new[] { ReplyID.R213 })) {
+                if (base.Size == -1L && Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName)) && Client.Send(FtpCmd.DSIZ, Name) is { } r && r.Equals(ReplyID.R213)) {
                     long size = Convert.ToInt64(r.Message[4..], 10);
                     // The value is only written back to the cache when the cached entry exists, so
                     // a later read can skip the round trip.
@@ -103,7 +103,7 @@ namespace FtpCtrl.IO
             transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
 
             // MKD counts as a success on either 250 or 257.
-            if (Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName)) && Client.Send(FtpCmd.MKD, Name) is { } r && r.Equals(new[] { ReplyID.R250, ReplyID.R257 })) {
+            if (Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName)) && Client.Send(FtpCmd.MKD, Name) is { } r && r.Equals(ReplyID.R250, ReplyID.R257)) {
                 msg.UpdateState(TransferState.Done);
                 transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                 return true;
@@ -127,8 +127,7 @@ namespace FtpCtrl.IO
             // recursive directory deletion support
             if (Client.Features.ContainsKey("RMDA")) {
                 if (Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName))) {
-                    Reply r;
-                    if ((r = Client.Send(FtpCmd.RMDA, Name)).Equals(new[] { ReplyID.R250 })) {
+                    if (Client.Send(FtpCmd.RMDA, Name).Equals(ReplyID.R250)) {
                         msg.UpdateState(TransferState.Done);
                         transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                         return true;
@@ -159,8 +158,7 @@ namespace FtpCtrl.IO
                 }
 
                 if (Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName))) {
-                    Reply r;
-                    if ((r = Client.Send(FtpCmd.RMD, Name)).Equals(new[] { ReplyID.R250 })) {
+                    if (Client.Send(FtpCmd.RMD, Name).Equals(ReplyID.R250)) {
                         msg.UpdateState(TransferState.Done);
                         transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
                         return true;
@@ -334,7 +332,7 @@ namespace FtpCtrl.IO
             // and are decoded once with OutputEncoding.
             if (Client.ChangeWorkingDirectory(FullName) && Client.SetTransferType(TType.I)) {
                 using var st = Client.OpenDataStream(() => Client.Send(mode), out var r);
-                if (r.Equals(new[] { ReplyID.R125, ReplyID.R150 })) {
+                if (r.Equals(ReplyID.R125, ReplyID.R150)) {
                     Client.Block(true);
                     // After the listing starts, the control channel is blocked so that no other
                     // command is sent while the data stream is read. It is unblocked again once
@@ -360,7 +358,7 @@ namespace FtpCtrl.IO
                 // 250 reply with no cancel; otherwise the result is empty. The data stream is
                 // closed first, as a server may send that reply only after it ends.
                 st?.Dispose();
-                if (r.C1 > 1 || !Client.GetResponse().Equals(new[] { ReplyID.R226, ReplyID.R250 }) || cancellationToken.IsCancellationRequested) { items.Clear(); }
+                if (r.C1 > 1 || !Client.GetResponse().Equals(ReplyID.R226, ReplyID.R250) || cancellationToken.IsCancellationRequested) { items.Clear(); }
                 Client.Block(false);
             }
             return items;
@@ -381,10 +379,10 @@ namespace FtpCtrl.IO
             if (Client.ChangeWorkingDirectory(UPath.GetDirectory(FullName))) {
                 // RNFR has to be answered with 350 before RNTO is sent, and the rename only counts
                 // as done on a 250 reply.
-                if (Client.Send(FtpCmd.RNFR, Name).Equals(new[] { ReplyID.R350 })) {
+                if (Client.Send(FtpCmd.RNFR, Name).Equals(ReplyID.R350)) {
                     // On success FullName takes the destination exactly as given, not the adjusted
                     // form that was sent with RNTO.
-                    if (Client.Send(FtpCmd.RNTO, UPath.AdjustFile(destination)).Equals(new[] { ReplyID.R250 })) {
+                    if (Client.Send(FtpCmd.RNTO, UPath.AdjustFile(destination)).Equals(ReplyID.R250)) {
                         FullName = destination;
                         msg.UpdateState(TransferState.Done);
                         transferEventHandler?.Invoke(Client.ID, new FileTransferEventArgs(Client.ID, msg));
@@ -613,7 +611,7 @@ namespace FtpCtrl.IO
         /// Try to parse the supplied server output into a <see cref="FDirectoryInfo"/> object using <see cref="TryParseLine(string, string, FtpCmd)"/>.
         /// </summary>
         /// <returns><see cref="Tuple{T1, T2}"/></returns>
-        public new Tuple<bool, IFileSystemCache> TryParseLine(string rawItem) => TryParseLine(FullName, rawItem, Mode);
+        public Tuple<bool, IFileSystemCache> TryParseLine(string rawItem) => TryParseLine(FullName, rawItem, Mode);
         public bool Equals(FDirectoryInfo? item)
         {
             if (item is null) {
@@ -621,7 +619,7 @@ namespace FtpCtrl.IO
             }
             // Equality is inherited from the base class, so two instances are equal by the base
             // criteria, and the hash code is kept in step with it.
-            return base.Equals((FFileSystemInfo)item);
+            return base.Equals(item);
         }
         public override bool Equals(object? obj)
         {
