@@ -242,8 +242,7 @@ namespace FtpCtrl.IO
                 {
                     // MDTM <space> <pathname> <CRLF>
                     // 213        <UTC time>   <CRLF>
-                    string datetimestr = Regex.Match(response.Message!, RegEx.Group.MDTM_date).Groups["DATETIME"].Value;
-                    return datetimestr;
+                    return Regex.Match(response.Message!, RegEx.Group.MDTM_date).Groups["DATETIME"].Value;
                 }
             }
 

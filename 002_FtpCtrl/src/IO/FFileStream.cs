@@ -44,8 +44,8 @@ namespace FtpCtrl.IO
 
             _soc = socket ?? throw ExFactory.ArgumentNull(nameof(socket), typeof(FtpSocket));
 
-            var filePath = _path = filepath;
-            if (string.IsNullOrEmpty(filePath))
+            _path = filepath;
+            if (string.IsNullOrEmpty(_path))
                 throw ExFactory.ArgumentNullOrEmpty(nameof(filepath), typeof(string));
 
             // The socket changes to the file's directory first, so SIZE, RETR and STOR can be sent

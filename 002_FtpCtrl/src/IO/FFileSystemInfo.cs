@@ -132,9 +132,8 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
         string dirName = UPath.GetDirectory(FullName);
         if (Client.ChangeWorkingDirectory(dirName))
         {
-            FtpCmd cmd = FtpCmd.SITE;
             string param = "CHMOD " + chmod + " " + Name;
-            Reply resp = Client.Send(cmd, param);
+            Reply resp = Client.Send(FtpCmd.SITE, param);
             // Only a 200 reply counts as success; any other reply yields false.
             if (resp.Equals(ReplyID.R200))
             {
@@ -185,9 +184,8 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
             {
                 if (Client.Features.ContainsKey("MFCT"))
                 {
-                    FtpCmd cmd = FtpCmd.MFCT;
                     string param = datetime + " " + Name;
-                    Reply resp = Client.Send(cmd, param);
+                    Reply resp = Client.Send(FtpCmd.MFCT, param);
                     if (resp.Equals(ReplyID.R213))
                     {
                         return true;
@@ -195,11 +193,10 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                 }
                 else if (Client.Features.ContainsKey("MFF"))
                 {
-                    FtpCmd cmd = FtpCmd.MFF;
                     // MFF takes a fact list, "Create=<14 digits>; name", so the separator must
                     // stay "; ".
                     string param = "Create=" + datetime + "; " + Name;
-                    Reply resp = Client.Send(cmd, param);
+                    Reply resp = Client.Send(FtpCmd.MFF, param);
                     // MFF is accepted with either 213 or 253, while MFCT and MFMT accept 213 only.
                     if (resp.Equals(ReplyID.R213, ReplyID.R253))
                     {
@@ -211,9 +208,8 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
             {
                 if (Client.Features.ContainsKey("MFMT"))
                 {
-                    FtpCmd cmd = FtpCmd.MFMT;
                     string param = datetime + " " + Name;
-                    Reply resp = Client.Send(cmd, param);
+                    Reply resp = Client.Send(FtpCmd.MFMT, param);
                     if (resp.Equals(ReplyID.R213))
                     {
                         return true;
@@ -221,9 +217,8 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                 }
                 else if (Client.Features.ContainsKey("MFF"))
                 {
-                    FtpCmd cmd = FtpCmd.MFF;
                     string param = "Modify=" + datetime + "; " + Name;
-                    Reply resp = Client.Send(cmd, param);
+                    Reply resp = Client.Send(FtpCmd.MFF, param);
                     if (resp.Equals(ReplyID.R213, ReplyID.R253))
                     {
                         return true;
