@@ -260,7 +260,7 @@ public sealed class FtpClient : IFtpClient, IDisposable
     /// <inheritdoc />
     public void SetProxy()
     {
-        ((IDisposable)Socket.Proxy)?.Dispose();
+        Socket.Proxy?.Dispose();
         // The old proxy is disposed before it is cleared, so each overload that calls this
         // releases the previous proxy first.
         Socket.Proxy = null;
