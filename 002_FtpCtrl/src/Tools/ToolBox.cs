@@ -197,16 +197,16 @@ public static class ToolBox
         // password.
         if (!string.IsNullOrEmpty(password))
         {
-            var stringp = new SecureString();
+            var secure = new SecureString();
 
             foreach (char c in password.ToCharArray())
             {
-                stringp.AppendChar(c);
+                secure.AppendChar(c);
             }
 
             // The result is read-only, so callers cannot append to it later.
-            stringp.MakeReadOnly();
-            return stringp;
+            secure.MakeReadOnly();
+            return secure;
         }
         else return null;
     }
@@ -220,18 +220,18 @@ public static class ToolBox
     {
         if (password != null)
         {
-            var p_ = IntPtr.Zero;
+            var ptr = IntPtr.Zero;
             try
             {
-                p_ = Marshal.SecureStringToGlobalAllocUnicode(password);
+                ptr = Marshal.SecureStringToGlobalAllocUnicode(password);
                 // The plain copy returned here is a normal managed string; only the unmanaged
                 // buffer is wiped.
-                return Marshal.PtrToStringUni(p_);
+                return Marshal.PtrToStringUni(ptr);
             }
             finally
             {
                 // Runs even if the copy throws.
-                Marshal.ZeroFreeGlobalAllocUnicode(p_);
+                Marshal.ZeroFreeGlobalAllocUnicode(ptr);
             }
         }
         else return null;
