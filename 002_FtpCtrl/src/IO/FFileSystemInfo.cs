@@ -579,7 +579,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                             }
                         case "CREATE":
                             {
-                                mtc = Regex.Match(kvp[1], RegEx.Group.MLSD_date).Groups;
+                                mtc = Regex.Match(kvp[1], RegEx.Group.MLSx_date).Groups;
                                 // Fractional seconds are matched but dropped. A value that does
                                 // not match the 14-digit form becomes the epoch.
                                 if (!DateTime.TryParseExact($"{mtc["YEAR"].Value}-{mtc["MONTH"].Value}-{mtc["DAY"].Value} {mtc["HOUR"].Value}:{mtc["MIN"].Value}:{mtc["SEC"].Value}", "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out stampC))
@@ -600,7 +600,7 @@ public abstract class FFileSystemInfo : IEquatable<FFileSystemInfo>
                             }
                         case "MODIFY":
                             {
-                                mtc = Regex.Match(kvp[1], RegEx.Group.MLSD_date).Groups;
+                                mtc = Regex.Match(kvp[1], RegEx.Group.MLSx_date).Groups;
                                 if (!DateTime.TryParseExact($"{mtc["YEAR"].Value}-{mtc["MONTH"].Value}-{mtc["DAY"].Value} {mtc["HOUR"].Value}:{mtc["MIN"].Value}:{mtc["SEC"].Value}", "yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture, DateTimeStyles.None, out stampM))
                                 {
                                     stampM = Epoch;

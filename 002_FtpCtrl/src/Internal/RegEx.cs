@@ -83,7 +83,7 @@ namespace FtpCtrl.Internal
       public const string MDTM_date = "^.*?(?<DATETIME>[0-9]{14}).*?$";
 
       //MLSx Date:   20200401222222.000
-      public const string MLSD_date = "^(?<YEAR>[0-9]{4})(?<MONTH>[0-9]{2})(?<DAY>[0-9]{2})(?<HOUR>[0-9]{2})(?<MIN>[0-9]{2})(?<SEC>[0-9]{2})(\\.(?<MSEC>[0-9]{1,3}))?$";
+      public const string MLSx_date = "^(?<YEAR>[0-9]{4})(?<MONTH>[0-9]{2})(?<DAY>[0-9]{2})(?<HOUR>[0-9]{2})(?<MIN>[0-9]{2})(?<SEC>[0-9]{2})(\\.(?<MSEC>[0-9]{1,3}))?$";
     }
 
     #endregion Groups
@@ -123,7 +123,7 @@ namespace FtpCtrl.Internal
       public const string LIST_directory = "^(\\s{0,}[0-9]{1,}\\s{1,})?(d|l){1}(-|r|s|t|w|x){9}.*";
 
       /// <summary>
-      /// LIST File/directory
+      /// LIST File-Symlink
       /// </summary>
       public const string LIST_file = "^(\\s{0,}[0-9]{1,}\\s{1,})?(-|b|c|l|s|p){1}(-|r|s|t|w|x){9}.*";
 
