@@ -1021,7 +1021,7 @@ namespace FtpCtrl.Sockets
                 }
 
                 // ---
-                PrepairSession();
+                PrepareSession();
                 return true;
             }
 
@@ -1029,9 +1029,9 @@ namespace FtpCtrl.Sockets
             return false;
         }
         /// <summary>
-        /// Prepairs the current session.
+        /// Prepares the current session.
         /// </summary>
-        private void PrepairSession()
+        private void PrepareSession()
         {
             // ---
             var rpl = Send(FtpCmd.SYST);
